@@ -1,0 +1,30 @@
+/*
+ * Button handler that loads a scene asynchronously. It loads the landscape scene when the chosen
+ * hub is LANDSCAPE and the portrait scene for any other value.
+ */
+using AlreNor.Tools.Unity;
+using UnityEngine;
+
+namespace AlreNor.Hub
+{
+    public class HubAccessBehaviour : MonoBehaviour
+    {
+        [SerializeField]
+        SceneField Landscape;
+
+        [SerializeField]
+        SceneField Portrait;
+
+        [SerializeField]
+        HUB_CHOOSED _choosenHub;
+
+        public void ClickOnButton()
+        {
+            // SceneField converts implicitly to its stored scene name.
+            string Value = Portrait;
+            if (_choosenHub == HUB_CHOOSED.LANDSCAPE)
+                Value = Landscape;
+            ASceneController.LoadSceneAsync(Value);
+        }
+    }
+}

@@ -1,0 +1,70 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace AlreNor.Services.GameTools.PatternSpawner
+{
+    public abstract class PatternController : MonoBehaviour
+    {
+        [EnumFlag]
+        public HeightPosition entryPositions = HeightPosition.TOP | HeightPosition.CENTER | HeightPosition.BOT;
+        [EnumFlag]
+        public HeightPosition exitPositions = HeightPosition.TOP | HeightPosition.CENTER | HeightPosition.BOT;
+
+        public Transform EndObject;
+        private List<PatternController> Clones;
+        [HideInInspector]
+        public Transform MyTransform { get; private set; }
+
+        private bool IsClone;
+
+        protected bool IsSpawned = false;
+
+        public PatternController CheckBeforeSpawn() {
+            if (Clones == null) {
+                Clones = new List<PatternController>();
+            }
+
+            PatternController c = null;
+
+
+            c = Instantiate(this);
+
+            c.IsClone = true;
+            Clones.Add(c);
+
+            return c;
+        }
+
+        private void Awake() {
+            MyTransform = transform;
+            Init();
+        }
+
+        public Transform GetEndPoint() {
+            return EndObject;
+        }
+
+        public void Spawn() {
+            IsSpawned = true;
+            AfterSpawn();
+        }
+
+        protected abstract void AfterSpawn();
+
+        protected virtual void Init() {
+            return;
+        }
+
+        public void Despawn() {
+            BeforeDespawn();
+            IsSpawned = false;
+            Destroy(gameObject);
+        }
+
+        protected abstract void BeforeDespawn();
+
+        private void OnValidate() {
+            MyTransform = transform;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+/*
+ * Sound categories, keeping effects separate from music, with FX as the default.
+ */
+using AlreNor.Tools.Extensions;
+using AlreNor.Tools.Patterns.DesignPatterns;
+using UnityEngine;
+using UnityEngine.Audio;
+
+namespace AlreNor.Services.GameTools.Sound
+{
+	public enum SoundType
+	{
+		FX, Music
+	}
+}

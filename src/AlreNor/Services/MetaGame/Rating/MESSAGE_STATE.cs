@@ -1,0 +1,12 @@
+/*
+ * States of a rating prompt, from the user's answers to rated, remind, declined and closed.
+ */
+using Game.Services.Local;
+
+namespace AlreNor.Services.MetaGame.Rating
+{
+	public enum MESSAGE_STATE
+	{
+		OK, YES, NO, RATED, REMIND, DECLINED, CLOSED
+	}
+}

@@ -1,0 +1,37 @@
+using AlreNor.Services.ExternalServices.IAP;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class InAppPurchasePriceTextSetter : MonoBehaviour
+{
+    public string inAppBundle;
+
+    void Awake()
+    {
+        SetText("$...");
+        if (string.IsNullOrEmpty(inAppBundle))
+            return;
+
+        var localized = IAPManager.Instance.GetLocalizedInfos(inAppBundle);
+        if (localized == null || !localized.Has("localizedPriceString"))
+            return;
+
+        var str = localized["localizedPriceString"].AsString;
+        if (str == null)
+            return;
+        SetText(str);
+    }
+
+    public void SetText(string str)
+    {
+        var textGO = GetComponent<Text>();
+        if (textGO != null)
+            textGO.text = str;
+        else
+        {
+            var txt2 = GetComponent<TMPro.TextMeshProUGUI>();
+            if (txt2 != null)
+                txt2.text = str;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+[CreateAssetMenu(menuName = "PlayerSkin")]
+public class PlayerSkinScriptable : ScriptableObject
+{
+    public string name;
+    public RuntimeAnimatorController animatorController;
+    public RuntimeAnimatorController danceAnimatorController;
+    public Sprite fallingSprite;
+    
+}

@@ -1,0 +1,32 @@
+using MobileConsole;
+
+[ExecutableCommand(name = "Data/Set Level")]
+public class SetLevelConsoleCommand : Command
+{
+    public LevelsManager.GameMode mode;
+    public int level;
+    public override void InitDefaultVariableValue()
+    {
+       
+    }
+
+    public override void OnVariableValueLoaded()
+    {
+      
+    }
+
+    public override void OnValueChanged(string varName)
+    {
+        if (level < 1)
+        {
+            level = 1;
+        }
+       
+    }
+
+    public override void Execute()
+    {
+        var manager = GameManager.Instance.levelManager;
+        manager.SetLevel(mode, level);              
+    }
+}

@@ -1,0 +1,6 @@
+using System;
+using UnityEngine.Events;
+
+[Serializable]
+public class UnityIntEvent : UnityEvent<int>
+{ }
