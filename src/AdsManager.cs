@@ -12,7 +12,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using AlreNor.Services.ExternalServices.Ads;
-using AlreNor.Services.GamingCloud.WorkspaceSettings;
 using AlreNor.Services.DevTools.Cache;
 using AlreNor.Services.DevTools.EventListener;
 using AlreNor.Services.ExternalServices.IAP;

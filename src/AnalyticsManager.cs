@@ -5,20 +5,10 @@
  * named events through AnalyticsCenter, some tagged with an uppercased product id.
  */
 using UnityEngine;
-using AlreNor.Services.ExternalServices.AppIconBadge;
 using AlreNor.Services.ExternalServices.Analytics;
 using System;
-using AlreNor.Services.UI.Popups;
-using AlreNor.Services.UI.FloatingEffects;
-using AlreNor.Services.UI.Screens;
-using AlreNor.Services.UI.Popups.Data;
-using AlreNor.Services.GameTools.TutorialSystem;
 using AlreNor.Services.GameTools.PatternSpawner;
-using AlreNor.Services.GameTools.ObjectPooling;
-using AlreNor.Services.GameTools.DecoratorManagers;
-using AlreNor.Services.ExternalServices.AdsManagement;
 using AlreNor.Services.MetaGame.Shop;
-using AlreNor.Services.GameTools.ObjectPooling.Data;
 using GameAnalyticsSDK;
 
 /// <summary>

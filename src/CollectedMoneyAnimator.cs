@@ -3,7 +3,7 @@
  * starts staggered over totalDuration. The coins are spawned as children and are cleared on the
  * next enable.
  */
-using AlreNor.Services.GameTools.Easings;
+using static AlreNor.Services.GameTools.Easings;
 using Sirenix.OdinInspector;
 using UnityEngine;
 

@@ -303,7 +303,7 @@ using UnityEngine.UI;
 			t.localPosition = s;
 		}
 
-		public static void SetTimeScale(float timeScale){
+		public static void SetTimeScale(this float timeScale){
 			Time.timeScale = timeScale;
 			// Scaling the fixed step keeps the number of physics steps per real second constant:
 			// at timeScale 0.5, the step is 0.01 of game time, and game time advances 0.5 per real

@@ -193,7 +193,7 @@ public class GameCenterManager : Singleton<GameCenterManager>
 
         leaderboards = new List<Leaderboard>();
 
-        DevTools.Sequence.Create().AddAction(() =>
+        AlreNor.Services.DevTools.Sequence.Create().AddAction(() =>
         {
             LoadLeaderboard(TotalLevelsLeaderboardName);
             LoadLeaderboard(TotalMedalsLeaderboardName);

@@ -1,4 +1,3 @@
-using AlreNor.Services.GameTools.Easings;
 using UnityEngine;
 
 public class HaloAppearManager : MonoBehaviour

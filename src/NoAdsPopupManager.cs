@@ -13,7 +13,7 @@ using Sirenix.OdinInspector;
 using UnityEngine.Purchasing;
 using AlreNor.Services.MetaGame.Shop;
 using UnityEngine.Events;
-using AlreNor.Services.GameTools.Easings;
+using static AlreNor.Services.GameTools.Easings;
 using AlreNor.Services.DevTools;
 
 public class NoAdsPopupManager : Singleton<NoAdsPopupManager>

@@ -98,7 +98,7 @@ public class Patcher : MonoBehaviour
 		DataCache.CacheValue(key, true);
 		foreach (Skin reward in rewards)
 		{
-			if (reward.GetType() == SkinType.TYPE_REWARD && reward.product.IsOwned)
+			if (reward.GetType() == SkinType.Rewarded && reward.product.IsOwned)
 			{
 				GameManager.Instance.analyticsManager.SendUnlock(reward.product);
 			}	

@@ -170,7 +170,7 @@ public class PlayerCell : MonoBehaviour
         else
         {
             skin.Select()
-                .Then(b => FeedbackHapticHandler.Trigger(b ? FeedbackHapticType.MediumSuccess : FeedbackHapticType.Failure))
+                .Then(b => FeedbackHapticHandler.Trigger(b ? FeedbackHapticType.Success : FeedbackHapticType.Failure))
                 .Catch(err =>
                 {
                     Debug.LogError(err);

@@ -5,7 +5,7 @@ using Com.LuisPedroFonseca.ProCamera2D;
 using AlreNor.Services.DevTools;
 using AlreNor.Services.ExternalServices.Ads;
 using AlreNor.Services.GameTools;
-using AlreNor.Services.GameTools.Easings;
+using static AlreNor.Services.GameTools.Easings;
 using AlreNor.Services.GameTools.FeedbackHaptic;
 using AlreNor.Tools.Extensions;
 using Sirenix.OdinInspector;
@@ -631,7 +631,7 @@ public class PlayerController : MonoBehaviour
         var rank = GameManager.Instance.levelManager.gameMode != LevelsManager.GameMode.Race
             ? -1
             : SerializedSingleton<RaceGhostsManager>.Instance.myRank;
-        GameManager.Instance.analyticsManager.SendEnd(rank: rank);
+        GameManager.Instance.analyticsManager.SendEnd(pos: rank);
     }
 
     private void ZoomOnPlayer()

@@ -1,9 +1,8 @@
 using System.Collections.Generic;
-using InfinityPBR;
 using AlreNor.Services.DevTools;
 using AlreNor.Services.DevTools.Cache;
 using AlreNor.Services.ExternalServices.Ads;
-using AlreNor.Services.GameTools.Easings;
+using static AlreNor.Services.GameTools.Easings;
 using AlreNor.Services.MetaGame.Shop;
 using RSG;
 using Sirenix.OdinInspector;
@@ -272,7 +271,7 @@ public partial class RaceGhostsManager: SerializedSingleton<RaceGhostsManager>
                             foreach (var reward in rewards)
                             {
                                 ShopProduct product = reward;
-                                reward.AddQuantity().Then(i =>
+                                reward.AddQuantity(1).Then(i =>
                                 {
                                     GameManager.Instance.analyticsManager.SendUnlock(product);
                                     GameManager.Instance.shopManager.UpdateShopUI();

@@ -14,7 +14,7 @@ using Com.LuisPedroFonseca.ProCamera2D;
 using TMPro;
 using AlreNor.Services.DevTools;
 using AlreNor.Services.DevTools.Cache;
-using AlreNor.Services.GameTools.Easings;
+using static AlreNor.Services.GameTools.Easings;
 using UnityEngine.UI;
 using AlreNor.Services.MetaGame.Shop;
 [System.Serializable]

@@ -40,7 +40,7 @@ public class UnlockAllConsoleCommand : Command {
             if (skin.product.IsOwned) continue;
             // Kept in a local so the log line inside the later callback names this skin.
             string name = skin.product.Name;
-            skin.product.AddQuantity().Then(count => {
+            skin.product.AddQuantity(1).Then(count => {
                 // The shop UI is refreshed once per granted skin, as each promise resolves, not
                 // once after the loop.
                 GameManager.Instance.shopManager.UpdateShopUI();

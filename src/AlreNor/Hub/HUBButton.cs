@@ -7,7 +7,6 @@ using AlreNor.Tools.Unity;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using AlreNor.Services.AssetManagement;
 
 namespace AlreNor.Hub
 {

@@ -10,9 +10,7 @@ using AlreNor.Services.DevTools.EventListener;
 using AlreNor.Services.CustomUserData;
 using AlreNor.Services.ExternalServices.Analytics;
 
-using AlreNor.Libs.VersionsAB;
 
-using AlreNor.Tools.Luck;
 using AlreNor.Tools.Extensions;
 using AlreNor.Services.ExternalServices.Ads;
 using RSG;
@@ -22,7 +20,7 @@ namespace AlreNor.Template
     public class EndGameController : MonoBehaviour
     {
         protected PageManager pager;
-        protected IapSave IapSaveModule;
+        protected IapSaveModule IapSaveModule;
 
         /// <summary>
         /// Must be called before the object is enabled; with no pager, OnEnable returns early.
@@ -33,7 +31,7 @@ namespace AlreNor.Template
         {
             // A missing save leaves this null, which GoToHome treats the same as not having bought
             // ad removal.
-            IapSaveModule = DataSave.Get<IapSave>("KEY_IAP_SAVE");
+            IapSaveModule = DataSave.Get<IapSaveModule>("KEY_IAP_SAVE");
         }
 
         void OnEnable()

@@ -15,7 +15,6 @@ using RSG;
 using AlreNor.Tools.Extensions;
 
 using AlreNor.Services.MetaGame.Shop;
-using AlreNor.Services.MetaGame.Inventory;
 
 
 namespace AlreNor.Template

@@ -5,8 +5,6 @@
 using AlreNor.Services.GameTools;
 using UnityEngine;
 using UnityEngine.Events;
-using AlreNor.Services.DevTools.UI;
-using AlreNor.Services.MetaGame.Energy;
 using UnityEngine.SceneManagement;
 using RSG;
 using UnityEngine.UI;

@@ -5,7 +5,6 @@ using AlreNor.Libs.JSON;
 using AlreNor.Services.DevTools;
 using AlreNor.Services.DevTools.Cache;
 using AlreNor.Services.DevTools.Request;
-using AlreNor.Services.DevTools.Request.DataSignature;
 using AlreNor.Tools.Extensions;
 
 using Newtonsoft.Json;

@@ -81,7 +81,7 @@ namespace AlreNor.Services.DevTools
             return new WaitForSecondsRealtime(time);
         }
 
-        public Sequence AddFrameDelay(int frameCount)
+        public Sequence AddFrameDelay(int frameCount = 1)
         {
             _registeredCoroutines.Add(() => { return CoroutineFrameDelay(frameCount); });        
             return this;

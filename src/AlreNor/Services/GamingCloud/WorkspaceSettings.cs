@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using RSG;
 using UnityEngine;
 
-using AlreNor.GUI;
-using AlreNor.Models;
 using AlreNor.Libs.JSON;
 using AlreNor.Tools.Extensions;
 using AlreNor.Tools.Unity;
@@ -23,6 +21,8 @@ namespace AlreNor.Services.GamingCloud
 
 		public const string FILE_PATH = "workspace_settings.json";
 		
+		public WorkspaceSettings() { CustomSymbols = new List<string>(); }
+
 		public WorkspaceSettings(JSONObject json) : this()
     {
 			Init(json);
@@ -196,7 +196,7 @@ namespace AlreNor.Services.GamingCloud
 
 		public string GetUrl(ENVIRONMENT? environment = null)
 		{
-			bool isWindows = Application.platform == RuntimePlatform.WindowsEditor;
+			bool isWindows = UnityEngine.Application.platform == RuntimePlatform.WindowsEditor;
 			string url = (isWindows) ? "http://" : "https://";
 
 			if (environment == null)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using AlreNor.GUI;
 using AlreNor.Services.MetaGame;
 using AlreNor.Services.MetaGame.Money;
 using AlreNor.Libs.JSON;

@@ -3,8 +3,6 @@ using RSG;
 using UnityEngine;
 
 using AlreNor.Libs.JSON;
-using AlreNor.Libs.Xml;
-using AlreNor.Models;
 using AlreNor.Services.DevTools.Cache;
 using AlreNor.Services.GamingCloud;
 

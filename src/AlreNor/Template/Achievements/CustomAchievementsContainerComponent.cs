@@ -4,7 +4,6 @@ using AlreNor.Services.MetaGame.Achievements;
 using AlreNor.Services.MetaGame.Achievements.Model;
 using AlreNor.Services.MetaGame.Achievements.Unity;
 using AlreNor.Tools.Extensions;
-using AlreNor.Services.Monitoring.Logging;
 using RSG;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using AlreNor.Libs.JSON;
-using AlreNor.Libs.Utils.Extensions;
 
 namespace AlreNor.Services.DevTools.Language {
     public class WordTranslation : JSONBasedClass {

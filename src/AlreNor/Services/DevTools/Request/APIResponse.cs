@@ -13,7 +13,7 @@ namespace AlreNor.Services.DevTools.Request
 
 		public static readonly APIResponse FailResponse = new APIResponse(new JSONObject()
 		{
-			{"status", (int)ALRENOR_STATUS.FAIL }
+			{"status", (int)ALRENOR_STATUS.ERROR }
 		});
 
 		public APIResponse() : this(SuccessResponse.ToJSON())

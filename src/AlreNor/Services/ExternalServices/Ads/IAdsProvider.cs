@@ -3,8 +3,7 @@
  * interstitial, rewarded and banner ads, and tracks GDPR consent, returning asynchronous results
  * as RSG promises.
  */
-using Game.Advertising;
-using AlreNor.Services.ExternalServices.Analytics.GDPREvents;
+using static AlreNor.Services.ExternalServices.Analytics.GDPREvents;
 using AlreNor.Tools.Extensions;
 using RSG;
 

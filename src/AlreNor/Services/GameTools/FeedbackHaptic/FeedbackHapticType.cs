@@ -2,8 +2,6 @@
  * Kinds of haptic feedback; SelectionChange is the default 0, and None sits last.
  */
 using AlreNor.Tools.Extensions;
-using AlreNor.Tools.Patterns;
-using AlreNor.Tools.Patterns.DesignPatterns;
 
 namespace AlreNor.Services.GameTools.FeedbackHaptic
 {

@@ -1,7 +1,6 @@
 /*
  * Vertical spawn heights; the values 1, 2 and 4 are distinct bits that can be OR-ed together.
  */
-using AlreNor.Tools.Patterns.DesignPatterns;
 using UnityEngine;
 
 namespace AlreNor.Services.GameTools.PatternSpawner

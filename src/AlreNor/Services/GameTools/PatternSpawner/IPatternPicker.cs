@@ -3,7 +3,6 @@
  * random with an optional previous pattern or as a specific one; PICKER_TYPE names the picker
  * kinds.
  */
-using AlreNor.Tools.Patterns.DesignPatterns;
 using RSG;
 using System.Collections.Generic;
 using UnityEngine;

@@ -2,7 +2,6 @@
  * A spawn law resolves a random PatternController from an IPatternPicker, a parameter dictionary
  * and an optional last pattern; LAW_TYPE lists the law kinds.
  */
-using AlreNor.Tools.Patterns.DesignPatterns;
 using RSG;
 using System.Collections.Generic;
 using UnityEngine;

@@ -6,9 +6,9 @@ namespace AlreNor.Services.GameTools.PatternSpawner
     public abstract class PatternController : MonoBehaviour
     {
         [EnumFlag]
-        public HeightPosition entryPositions = HeightPosition.TOP | HeightPosition.CENTER | HeightPosition.BOT;
+        public HeightPosition entryPositions = HeightPosition.High | HeightPosition.Mid | HeightPosition.Low;
         [EnumFlag]
-        public HeightPosition exitPositions = HeightPosition.TOP | HeightPosition.CENTER | HeightPosition.BOT;
+        public HeightPosition exitPositions = HeightPosition.High | HeightPosition.Mid | HeightPosition.Low;
 
         public Transform EndObject;
         private List<PatternController> Clones;

@@ -2,7 +2,6 @@
  * Sound categories, keeping effects separate from music, with FX as the default.
  */
 using AlreNor.Tools.Extensions;
-using AlreNor.Tools.Patterns.DesignPatterns;
 using UnityEngine;
 using UnityEngine.Audio;
 

@@ -25,7 +25,7 @@ namespace AlreNor.Services.MetaGame.Chest
 
     public static IPromise<List<UserChest>> GetMine()
     {
-      return DataLoader.GetList<UserChest>("/chest/get/mine", "chests", null, CACHE_KEY, true, null, false, false, false, true, null, 3, Cache.TIME_UNIT.Hours, null);
+      return DataLoader.GetList<UserChest>("/chest/get/mine", "chests", null, CACHE_KEY, true, null, false, false, false, true, null, 3, DevTools.Cache.TIME_UNIT.Hours, null);
     }
 
     public static IPromise<List<UserChest>> ActivateOne(UserChest chest)

@@ -8,7 +8,6 @@ using AlreNor.Services.MetaGame.Shop;
 using AlreNor.Services.MetaGame.DailyRewards.Model;
 using AlreNor.Libs.JSON;
 using Shell.AlreNorSDK.Services.MetaGame.Shop.Model;
-using AlreNor.Services.GamingCloud.WorkspaceSettings;
 using AlreNor.Services.DevTools.Cache;
 using AlreNor.Tools.Extensions;
 

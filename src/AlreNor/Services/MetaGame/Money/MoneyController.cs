@@ -1,4 +1,3 @@
-using AlreNor.Services.DevTools.Serialize;
 using System.Collections.Generic;
 using AlreNor.Libs.JSON;
 using AlreNor.Services.DevTools;
@@ -25,7 +24,7 @@ namespace AlreNor.Services.MetaGame.Money
                     { "source", (int)cause },
                     { "timestamp", timestamp },
                     { "amountKey", Encryption.Encrypt(amount, timestamp) },
-                    { "currency", currency.GetString() }
+                    { "currency", CURRENCY_METHODS.GetString(currency) }
                 };
 
                 DataLoader.GetOne<Transaction>(
@@ -54,7 +53,7 @@ namespace AlreNor.Services.MetaGame.Money
                     { "source", (int) cause },
                     { "timestamp", timestamp },
                     { "amountKey", Encryption.Encrypt(amount, timestamp) },
-                    { "currency", currency.GetString() }
+                    { "currency", CURRENCY_METHODS.GetString(currency) }
                 };
 
                 DataLoader.GetOne<Transaction>(

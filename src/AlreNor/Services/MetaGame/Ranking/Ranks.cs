@@ -9,7 +9,6 @@ using AlreNor.Libs.JSON;
 using AlreNor.Services.DevTools;
 using AlreNor.Services.DevTools.Cache;
 using AlreNor.Services.DevTools.Request;
-using AlreNor.Services.GamingCloud.WorkspaceSettings;
 using AlreNor.Tools.Extensions;
 using RSG;
 using static AlreNor.Services.DevTools.Cache.DataCache;

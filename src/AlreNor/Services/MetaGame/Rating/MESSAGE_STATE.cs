@@ -1,7 +1,6 @@
 /*
  * States of a rating prompt, from the user's answers to rated, remind, declined and closed.
  */
-using Game.Services.Local;
 
 namespace AlreNor.Services.MetaGame.Rating
 {

@@ -3,15 +3,12 @@
  * call is rejected and counted. The first call past that count opens NativeRateUS, and every later
  * call is rejected.
  */
-using AlreNor.Libs.Console;
 using AlreNor.Services.DevTools;
 using AlreNor.Services.DevTools.Cache;
 using AlreNor.Services.DevTools.Request;
-using AlreNor.Services.GamingCloud.WorkspaceSettings;
 using AlreNor.Tools.Extensions;
 using RSG;
 using System;
-using UI.GameObjects;
 using UnityEngine;
 
 namespace AlreNor.Services.MetaGame.Rating {

@@ -1,3 +1,4 @@
+using System;
 using AlreNor.Libs.JSON;
 using AlreNor.Services.DevTools.Request;
 using RSG;
@@ -10,14 +11,14 @@ namespace AlreNor.Services.MetaGame.Shop {
         public static IPromise<ShopCatalogue> SyncCatalogue() {
 
             return ShopSDK.SyncCatalogue(
-                forceSync: true
+                isAdmin: true
             );
         }
 
         public static IPromise<ShopCatalogue> GetCatalogue(bool forceReset = false) {
 
             return ShopSDK.GetCatalogue(
-                forceSync: true,
+                isAdmin: true,
                 forceReset: forceReset
             );
         }
@@ -25,7 +26,7 @@ namespace AlreNor.Services.MetaGame.Shop {
         public static IPromise<List<ShopCategory>> GetCategories() {
 
             return ShopSDK.GetCategories(
-                forceSync: true
+                isAdmin: true
             );
         }
 
@@ -33,7 +34,7 @@ namespace AlreNor.Services.MetaGame.Shop {
 
             return ShopSDK.GetCategory(
                 categoryId: categoryId,
-                forceSync: true
+                isAdmin: true
             );
         }
 
@@ -42,7 +43,7 @@ namespace AlreNor.Services.MetaGame.Shop {
             return ShopSDK.GetProduct(
                 categoryId: categoryId,
                 productId: productId,
-                forceSync: true
+                isAdmin: true
             );
         }
 

@@ -16,6 +16,12 @@ namespace AlreNor.Services.MetaGame.Shop
         public const string ADMIN_CACHE_KEY = "SHOP_ADMIN_CATALOGUE";
         public const string CACHE_KEY = "SHOP_CATALOGUE";
         public const string FILE_PATH = "shop_catalogue.json";
+        public const string CHARACTERS_OUTFITS = "characters_outfits";
+        public const string CHARACTERS_SPELLS = "characters_spells";
+        public const string MAPS = "maps";
+        public const string CHARACTERS_FLAGS_SHAPE = "characters_flags_shape";
+        public const string CHARACTERS_FLAGS_ICON = "characters_flags_icon";
+        public const string CHARACTERS_SHAPES = "characters_shapes";
 
         public Dictionary<string, ShopCategory> Catalogue { get; private set; }
         public bool IsComplete { get; private set; }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using AlreNor.Services.MetaGame.Shop.ProductClass;
 using AlreNor.Tools.Extensions;
 using RSG;
 using UnityEngine;

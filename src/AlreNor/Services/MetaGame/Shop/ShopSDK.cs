@@ -4,8 +4,6 @@ using AlreNor.Libs.JSON;
 using AlreNor.Services.DevTools;
 using AlreNor.Services.DevTools.Cache;
 using AlreNor.Services.DevTools.Request;
-using AlreNor.Services.DevTools.Request.DataSignature;
-using AlreNor.Services.GamingCloud.WorkspaceSettings;
 using AlreNor.Tools.Extensions;
 using AlreNor.Tools.Unity;
 

@@ -2,6 +2,7 @@ using System;
 using AlreNor.Libs.JSON;
 using AlreNor.Services.MetaGame.Shop;
 using AlreNor.Services.UI.Model;
+using AlreNor.Tools.Extensions;
 using UnityEngine;
 
 namespace AlreNor.Services.MetaGame.Achievements.Model

@@ -1,6 +1,5 @@
 using AlreNor.Services.Security;
 using AlreNor.Libs.JSON;
-using Shell.AlreNorSDK.Services.Security;
 
 namespace AlreNor.Services.MetaGame.DailyRewards.Model
 {

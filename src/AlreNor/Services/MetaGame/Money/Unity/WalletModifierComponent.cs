@@ -4,9 +4,7 @@
  * whole number, crediting positive values through MoneyController.Earn and debiting negative ones
  * through MoneyController.Pay.
  */
-using AlreNor.Services.MetaGame.Inventory;
 using AlreNor.Services.MetaGame.Shop;
-using Shell.AlreNorSDK.Services.MetaGame.Money;
 using UnityEngine;
 using UnityEngine.UI;
 
