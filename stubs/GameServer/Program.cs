@@ -81,10 +81,10 @@ namespace GameServerStub
 		readonly HttpListener listener = new HttpListener();
 		bool disposed;
 
-		public GameServer(int port = 3000, string seedDir = null)
+		public GameServer(int port = 3000, string seedDir = null, string host = "127.0.0.1")
 		{
 			Port = port;
-			Url = "http://127.0.0.1:" + port;
+			Url = "http://" + host + ":" + port;
 			listener.Prefixes.Add(Url + "/");
 			Seed(seedDir);
 			BuildRoutes();
@@ -95,14 +95,21 @@ namespace GameServerStub
 		/// <summary>Prints one line per request.</summary>
 		public bool Verbose { get; set; }
 
-		/// <summary>A TCP port that is free now, for tests.</summary>
-		public static int FreePort()
+		/// <summary>A loopback address (127.0.0.x) whose given port is free now, for tests: the client's LOCAL
+		/// environment always uses port 3000, so a test server differs from a running one by its address.</summary>
+		public static string FreeLoopbackHost(int port = 3000)
 		{
-			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-			l.Start();
-			int port = ((IPEndPoint)l.LocalEndpoint).Port;
-			l.Stop();
-			return port;
+			for (int x = new Random().Next(2, 250); ; x = x % 250 + 2)
+			{
+				try
+				{
+					TcpListener l = new TcpListener(IPAddress.Parse("127.0.0." + x), port);
+					l.Start();
+					l.Stop();
+					return "127.0.0." + x;
+				}
+				catch (SocketException) { }
+			}
 		}
 
 		public void Start()

@@ -108,9 +108,33 @@ namespace UnityEngine {
             return go;
         }
 
-        internal static object CreateInstance(Type t) =>
-            t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+        internal static object CreateInstance(Type t) {
+            var o = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
                 ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
+            FillSerialized(o, 0);
+            return o;
+        }
+
+        // As Unity's serializer does, a serialized field of a list, array, UnityEvent or [Serializable] class is never null.
+        static void FillSerialized(object o, int depth) {
+            if (depth > 5) return;
+            for (var t = o.GetType(); t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType) {
+                if (IsEngineType(t)) continue;
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
+                    if (f.IsInitOnly || f.GetValue(o) != null || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false))) continue;
+                    var ft = f.FieldType;
+                    if (ft.IsArray) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(o, Activator.CreateInstance(ft));
+                    else if (!ft.IsAbstract && !ft.IsInterface && !typeof(Object).IsAssignableFrom(ft) && !ft.IsGenericTypeDefinition
+                        && (typeof(UnityEngine.Events.UnityEventBase).IsAssignableFrom(ft) || ft.IsDefined(typeof(SerializableAttribute), false))
+                        && !(ft.Namespace ?? "").StartsWith("System") && ft.GetConstructor(Type.EmptyTypes) != null) {
+                        var v = Activator.CreateInstance(ft);
+                        if (!ft.IsValueType) FillSerialized(v, depth + 1);
+                        f.SetValue(o, v);
+                    }
+                }
+            }
+        }
 
         static bool IsEngineType(Type t) => t.Namespace != null && (t.Namespace.StartsWith("UnityEngine") || t.Namespace.StartsWith("TMPro"));
 
