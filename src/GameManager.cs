@@ -2,9 +2,9 @@
  * Serves as the scene-wide singleton that holds references to the other managers and sets up the
  * play area. Awake keeps the first instance, caps the frame rate and fits the screen-border
  * sprites and colliders to the camera. Start sets time scale back to 1 whenever an interstitial
- * closes and initializes GameAnalytics. Pause, skip and go-home change time scale around ads, and
- * SkipLevel always restores it after the rewarded ad. An editor button builds a build-notice
- * message and posts it to a Slack channel.
+ * closes, initializes GameAnalytics and runs the data patches once the shop has its skins. Pause,
+ * skip and go-home change time scale around ads, and SkipLevel always restores it after the
+ * rewarded ad. An editor button builds a build-notice message and posts it to a Slack channel.
  */
 using Facebook.Unity;
 using AlreNor.Services.DevTools.EventListener;
@@ -109,6 +109,7 @@ public class GameManager : MonoBehaviour
         // ends with this object.
         EventListenerCenter.Default.SubscribeUntilDestroy(AlreNor.Services.ExternalServices.Ads.AdsCenter.Notif_Interstitial_Closed, gameObject, (bool val) => { Extensions.SetTimeScale(1f); }, a => true);
         GameAnalyticsSDK.GameAnalytics.Initialize();
+        this.Wait(() => shopManager.skins != null, () => patcher.StartPatching());
 
     }
 

@@ -57,43 +57,53 @@ namespace GameServerStub
 	{
 		const string SEED = @"{
  ""catalogue"": {
-  ""skins"": { ""name"": ""Skins"", ""buyable"": true, ""activable"": true, ""multiActivations"": 1, ""inChest"": true, ""products"": [
-   { ""product_id"": ""basic"", ""name"": ""Basic"", ""level"": 0, ""order"": 0, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""default""] },
-   { ""product_id"": ""panda"", ""name"": ""Panda"", ""level"": 0, ""order"": 1, ""notBuyable"": true, ""tags"": [""rewarded""], ""custom"": { ""ads"": 3 } },
-   { ""product_id"": ""ninja"", ""name"": ""Ninja"", ""level"": 1, ""order"": 2, ""notBuyable"": true, ""tags"": [""levels""], ""achievement_ids"": [""levels""] },
-   { ""product_id"": ""robot"", ""name"": ""Robot"", ""level"": 1, ""order"": 3, ""notBuyable"": true, ""tags"": [""levels""], ""achievement_ids"": [""levels""] },
-   { ""product_id"": ""pirate"", ""name"": ""Pirate"", ""level"": 2, ""order"": 4, ""notBuyable"": true, ""tags"": [""challenges""], ""achievement_ids"": [""challenges""] },
-   { ""product_id"": ""viking"", ""name"": ""Viking"", ""level"": 2, ""order"": 5, ""notBuyable"": true, ""tags"": [""race""], ""achievement_ids"": [""medals""] },
-   { ""product_id"": ""ghost"", ""name"": ""Ghost"", ""level"": 1, ""order"": 6, ""prices"": { ""coins"": 200 } },
-   { ""product_id"": ""king"", ""name"": ""King"", ""level"": 3, ""order"": 7, ""notInChest"": true, ""tags"": [""premium""], ""achievement_ids"": [""premium""], ""prices"": { ""IAP"": { ""price"": 2.99, ""currency"": ""USD"" } } } ] },
-  ""boosters"": { ""name"": ""Boosters"", ""buyable"": true, ""consommable"": true, ""multiOwnership"": true, ""stacked"": true, ""inChest"": true, ""products"": [
-   { ""product_id"": ""shield"", ""name"": ""Shield"", ""prices"": { ""coins"": 50, ""soft_currency"": 5 } } ] },
-  ""chests"": { ""name"": ""Chests"", ""buyable"": true, ""activable"": true, ""multiOwnership"": true, ""products"": [
-   { ""product_id"": ""wood_chest"", ""name"": ""Wooden chest"", ""notInChest"": true, ""prices"": { ""coins"": 100 }, ""activationTime"": 60,
-     ""probabilities"": [ { ""type"": [ { ""category_id"": ""skins"", ""quantity"": 1, ""probability"": 30 }, { ""category_id"": ""boosters"", ""quantity"": 2, ""probability"": 70 } ], ""level"": [70, 20, 8, 2] } ] },
-   { ""product_id"": ""gold_chest"", ""name"": ""Golden chest"", ""level"": 2, ""notInChest"": true, ""prices"": { ""premium_currency"": 10 }, ""activationTime"": 600,
-     ""probabilities"": [ { ""type"": [ { ""category_id"": ""skins"", ""quantity"": 1, ""probability"": 100 } ], ""level"": [0, 50, 40, 10] },
-                        { ""type"": [ { ""category_id"": ""boosters"", ""quantity"": 5, ""probability"": 100 } ], ""level"": [100] } ] } ] },
-  ""product_packs"": { ""name"": ""Packs"", ""buyable"": true, ""multiOwnership"": true, ""products"": [
-   { ""product_id"": ""starter_pack"", ""name"": ""Starter pack"", ""notInChest"": true, ""prices"": { ""IAP"": { ""price"": 0.99, ""currency"": ""USD"" } },
-     ""content"": [ { ""category_id"": ""skins"", ""product_id"": ""ghost"", ""quantity"": 1 }, { ""category_id"": ""boosters"", ""product_id"": ""shield"", ""quantity"": 3 } ] } ] }
+  ""skins"": {""name"": ""Skins"", ""activable"": true, ""multiActivations"": 1, ""products"": [
+   {""product_id"": ""basic"", ""name"": ""Basic"", ""order"": 0, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""default"", ""levels""]},
+   {""product_id"": ""panda"", ""name"": ""Panda"", ""order"": 1, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""rewarded""], ""custom"": {""ads"": 3}},
+   {""product_id"": ""bunny"", ""name"": ""Bunny"", ""order"": 2, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""rewarded""], ""custom"": {""ads"": 5}},
+   {""product_id"": ""alien"", ""name"": ""Alien"", ""order"": 3, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""rewarded""], ""custom"": {""ads"": 8}},
+   {""product_id"": ""ninja"", ""name"": ""Ninja"", ""order"": 4, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""levels""], ""achievement_ids"": [""levels""]},
+   {""product_id"": ""robot"", ""name"": ""Robot"", ""order"": 5, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""levels""], ""achievement_ids"": [""levels""]},
+   {""product_id"": ""astronaut"", ""name"": ""Astronaut"", ""order"": 6, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""levels""], ""achievement_ids"": [""levels""]},
+   {""product_id"": ""knight"", ""name"": ""Knight"", ""order"": 7, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""levels""], ""achievement_ids"": [""levels""]},
+   {""product_id"": ""pirate"", ""name"": ""Pirate"", ""order"": 8, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""challenges""], ""achievement_ids"": [""challenges""]},
+   {""product_id"": ""cowboy"", ""name"": ""Cowboy"", ""order"": 9, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""challenges""], ""achievement_ids"": [""challenges""]},
+   {""product_id"": ""wizard"", ""name"": ""Wizard"", ""order"": 10, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""challenges""], ""achievement_ids"": [""challenges""]},
+   {""product_id"": ""viking"", ""name"": ""Viking"", ""order"": 11, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""race""], ""achievement_ids"": [""medals""]},
+   {""product_id"": ""samurai"", ""name"": ""Samurai"", ""order"": 12, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""race""], ""achievement_ids"": [""medals""]},
+   {""product_id"": ""pharaoh"", ""name"": ""Pharaoh"", ""order"": 13, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""race""], ""achievement_ids"": [""medals""]},
+   {""product_id"": ""king"", ""name"": ""King"", ""order"": 14, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""premium""], ""achievement_ids"": [""premium""]},
+   {""product_id"": ""queen"", ""name"": ""Queen"", ""order"": 15, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""premium""], ""achievement_ids"": [""premium""]} ] },
+  ""boosters"": {""name"": ""Boosters"", ""buyable"": true, ""consommable"": true, ""activable"": true, ""multiActivations"": 1, ""multiOwnership"": true, ""stacked"": true, ""inChest"": true, ""products"": [
+   {""product_id"": ""shield"", ""name"": ""Shield"", ""order"": 0, ""prices"": {""coins"": 50, ""soft_currency"": 5}},
+   {""product_id"": ""magnet"", ""name"": ""Magnet"", ""order"": 1, ""prices"": {""coins"": 80}} ] },
+  ""chests"": {""name"": ""Chests"", ""buyable"": true, ""activable"": true, ""multiOwnership"": true, ""products"": [
+   {""product_id"": ""wood_chest"", ""name"": ""Wooden chest"", ""order"": 0, ""notInChest"": true, ""prices"": {""coins"": 100}, ""activationTime"": 60, ""probabilities"": [{""type"": [{""category_id"": ""boosters"", ""quantity"": 2, ""probability"": 100}], ""level"": [100]}]},
+   {""product_id"": ""gold_chest"", ""name"": ""Golden chest"", ""order"": 1, ""notInChest"": true, ""prices"": {""premium_currency"": 10}, ""activationTime"": 600, ""probabilities"": [{""type"": [{""category_id"": ""boosters"", ""quantity"": 5, ""probability"": 100}], ""level"": [100]}]} ] }
  },
  ""achievements"": {
   ""levels"": { ""name"": ""Levels"", ""thresholds"": [
-   { ""xp"": 10, ""description"": ""Finish level 5"", ""value"": 5, ""prize"": { ""category_id"": ""skins"", ""product_id"": ""ninja"", ""quantity"": 1 } },
-   { ""xp"": 20, ""description"": ""Finish level 15"", ""value"": 15, ""prize"": { ""category_id"": ""skins"", ""product_id"": ""robot"", ""quantity"": 1 } } ] },
+   {""xp"": 10, ""description"": ""Finish level 5"", ""value"": 5, ""prize"": {""category_id"": ""skins"", ""product_id"": ""ninja"", ""quantity"": 1}},
+   {""xp"": 20, ""description"": ""Finish level 15"", ""value"": 15, ""prize"": {""category_id"": ""skins"", ""product_id"": ""robot"", ""quantity"": 1}},
+   {""xp"": 30, ""description"": ""Finish level 30"", ""value"": 30, ""prize"": {""category_id"": ""skins"", ""product_id"": ""astronaut"", ""quantity"": 1}},
+   {""xp"": 50, ""description"": ""Finish level 50"", ""value"": 50, ""prize"": {""category_id"": ""skins"", ""product_id"": ""knight"", ""quantity"": 1}} ] },
   ""challenges"": { ""name"": ""Challenges"", ""thresholds"": [
-   { ""xp"": 20, ""description"": ""Finish 3 challenges"", ""value"": 3, ""prize"": { ""category_id"": ""skins"", ""product_id"": ""pirate"", ""quantity"": 1 } } ] },
+   {""xp"": 20, ""description"": ""Finish 3 challenges"", ""value"": 3, ""prize"": {""category_id"": ""skins"", ""product_id"": ""pirate"", ""quantity"": 1}},
+   {""xp"": 30, ""description"": ""Finish 6 challenges"", ""value"": 6, ""prize"": {""category_id"": ""skins"", ""product_id"": ""cowboy"", ""quantity"": 1}},
+   {""xp"": 50, ""description"": ""Finish 10 challenges"", ""value"": 10, ""prize"": {""category_id"": ""skins"", ""product_id"": ""wizard"", ""quantity"": 1}} ] },
   ""medals"": { ""name"": ""Medals"", ""thresholds"": [
-   { ""xp"": 20, ""description"": ""Win 10 medals"", ""value"": 10, ""prize"": { ""category_id"": ""skins"", ""product_id"": ""viking"", ""quantity"": 1 } } ] },
+   {""xp"": 20, ""description"": ""Win 10 medals"", ""value"": 10, ""prize"": {""category_id"": ""skins"", ""product_id"": ""viking"", ""quantity"": 1}},
+   {""xp"": 30, ""description"": ""Win 25 medals"", ""value"": 25, ""prize"": {""category_id"": ""skins"", ""product_id"": ""samurai"", ""quantity"": 1}},
+   {""xp"": 50, ""description"": ""Win 50 medals"", ""value"": 50, ""prize"": {""category_id"": ""skins"", ""product_id"": ""pharaoh"", ""quantity"": 1}} ] },
   ""premium"": { ""name"": ""Premium"", ""thresholds"": [
-   { ""xp"": 0, ""description"": ""Go premium"", ""value"": 1, ""prize"": { ""category_id"": ""skins"", ""product_id"": ""king"", ""quantity"": 1 } } ] }
+   {""xp"": 0, ""description"": ""Go premium"", ""value"": 1, ""prize"": {""category_id"": ""skins"", ""product_id"": ""king"", ""quantity"": 1}},
+   {""xp"": 0, ""description"": ""Go premium"", ""value"": 1, ""prize"": {""category_id"": ""skins"", ""product_id"": ""queen"", ""quantity"": 1}} ] }
  },
  ""daily_reward"": [
-  { ""category_id"": ""boosters"", ""product_id"": ""shield"", ""quantity"": 1 }, { ""category_id"": ""boosters"", ""product_id"": ""shield"", ""quantity"": 2 },
-  { ""category_id"": ""chests"", ""product_id"": ""wood_chest"", ""quantity"": 1 }, { ""category_id"": ""boosters"", ""product_id"": ""shield"", ""quantity"": 3 },
-  { ""category_id"": ""boosters"", ""product_id"": ""shield"", ""quantity"": 4 }, { ""category_id"": ""chests"", ""product_id"": ""gold_chest"", ""quantity"": 1 },
-  { ""category_id"": ""skins"", ""product_id"": ""ghost"", ""quantity"": 1 } ],
+  {""category_id"": ""boosters"", ""product_id"": ""shield"", ""quantity"": 1}, {""category_id"": ""boosters"", ""product_id"": ""magnet"", ""quantity"": 1},
+  {""category_id"": ""boosters"", ""product_id"": ""shield"", ""quantity"": 2}, {""category_id"": ""chests"", ""product_id"": ""wood_chest"", ""quantity"": 1},
+  {""category_id"": ""boosters"", ""product_id"": ""shield"", ""quantity"": 3}, {""category_id"": ""boosters"", ""product_id"": ""magnet"", ""quantity"": 2},
+  {""category_id"": ""chests"", ""product_id"": ""gold_chest"", ""quantity"": 1} ],
  ""restore_price"": {
   ""coins"": { ""active"": true, ""price"": 100 }, ""premium_currency"": { ""active"": true, ""price"": 5 },
   ""soft_currency"": { ""active"": false, ""price"": 0 }, ""iap"": { ""active"": true, ""price"": 0.99, ""currency"": ""USD"", ""sku"": ""daily_reward_restore"" } },
@@ -259,13 +269,14 @@ namespace GameServerStub
 			return user;
 		}
 
-		static JsonObject PublicUser(User u) => new JsonObject
+		JsonObject PublicUser(User u) => new JsonObject
 		{
 			["id"] = u.Id, ["username"] = u.Username, ["slug"] = u.Username?.ToLowerInvariant(), ["firstname"] = u.FirstName,
-			["lastname"] = u.LastName, ["gender"] = 0, ["birthdate"] = null, ["facebook_id"] = u.FacebookId
+			["lastname"] = u.LastName, ["gender"] = 0, ["birthdate"] = null, ["facebook_id"] = u.FacebookId,
+			["picture"] = Url + "/media/user_" + u.Id + ".png"
 		};
 
-		static JsonObject SelfUser(User u)
+		JsonObject SelfUser(User u)
 		{
 			JsonObject json = PublicUser(u);
 			json["friendship_friends"] = u.Friends.Count;

@@ -164,7 +164,7 @@ namespace AlreNor.Services.CustomUserData
 						DataCache.CacheJSONArray(CACHE_KEY, jsonArray);
 					}
 
-					_Instance._cachedData[key] = jsonResponse["custom_user_data"][key].ToString();
+					_Instance._cachedData[key] = jsonResponse["custom_user_data"][key].Stringified;
 					DataCache.CacheValue(_Instance.DataCacheKey(key), _Instance._cachedData[key]);
 				}
 

@@ -192,14 +192,15 @@ namespace AlreNor.Services.DevTools
                 {
                     if (_stopNow)
                     {
-                        break;
+                        IsRunning = false;
+                        yield break;
                     }
                     yield return coroutine();
                 }
 
                 yield return new WaitForSeconds(repeateRate);
                 count++;
-            } while (count < numberOfRepeat);
+            } while (numberOfRepeat < 0 || count < numberOfRepeat);
 
             IsRunning = false;
         }

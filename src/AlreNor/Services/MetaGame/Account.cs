@@ -161,7 +161,7 @@ namespace AlreNor.Services.MetaGame
 				{
 					// Local caching is turned off while the SDK is initialising, but global
 					// caching is always on.
-					return DataLoader.GetOne<SelfUser>(url: "/user/get/profile", wrapper: "profile", json: userInfo, cacheKey: userKey, cacheGlobal: true, forceReset: forceReset, cacheLocal: !isSDKInit)
+					return DataLoader.GetOne<SelfUser>(url: "/user/get/profile", strip: "profile", body: userInfo, cacheKey: userKey, byPassCache: true, forceReset: forceReset, needSDKInitialized: !isSDKInit)
 						.Then((selfUser) =>
 						{
 							return selfUser as User;
@@ -169,7 +169,7 @@ namespace AlreNor.Services.MetaGame
 				}
 				else
 				{
-					return DataLoader.GetOne<User>(url: "/user/get/profile", wrapper: "profile", json: userInfo, cacheKey: userKey, cacheGlobal: true, forceReset: forceReset, cacheLocal: !isSDKInit);
+					return DataLoader.GetOne<User>(url: "/user/get/profile", strip: "profile", body: userInfo, cacheKey: userKey, byPassCache: true, forceReset: forceReset, needSDKInitialized: !isSDKInit);
 				}
 			});
 		}

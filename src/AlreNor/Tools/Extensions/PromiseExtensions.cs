@@ -35,7 +35,7 @@ namespace AlreNor.Tools.Extensions
                 {
                     func.Invoke(v).Then(r => { prm.Resolve(r); }).Catch(err => { prm.Reject(err); });
                 });
-            });
+            }).Catch(err => { prm.Reject(err); });
             return prm;
         }
 
@@ -57,7 +57,7 @@ namespace AlreNor.Tools.Extensions
                 {
                     func.Invoke().Then(r => { prm.Resolve(r); }).Catch(err => { prm.Reject(err); });
                 });
-            });
+            }).Catch(err => { prm.Reject(err); });
             return prm;
         }
 

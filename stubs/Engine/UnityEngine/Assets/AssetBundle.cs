@@ -17,6 +17,9 @@ namespace UnityEngine
         /// <summary>Driver: the bundle's objects by name.</summary>
         public Dictionary<string, Object> assets { get; } = new Dictionary<string, Object>();
 
+        /// <summary>A bundle read from its bytes: the stand-in reads no bundle format, so it is empty (null for no bytes).</summary>
+        public static AssetBundle LoadFromMemory(byte[] binary) => binary == null || binary.Length == 0 ? null : new AssetBundle();
+
         public bool Contains(string name) => assets.ContainsKey(name);
 
         public Object LoadAsset(string name, Type type) => assets.TryGetValue(name, out var o) && type.IsInstanceOfType(o) ? o : null;

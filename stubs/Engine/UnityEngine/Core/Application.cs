@@ -24,9 +24,10 @@ namespace UnityEngine {
                 if (streaming != null) return streaming;
                 var env = Environment.GetEnvironmentVariable("GAME_STREAMING_ASSETS");
                 if (!string.IsNullOrEmpty(env)) return streaming = env;
-                for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
-                    if (Directory.Exists(Path.Combine(d.FullName, "src", "StreamingAssets")) || File.Exists(Path.Combine(d.FullName, "Game.sln")))
-                        return streaming = Path.Combine(d.FullName, "src", "StreamingAssets");
+                foreach (var start in new[] { AppContext.BaseDirectory, Environment.CurrentDirectory })
+                    for (var d = new DirectoryInfo(start); d != null; d = d.Parent)
+                        if (Directory.Exists(Path.Combine(d.FullName, "src", "StreamingAssets")) || File.Exists(Path.Combine(d.FullName, "Game.sln")))
+                            return streaming = Path.Combine(d.FullName, "src", "StreamingAssets");
                 return streaming = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
             }
             set => streaming = value;

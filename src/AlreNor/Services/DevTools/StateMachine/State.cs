@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using AlreNor.Tools.Extensions;
 
 namespace AlreNor.Services.DevTools.StateMachine
@@ -110,7 +111,7 @@ namespace AlreNor.Services.DevTools.StateMachine
             foreach (string key in _sharedData.Keys)
             {
                 keyList += (" " + key);
-                data.Add(key);
+                data = data.Add(key).ToArray();
             }
 
             UnityEngine.Debug.Log(keyList);

@@ -221,7 +221,7 @@ namespace AlreNor.Services.ExternalServices.Analytics
                 if ((providersMask & pair.Key) == 0)
                     continue;
 
-                pair.Value.SendEvent(key, parameters);
+                pair.Value.SendEvent(key, new Dictionary<string, object>(parameters));
             }
         }
     }

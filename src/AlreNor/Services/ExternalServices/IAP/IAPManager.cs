@@ -35,7 +35,7 @@ namespace AlreNor.Services.ExternalServices.IAP
         }
 
         public static IPromise<ConfigurationBuilder> Init(List<IAPProduct> iapProducts) {
-            if (instance != null) {
+            if (instance != null && instance.builder != null) {
                 return Promise<ConfigurationBuilder>.Resolved(instance.builder);
             }
             instance = new IAPManager();

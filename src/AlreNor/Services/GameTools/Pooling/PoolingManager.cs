@@ -73,7 +73,7 @@ namespace AlreNor.Services.GameTools.Pooling {
             var targetType = typeof(T);
 
             foreach (var poolObject in prefabs) {
-                if (poolObject.GetType().IsAssignableFrom(targetType)){
+                if (targetType.IsAssignableFrom(poolObject.GetType())){
                     return Spawn(poolObject as T, position, rotation, parent);
                 }
             }

@@ -28,7 +28,7 @@ namespace AlreNor.Services.MetaGame.Chest
                 {"product_id", chest.ProductId},
             };
             
-            return DataLoader.GetOne<JSONObjectClass>("/admin/chest/remove", "chests", request, cache:true, timeUnit:TIME_UNIT.Hours).Then(result =>
+            return DataLoader.GetOne<JSONObjectClass>("/admin/chest/remove", "chests", request, byPassCache:true, timeUnit:TIME_UNIT.Hours).Then(result =>
             {
                 return ShopSDK.SyncCatalogue(true).Then(catalog =>
                 {
@@ -39,12 +39,12 @@ namespace AlreNor.Services.MetaGame.Chest
         
         public static IPromise<ChestProduct> UpdateChest(JSONObject chestObject, FormFile file)
         {
-            return DataLoader.GetOne<ChestProduct>("/admin/chest/update", "product", chestObject, cache:true, timeUnit:TIME_UNIT.Hours, file:file);
+            return DataLoader.GetOne<ChestProduct>("/admin/chest/update", "product", chestObject, byPassCache:true, timeUnit:TIME_UNIT.Hours, file:file);
         }
 
         public static IPromise<ChestProduct> CreateChest(JSONObject chestObject, FormFile file)
         {
-            return DataLoader.GetOne<ChestProduct>("/admin/chest/create", "chest", chestObject, cache:true, timeUnit:TIME_UNIT.Hours, file:file).Then(chest =>
+            return DataLoader.GetOne<ChestProduct>("/admin/chest/create", "chest", chestObject, byPassCache:true, timeUnit:TIME_UNIT.Hours, file:file).Then(chest =>
             {
                 return ShopSDK.SyncCatalogue(true).Then(catalog =>
                 {

@@ -33,7 +33,7 @@ namespace AlreNor.Services.MetaGame.Chest
       JSONObject data = new JSONObject();
 			data.Add("product_id", chest.ProductId);
 			data.Add("user_category_product_ownership_id", chest.UserCategoryProductOwnerShipId);
-      return DataLoader.GetList<UserChest>("/chest/activate", "chests", data, CACHE_KEY, true, null, false, false, false);
+      return DataLoader.GetList<UserChest>("/chest/activate", "chests", data, CACHE_KEY, false, null, false, false, false);
     }
 
     public static IPromise<UserChest> ClaimOne(UserChest chest)
@@ -41,7 +41,7 @@ namespace AlreNor.Services.MetaGame.Chest
 			JSONObject data = new JSONObject();
 			data.Add("product_id", chest.ProductId);
 			data.Add("user_category_product_ownership_id", chest.UserCategoryProductOwnerShipId);
-      return DataLoader.GetOne<UserChest>("/chest/claim", "chest", data, CACHE_KEY, true, null, false, false, false);
+      return DataLoader.GetOne<UserChest>("/chest/claim", "chest", data, CACHE_KEY, false, null, false, false, false);
     }
 
     public static IPromise<UserChest> OpenOne(UserChest chest)
@@ -63,7 +63,7 @@ namespace AlreNor.Services.MetaGame.Chest
 			data.Add("product_id", chest.ProductId);
 			data.Add("user_category_product_ownership_id", chest.UserCategoryProductOwnerShipId);
 			data.Add("action_token", actionToken);
-			return DataLoader.GetList<UserChest>("/chest/open", "chests", data, CACHE_KEY, true, null, false, false, false);
+			return DataLoader.GetList<UserChest>("/chest/open", "chests", data, CACHE_KEY, false, null, false, false, false);
     }
 
 		public static IPromise<List<UserChest>> Buy(ChestProduct chest, CURRENCY currency, int quantity)
@@ -73,7 +73,7 @@ namespace AlreNor.Services.MetaGame.Chest
 			data.Add("currency", currency.ToString().ToLower());
 			data.Add("quantity", quantity);
 			MoneyController.Pay(currency, chest.GetPrice(currency), TransactionSource.NONE);
-			return DataLoader.GetList<UserChest>("/chest/buy", "chests", data, CACHE_KEY, true);
+			return DataLoader.GetList<UserChest>("/chest/buy", "chests", data, CACHE_KEY, false);
     }
   }
 }

@@ -9,37 +9,37 @@ namespace AlreNor.Services.MetaGame.DailyReward
         public static IPromise<DailyRewards.Model.DailyReward> Get(bool forceReset = false)
         {
             return DevTools.DataLoader.GetOne<DailyRewards.Model.DailyReward>(url: "/admin/daily_reward/get",
-                objectName: "daily_reward",
-                jsonToTreat: null,
-                sectionName: "DAILY_REWARD_ADMIN",
-                forceLocal: true,
-                replaceAttributList: null,
-                saveBackup: true,
-                saveCacheOnly: false,
-                autoSave: forceReset,
-                autoLoad: true,
-                loadingConfig: null,
-                lifeTime: 3,
-                unityLifeTime: DevTools.Cache.TIME_UNIT.Hours,
-                environment: default);
+                strip: "daily_reward",
+                body: null,
+                cacheKey: "DAILY_REWARD_ADMIN",
+                byPassCache: true,
+                streamingAssetsName: null,
+                isAdmin: true,
+                withoutSession: false,
+                forceReset: forceReset,
+                needSDKInitialized: true,
+                fallback: null,
+                lifetime: 3,
+                timeUnit: DevTools.Cache.TIME_UNIT.Hours,
+                file: default);
         }
         
         public static IPromise<DailyRewards.Model.DailyReward> Update(JSONObject dailyRewardsJson)
         {
             return DevTools.DataLoader.GetOne<JSONObjectClass>(url: "/admin/application/module/update",
-                objectName: null,
-                jsonToTreat: dailyRewardsJson,
-                replaceAttributList: null,
-                forceLocal: true,
-                sectionName: null,
-                saveBackup: true,
-                saveCacheOnly: false,
-                autoSave: false,
-                autoLoad: true,
-                loadingConfig: null,
-                lifeTime: 3,
-                unityLifeTime: DevTools.Cache.TIME_UNIT.Hours,
-                environment: default)
+                strip: null,
+                body: dailyRewardsJson,
+                streamingAssetsName: null,
+                byPassCache: true,
+                cacheKey: null,
+                isAdmin: true,
+                withoutSession: false,
+                forceReset: false,
+                needSDKInitialized: true,
+                fallback: null,
+                lifetime: 3,
+                timeUnit: DevTools.Cache.TIME_UNIT.Hours,
+                file: default)
                 .Then(dailyRewards =>
                 {
                     return Get(true);

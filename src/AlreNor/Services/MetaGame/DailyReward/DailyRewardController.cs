@@ -47,7 +47,7 @@ namespace AlreNor.Services.MetaGame.DailyReward
 			)
 			.Then<List<DailyRewardProduct>>(dailyRewardProducts => {
 				bool shouldNotFreeze = !needSDKInitialized;
-				return Account.GetProfile(false, shouldNotFreeze)
+				return Account.GetProfile(forceReset, shouldNotFreeze)
 					.Then<List<DailyRewardProduct>>(selfUser => {
 						int currentDayIndex = (selfUser.LastCheckin.Date - selfUser.DailyRewardStrikeStart.Date).Days % dailyRewardProducts.Count;
 						int missedDay = (DateTime.Now.Date - selfUser.LastCheckin.Date).Days;

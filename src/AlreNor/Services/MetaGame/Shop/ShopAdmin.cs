@@ -55,13 +55,13 @@ namespace AlreNor.Services.MetaGame.Shop {
                 "/admin/shop/category/create",
                 "category",
                 categoryJSON,
-                requestHeaders: null,
-                cacheData: true,
-                id: null,
-                sync: true,
-                useToken: false,
-                awaitToken: false,
-                forceLoad: true
+                cacheKey: null,
+                byPassCache: true,
+                streamingAssetsName: null,
+                isAdmin: true,
+                withoutSession: false,
+                forceReset: false,
+                needSDKInitialized: true
             ).Then(category => {
 
                 return ShopSDK.GetCatalogue(true, false, true).Then(shopCatalogue => {
@@ -80,13 +80,13 @@ namespace AlreNor.Services.MetaGame.Shop {
                 "/admin/shop/category/update",
                 "category",
                 categoryJSON,
-                requestHeaders: null,
-                cacheData: true,
-                id: null,
-                sync: true,
-                useToken: false,
-                awaitToken: false,
-                forceLoad: true
+                cacheKey: null,
+                byPassCache: true,
+                streamingAssetsName: null,
+                isAdmin: true,
+                withoutSession: false,
+                forceReset: false,
+                needSDKInitialized: true
             ).Then(category => {
 
                 return ShopSDK.GetCatalogue(true, false, true).Then(shopCatalogue => {
@@ -106,13 +106,13 @@ namespace AlreNor.Services.MetaGame.Shop {
                 "/admin/shop/product/create",
                 "product",
                 productJSON,
-                requestHeaders: null,
-                cacheData: true,
-                id: null,
-                sync: true,
-                useToken: false,
-                awaitToken: false,
-                forceLoad: true,
+                cacheKey: null,
+                byPassCache: true,
+                streamingAssetsName: null,
+                isAdmin: true,
+                withoutSession: false,
+                forceReset: false,
+                needSDKInitialized: true,
                 file: file
             ).Then(product => {
 
@@ -132,13 +132,13 @@ namespace AlreNor.Services.MetaGame.Shop {
                 "/admin/shop/product/update",
                 "product",
                 productJSON,
-                requestHeaders: null,
-                cacheData: true,
-                id: null,
-                sync: true,
-                useToken: false,
-                awaitToken: false,
-                forceLoad: true,
+                cacheKey: null,
+                byPassCache: true,
+                streamingAssetsName: null,
+                isAdmin: true,
+                withoutSession: false,
+                forceReset: false,
+                needSDKInitialized: true,
                 file: file
             ).Then(product => {
 
@@ -167,13 +167,13 @@ namespace AlreNor.Services.MetaGame.Shop {
                 "/admin/shop/product/asset/add",
                 "product",
                 productJSON,
-                requestHeaders: null,
-                cacheData: true,
-                id: null,
-                sync: true,
-                useToken: false,
-                awaitToken: false,
-                forceLoad: true,
+                cacheKey: null,
+                byPassCache: true,
+                streamingAssetsName: null,
+                isAdmin: true,
+                withoutSession: false,
+                forceReset: false,
+                needSDKInitialized: true,
                 file: file
             ).Then(newProduct => {
 
@@ -211,13 +211,13 @@ namespace AlreNor.Services.MetaGame.Shop {
                 "/admin/shop/product/asset/update",
                 "product",
                 productJSON,
-                requestHeaders: null,
-                cacheData: true,
-                id: null,
-                sync: true,
-                useToken: false,
-                awaitToken: false,
-                forceLoad: true,
+                cacheKey: null,
+                byPassCache: true,
+                streamingAssetsName: null,
+                isAdmin: true,
+                withoutSession: false,
+                forceReset: false,
+                needSDKInitialized: true,
                 file: file
             ).Then(newProduct => {
 
@@ -255,13 +255,13 @@ namespace AlreNor.Services.MetaGame.Shop {
                 "/admin/shop/product/asset/remove",
                 "product",
                 productJSON,
-                requestHeaders: null,
-                cacheData: true,
-                id: null,
-                sync: true,
-                useToken: false,
-                awaitToken: false,
-                forceLoad: true
+                cacheKey: null,
+                byPassCache: true,
+                streamingAssetsName: null,
+                isAdmin: true,
+                withoutSession: false,
+                forceReset: false,
+                needSDKInitialized: true
             ).Then(newProduct => {
 
                 return ShopSDK.GetCatalogue(true, false, true).Then(shopCatalogue => {
@@ -285,13 +285,13 @@ namespace AlreNor.Services.MetaGame.Shop {
                 "/admin/product_packs/update",
                 "product_packs",
                 product,
-                requestHeaders: null,
-                cacheData: true,
-                id: null,
-                sync: true,
-                useToken: false,
-                awaitToken: false,
-                forceLoad: true,
+                cacheKey: null,
+                byPassCache: true,
+                streamingAssetsName: null,
+                isAdmin: true,
+                withoutSession: false,
+                forceReset: false,
+                needSDKInitialized: true,
                 file: file
             ).Then(productPack => {
 
@@ -312,13 +312,13 @@ namespace AlreNor.Services.MetaGame.Shop {
                 "/admin/product_packs/create",
                 "product_packs",
                 product,
-                requestHeaders: null,
-                cacheData: true,
-                id: null,
-                sync: true,
-                useToken: false,
-                awaitToken: false,
-                forceLoad: true,
+                cacheKey: null,
+                byPassCache: true,
+                streamingAssetsName: null,
+                isAdmin: true,
+                withoutSession: false,
+                forceReset: false,
+                needSDKInitialized: true,
                 file: file
             ).Then(productPack => {
 

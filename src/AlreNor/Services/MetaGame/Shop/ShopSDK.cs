@@ -18,11 +18,11 @@ namespace AlreNor.Services.MetaGame.Shop
         public static IPromise<ShopCatalogue> Init(bool isAdmin)
         {
             IPromise<ShopCatalogue> getCatalogue = GetCatalogue(isAdmin);
-            return getCatalogue.Then(shopCatalogue => StreamingAssets.GetArray("shop_catalogue.json")
+            return getCatalogue.Then(shopCatalogue => StreamingAssets.GetObject("shop_catalogue.json")
             .Then(streamingAssetsCatalogueArray =>
             {
                 // Fix automatic : deep cloning fix
-                ShopCatalogue streamingAssetsCatalogue = streamingAssetsCatalogueArray.ConvertIntoList<ShopCatalogue>()[0];
+                ShopCatalogue streamingAssetsCatalogue = streamingAssetsCatalogueArray.ConvertInto<ShopCatalogue>();
                 shopCatalogue.Update( streamingAssetsCatalogue, true);
                 shopCatalogue.Save(isAdmin);
                 return shopCatalogue;

@@ -1,0 +1,296 @@
+/*
+ * The SDK's services and game tools (jobs S7, S8, S9, S11, S12, S13): sound, pooling, level patterns, ads over the
+ * MoPub stand-in, analytics fan-out to the provider stand-ins, and the store stand-in.
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using AlreNor.Services.ExternalServices.Ads;
+using AlreNor.Services.ExternalServices.Analytics;
+using AlreNor.Services.ExternalServices.IAP;
+using AlreNor.Services.GameTools.Pooling;
+using AlreNor.Services.GameTools.PatternSpawner;
+using AlreNor.Services.GameTools.Sound;
+using AlreNor.Services.GameTools.Sound.models;
+using AlreNor.Services.DevTools.EventListener;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class ServicesTests : EngineTest
+    {
+        readonly List<string> log = new List<string>();
+
+        public ServicesTests() => EngineLoop.LogSink = log.Add;
+
+        public override void Dispose()
+        {
+            EngineLoop.LogSink = null;
+            base.Dispose();
+        }
+
+        /// <summary>Sets a (serialized, possibly internal) field or creates an internal type, as the engine's serializer does.</summary>
+        static object Set(object target, string field, object value)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (f != null) { f.SetValue(target, value); return target; }
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+
+        static object Get(object target, string field) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
+
+        static object New(Type anyInAssembly, string typeName, params object[] fieldValues)
+        {
+            object o = Activator.CreateInstance(anyInAssembly.Assembly.GetType(typeName), true);
+            for (int i = 0; i < fieldValues.Length; i += 2) Set(o, (string)fieldValues[i], fieldValues[i + 1]);
+            return o;
+        }
+
+        #region Ads (S11)
+        /// <summary>The scene's MoPubProvider with both Android platforms active, as the designer sets them.</summary>
+        static AdsCenter InitAds(float minDelay, float maxDelay, int nbGames, bool adOnFirstGame)
+        {
+            AdsCenter.SetCustomGDPR(null, null);
+            var provider = new GameObject("Ads").AddComponent<MoPubProvider>();
+            foreach (string platform in new[] { "androidPhone", "androidTablet" }) Set(Get(provider, platform), "isActive", true);
+            AdsCenter.Init(minDelay, maxDelay, nbGames, adOnFirstGame);
+            return AdsCenter.Instance;
+        }
+
+        [Fact]
+        public void AdsInitPaceInterstitialsAndRewardWithAToken()
+        {
+            AdsCenter ads = InitAds(1f, 60f, 2, true);
+            ads.ShowGDPRPopUp();
+            RunUntil(() => ads.IsInterstitialReady && ads.IsRewardedReady);
+            Assert.True(AdsCenter.IsInitialized);
+
+            Assert.True(ads.ShouldPlayInterstitial());
+            Assert.True(Await(ads.DisplayInterstitial()));
+            RunUntil(() => ads.IsInterstitialReady);
+            Assert.False(ads.ShouldPlayInterstitial());
+            EngineLoop.Run(70);
+            Assert.True(ads.ShouldPlayInterstitial());
+
+            Assert.Equal("DISPLAY_REWARDED", Await(ads.DisplayRewarded()).action_id);
+        }
+
+        [Fact]
+        public void AdsPacingHonoursFirstGameGamesBetweenAndMaxDelay()
+        {
+            AdsCenter ads = InitAds(0f, 1000f, 3, false);
+            Assert.False(ads.ShouldPlayInterstitial());
+            Assert.False(ads.ShouldPlayInterstitial());
+            Assert.True(ads.ShouldPlayInterstitial());
+
+            ads = InitAds(0f, 1f, 100, false);
+            ads.ShouldPlayInterstitial();
+            Assert.False(ads.ShouldPlayInterstitial());
+            EngineLoop.Run(70);
+            Assert.True(ads.ShouldPlayInterstitial());
+        }
+
+        [Fact]
+        public void AdsWithoutProviderThrowAndEndGameInterstitialWaitsForItsTurn()
+        {
+            Assert.Throws<ProviderNotSetupException>(() => AdsCenter.Init(0f, 0f, 0, true));
+
+            AdsCenter ads = InitAds(0f, 1000f, 2, false);
+            ads.LoadInterstitial();
+            RunUntil(() => ads.IsInterstitialReady);
+            Assert.False(Await(ads.DisplayEndGameInterstitial()));
+            Assert.True(Await(ads.DisplayEndGameInterstitial()));
+        }
+
+        [Fact]
+        public void AdsCustomGdprPopupGivesConsentAndLoadsAds()
+        {
+            AdsCenter ads = InitAds(0f, 0f, 0, true);
+            var parent = new GameObject("Canvas").transform;
+            var prefab = new GameObject("GDPR").AddComponent<GDPRPopup>();
+            foreach (string button in new[] { "AcceptButton", "RejectButton" })
+            {
+                var b = new GameObject(button).AddComponent<Button>();
+                b.transform.SetParent(prefab.transform);
+                Set(prefab, button, b);
+            }
+            AdsCenter.SetCustomGDPR(prefab, parent);
+
+            var answer = ads.ShowGDPRPopUp(true);
+            Assert.Equal(1, parent.childCount);
+            parent.GetChild(0).GetComponent<GDPRPopup>().AcceptButton.onClick.Invoke();
+            Assert.True(Await(answer));
+            RunUntil(() => ads.IsInterstitialReady && ads.IsRewardedReady && parent.childCount == 0);
+            Assert.Contains("[Analytics] GDPR popup {name=ACCEPTED}", log);
+
+            // Consent given: no popup unless forced; the provider's own dialog answers no.
+            Assert.True(Await(ads.ShowGDPRPopUp()));
+            Assert.Equal(0, parent.childCount);
+            AdsCenter.SetCustomGDPR(null, null);
+            Assert.False(Await(ads.ShowGDPRPopUp(true)));
+        }
+        #endregion
+
+        #region Analytics (S12) and store (S13)
+        [Fact]
+        public void AnalyticsEventReachesEveryProviderOfTheMaskWithItsValue()
+        {
+            AnalyticsCenter.SendEvent("LEVEL_UP", 7f, AnalyticsCenter.PROVIDERS.ALL & ~AnalyticsCenter.PROVIDERS.UNITY);
+            RunUntil(() => log.Any(l => l.StartsWith("[GameAnalytics] design LEVEL_UP")));
+            EngineLoop.Run(2);
+            Assert.Contains("[Facebook] LEVEL_UP value=7", log);
+            Assert.Contains("[Tenjin] event LEVEL_UP 7", log);
+            Assert.Contains("[GameAnalytics] design LEVEL_UP 7", log);
+            Assert.DoesNotContain(log, l => l.StartsWith("[Analytics] LEVEL_UP"));
+
+            GameEvents.EndGame(GAME_TYPE.STAGE, COMPLETION_STATUS.FAIL, 3f, false, "Yourself", 12, 40, "race");
+            RunUntil(() => log.Contains("[GameAnalytics] progression Fail race level12  score=3"));
+        }
+
+        [Fact]
+        public void StoreAnswersUnpaidAndPaidOnlyForTests()
+        {
+            const string noAds = "com.tortaro.grap1.no.ads";
+            foreach (string field in new[] { "instance", "m_StoreController", "m_StoreExtensionProvider" })
+                typeof(IAPManager).GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            Assert.Null(IAPManager.Instance.GetLocalizedInfos(noAds)); // asked before Init, as a price label may do
+            Await(IAPManager.Init(new List<IAPProduct> { new IAPProduct(noAds, ProductType.NonConsumable) }));
+            Assert.Equal("$0.99", IAPManager.Instance.GetLocalizedInfos(noAds)["localizedPriceString"].AsString);
+
+            var holder = new GameObject("listener");
+            var purchased = new List<Product>();
+            EventListenerCenter.Default.SubscribeUntilDestroy<Product>(IAPManager.ProductPurchasedNotification, holder, purchased.Add);
+            Assert.Throws<AggregateException>(() => Await(IAPManager.Instance.BuyProductID(noAds)));
+            Assert.Empty(purchased);
+
+            AnalyticsCenter.SendEvent("STORE_OPEN");
+            RunUntil(() => log.Any(l => l.StartsWith("[GameAnalytics] design STORE_OPEN")));
+            StandardPurchasingModule.PaidForTests = true;
+            try
+            {
+                Assert.Equal(PurchaseProcessingResult.Complete, Await(IAPManager.Instance.BuyProductID(noAds)));
+            }
+            finally { StandardPurchasingModule.PaidForTests = false; }
+            Assert.Equal(noAds, Assert.Single(purchased).definition.id);
+            RunUntil(() => log.Any(l => l.StartsWith("[Tenjin] transaction " + noAds)));
+        }
+        #endregion
+
+        #region Game tools (S7, S8, S9)
+        [Fact]
+        public void SoundPlaysMutesAndStops()
+        {
+            var manager = new GameObject("Sound").AddComponent<SoundManagerComponent>();
+            var clip = new IdentifiedAudioClip(new AudioClip { name = "jump" }, "jump", SoundType.FX);
+            manager.AudioClips.Add(new AudioClipsCategory(new List<IdentifiedAudioClip> { clip }, "Jump"));
+            var buttonObject = new GameObject("Mute");
+            buttonObject.AddComponent<Image>();
+            var button = buttonObject.AddComponent<MuteButtonComponent>();
+            button.ActiveMute = MuteButtonComponent.MuteType.FX;
+            button.MuteSoundImage = new Sprite();
+
+            AlreNorAudioSource played = SoundManagerComponent.Play("Jump");
+            Assert.True(played.AudioSource.isPlaying);
+            try
+            {
+                button.OnClick();
+                Assert.True(SoundManager.IsFXMuted && played.AudioSource.mute);
+                Assert.False(SoundManager.IsMusicMuted);
+                EngineLoop.Run(1);
+                Assert.True(button.IsMute);
+                button.OnClick();
+                Assert.False(played.AudioSource.mute);
+                Assert.Same(button.MuteSoundImage, buttonObject.GetComponent<Image>().sprite);
+            }
+            finally { SoundManager.UnMuteAll(); }
+
+            SoundManagerComponent.Stop(played);
+            EngineLoop.Run(1);
+            Assert.True(played.IsStopped && played == null);
+        }
+
+        class Pickup : PoolObject
+        {
+            public int spawns;
+            public override void AfterSpawn() => spawns++;
+            public override void BeforeDespawn() { }
+        }
+
+        class Coin : Pickup { }
+
+        [Fact]
+        public void PoolingReusesDespawnedObjectsAndSpawnsByType()
+        {
+            var prefab = new GameObject("coin").AddComponent<Coin>();
+            PoolingManager pool = PoolingManager.Instance;
+            Coin first = pool.Spawn(prefab);
+            Assert.True(first.IsSpawned && first != prefab);
+            first.Despawn();
+            RunUntil(() => !first.IsSpawned);
+            Assert.Same(first, pool.Spawn(prefab));
+            Assert.Equal(2, first.spawns);
+            Assert.NotSame(first, pool.Spawn(prefab));
+
+            Set(pool, "prefabs", new List<PoolObject> { new GameObject("pickup").AddComponent<Pickup>(), prefab });
+            Assert.IsType<Coin>(pool.Spawn<Coin>());
+        }
+
+        class Block : PatternController
+        {
+            protected override void AfterSpawn() { }
+            protected override void BeforeDespawn() { }
+        }
+
+        static Block NewBlock(string name, HeightPosition entry, HeightPosition exit)
+        {
+            var block = new GameObject(name).AddComponent<Block>();
+            block.entryPositions = entry;
+            block.exitPositions = exit;
+            block.EndObject = new GameObject("end").transform;
+            block.EndObject.SetParent(block.transform);
+            block.EndObject.localPosition = new Vector3(10, 0, 0);
+            return block;
+        }
+
+        [Fact]
+        public void PatternsSpawnALevelOneAfterAnotherMatchingExitToEntry()
+        {
+            var t = typeof(StageLaw);
+            var manager = new GameObject("Spawner").AddComponent<PatternSpawnerManager>();
+            var patterns = new List<PatternController>
+            {
+                NewBlock("A", HeightPosition.Low, HeightPosition.High), NewBlock("B", HeightPosition.Low, HeightPosition.Low),
+                NewBlock("C", HeightPosition.High, HeightPosition.Low)
+            };
+            var difficulties = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(t.Assembly.GetType(t.Namespace + ".PatternControllerLevelList")));
+            difficulties.Add(New(t, t.Namespace + ".PatternControllerLevelList", "Tag", 0, "Patterns", patterns));
+            Set(Get(manager, "DifficultyPicker"), "Difficulties", difficulties);
+            var selections = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(t.Assembly.GetType(t.Namespace + ".PatternSelection")));
+            selections.Add(New(t, t.Namespace + ".PatternSelection", "Difficulty", 0, "Index", 0));
+            selections.Add(New(t, t.Namespace + ".PatternSelection", "Difficulty", 0, "IsRandomIndex", true));
+            var levels = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(t.Assembly.GetType(t.Namespace + ".LevelDefinition")));
+            levels.Add(New(t, t.Namespace + ".LevelDefinition", "FromStage", 0, "ToStage", 5, "Patterns", selections));
+            Set(Get(manager, "secondLaw"), "LevelDefinitions", levels);
+            Set(manager, "selectedLaw", LAW_TYPE.LEVEL);
+
+            Assert.Equal(2, manager.GetLengthOfStage(3));
+            for (int run = 0; run < 4; run++)
+            {
+                manager.Reset();
+                Assert.True(Await(manager.SpawnLevel(3)));
+                Assert.Equal(new[] { "A(Clone)", "C(Clone)" }, manager.SpawnedPatterns.Select(p => p.name));
+                Assert.Equal(new Vector3(10, 0, 0), manager.SpawnedPatterns[1].transform.position);
+                Assert.Equal(new Vector3(20, 0, 0), manager.GetOldEndPosition());
+            }
+        }
+        #endregion
+    }
+}
