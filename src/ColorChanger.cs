@@ -41,13 +41,13 @@ public class ColorChanger : MonoBehaviour
 
 	public void SetLevelColor (int i = -1, bool force = false)
 	{
-		// levelColors must not be empty, since the index below divides by its count.
+		// levelColors must not be empty, since the index below is taken modulo its count.
 		bool noSelect = i < 0 || i >= levelColors.Count;
 		if (noSelect) {
 			int currentModeLevel = GameManager.Instance.modeManager.unlockModes[LevelsManager.GameMode.Normal].GetCurrentLevel() - 1;
-			// The theme changes every levelColors.Count levels and then cycles: with 5 themes,
-			// level 23 gives 22 / 5 % 5 = 4 and level 26 gives 0.
-			i = (currentModeLevel / levelColors.Count) % levelColors.Count;
+			// The theme changes every NbLevelsToChange levels and then cycles: with 10 and 5 themes,
+			// level 23 gives 22 / 10 % 5 = 2 and level 51 gives 0.
+			i = (currentModeLevel / NbLevelsToChange) % levelColors.Count;
 			// Skips reapplying an unchanged theme unless force is set.
 			if (i == selectedSkin && !force) {
 				return;

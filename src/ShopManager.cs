@@ -1,6 +1,6 @@
 /*
  * The game's skin shop. At start it makes one Skin per product of the catalogue's skins category,
- * with the PlayerSkinScriptable whose asset name is the product id, loads their unlock values,
+ * in their order, with the PlayerSkinScriptable whose asset name is the product id, loads their unlock values,
  * takes the activated skin as the selected one (else the first owned) and puts one PlayerCell per
  * skin on the shop page of its kind. UpdateShopUI counts the unlocked skins, refreshes the cells
  * and saves the catalogue, so quantities added by the game's callers are kept. It also previews a
@@ -8,6 +8,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using AlreNor.Services.MetaGame.Shop;
 using RSG;
 using TMPro;
@@ -38,7 +39,10 @@ public class ShopManager : MonoBehaviour
     /// </summary>
     public int JumpOnPage = -1;
 
-    public List<Skin> skins;
+    /// <summary>
+    /// Null until the catalogue is loaded.
+    /// </summary>
+    public List<Skin> skins { get; private set; }
     public Skin selected;
     public Skin previewSkin;
     public int nbUnlocked;
@@ -52,7 +56,7 @@ public class ShopManager : MonoBehaviour
         {
             catalogue = c;
             var list = new List<Skin>();
-            foreach (ShopProduct product in c.Catalogue[SKINS_CATEGORY].GetOrderedProducts())
+            foreach (ShopProduct product in c.Catalogue[SKINS_CATEGORY].Products.Values.OrderBy(p => p.Order))
             {
                 list.Add(new Skin(product, skinScriptables.Find(s => ((UnityEngine.Object)s).name == product.ProductId)));
             }

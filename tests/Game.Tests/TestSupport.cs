@@ -25,12 +25,14 @@ namespace Game.Tests
         [ModuleInitializer]
         internal static void SetUpFolders()
         {
-            repoAssets = Application.streamingAssetsPath;
+            repoAssets = Path.GetFullPath(Path.Combine(SourceFolder(), "..", "..", "src", "StreamingAssets"));
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Root, "data"));
             Environment.SetEnvironmentVariable("GAME_STREAMING_ASSETS", Path.Combine(Root, "assets"));
             Application.persistentDataPath = Path.Combine(Root, "data");
             Application.streamingAssetsPath = Path.Combine(Root, "assets");
         }
+
+        static string SourceFolder([CallerFilePath] string file = "") => Path.GetDirectoryName(file);
 
         protected EngineTest()
         {

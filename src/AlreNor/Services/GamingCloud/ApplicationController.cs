@@ -28,7 +28,7 @@ namespace AlreNor.Services.GamingCloud
 		/// </summary>
 		public static IPromise<Application> GetSelectedApplication()
 		{
-			return DataLoader.GetOne<Application>("/application/get", "application", null, CACHE_KEY, true, null, false, false,
+			return DataLoader.GetOne<Application>("/application/get", "application", null, CACHE_KEY, false, null, false, false,
 				false, true, null, 3, TIME_UNIT.Hours).Then(application => _application = application);
 		}
 	}

@@ -4,7 +4,6 @@
  * and the achievements, and replays the requests pooled while offline. Every caller shares one run;
  * a call made by that run itself (isSDKInit) answers at once instead of waiting for it.
  */
-using System;
 using AlreNor.Libs.JSON;
 using AlreNor.Services.DevTools.Cache;
 using AlreNor.Services.DevTools.Request;

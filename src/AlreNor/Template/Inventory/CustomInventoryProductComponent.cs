@@ -1,8 +1,8 @@
 /*
  * One item tile in the inventory: Init fills it from a ShopProduct, and a click marks it as the
  * chosen item of its category and asks ShopController to activate it. Master, set by the shelves
- * component, is used to clear the previous selection in the same category, so at most one tile per
- * category shows SelectedOverlay.
+ * component (or, for a tile made after that pass, the one among its parents), is used to clear the
+ * previous selection in the same category, so at most one tile per category shows SelectedOverlay.
  */
 using AlreNor.Services.MetaGame.Shop;
 using TMPro;
@@ -80,6 +80,7 @@ namespace AlreNor.Template.Inventory
                 return;
             }
             _clicked = true;
+            if (Master == null) Master = GetComponentInParent<CustomInventoryShelvesComponent>();
             // Refresh must run before SetSelected: it unselects every selected tile of this
             // category, which would otherwise include this one.
             Master.Refresh(Product.Category);

@@ -4,7 +4,6 @@
  * request the MemberSession; both carry the application slug when it is known. A reply whose status
  * is not SUCCESS, or a server that cannot be reached, rejects the promise with an AlreNorError.
  */
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using AlreNor.Libs.JSON;

@@ -74,7 +74,7 @@ namespace AlreNor.Services.MetaGame.Achievements
                 {
                     if (data != null) Apply(achievement, data);
                     IPromise<List<ShopProduct>> given = data != null
-                        ? ShopController.UpdateProducts(data["products"].AsArray.ConvertIntoList<ShopProduct>()) : ClaimLocally(achievement);
+                        ? ShopController.UpdateProducts(data["products"].AsArray.ConvertIntoList<ShopProduct>()) : ClaimLocally(achievement, fromScratch);
                     return given.Then(products =>
                     {
                         achievement.Save();
@@ -85,14 +85,15 @@ namespace AlreNor.Services.MetaGame.Achievements
         }
 
         /// <summary>
-        /// Gives the prizes of the claimable thresholds and clears their tokens; only the products whose quantity grew are returned.
+        /// Clears the tokens of the claimable thresholds passed by the last update (all of them fromScratch) and gives their
+        /// prizes; only the products whose quantity grew are returned.
         /// </summary>
-        private static IPromise<List<ShopProduct>> ClaimLocally(Achievement achievement)
+        private static IPromise<List<ShopProduct>> ClaimLocally(Achievement achievement, bool fromScratch)
         {
-            List<AchievementThreshold> claimed = achievement.Thresholds.FindAll(t => t.IsComplete && t.Prize != null);
-            achievement.Thresholds.ForEach(t => t.ClearActionToken());
+            List<AchievementThreshold> claimed = achievement.Thresholds.FindAll(t => t.IsComplete && (fromScratch || t.ThresholdValue > achievement.PreviousUserValue));
+            claimed.ForEach(t => t.ClearActionToken());
             return ShopController.GetCatalogue()
-                .Then(catalogue => Promise<ShopProduct>.All(claimed.Select(t => catalogue.AddProductQuantity(t.Prize, true, false, true))))
+                .Then(catalogue => Promise<ShopProduct>.All(claimed.Where(t => t.Prize != null).Select(t => catalogue.AddProductQuantity(t.Prize, true, false, true))))
                 .Then(products => products.Where(p => p != null).ToList());
         }
 

@@ -129,7 +129,7 @@ namespace AlreNor.Services.MetaGame.Shop
             IconURL = json["icon_url"].AsString;
             NameLocale = json["name_locale"].AsString;
             Name = json["name"].AsString;
-            if (json.Has("assets"))
+            if (json["assets"].IsObject)
             {
                 Assets = json["assets"].AsObject.ConvertIntoDictionary<ShopProductAsset>();
             }
@@ -507,7 +507,7 @@ namespace AlreNor.Services.MetaGame.Shop
                     }
                 }
 
-                PropertyInfo autoUpdatedPropertyInfo = product.GetType().GetProperty(autoUpdatedField);
+                PropertyInfo autoUpdatedPropertyInfo = typeof(ShopProduct).GetProperty(autoUpdatedField);
                 if (autoUpdatedPropertyInfo == null)
                 {
                     continue;

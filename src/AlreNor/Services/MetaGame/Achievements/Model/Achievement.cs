@@ -28,6 +28,8 @@ namespace AlreNor.Services.MetaGame.Achievements.Model
         public string Name { get; private set; }
         public int UserValue { get; private set; }
         public List<AchievementThreshold> Thresholds { get; private set; }
+        /// <summary>The user value before the last UpdateUserValueAndCheckReward: the thresholds above it were passed by that update.</summary>
+        internal int PreviousUserValue { get; private set; }
 
         public override void Init(JSONObject json)
         {
@@ -38,7 +40,7 @@ namespace AlreNor.Services.MetaGame.Achievements.Model
         {
             Id = id ?? json["id"];
             Name = json["name"];
-            UserValue = json["user_value"];
+            UserValue = PreviousUserValue = json["user_value"];
             Thresholds = json["thresholds"].AsArray.ConvertIntoList<AchievementThreshold>() ?? new List<AchievementThreshold>();
             foreach (AchievementThreshold threshold in Thresholds) threshold.Achievement = this;
         }
@@ -89,7 +91,7 @@ namespace AlreNor.Services.MetaGame.Achievements.Model
         /// </summary>
         public bool UpdateUserValueAndCheckReward(int value, bool fromScratch)
         {
-            int previous = UserValue;
+            int previous = PreviousUserValue = UserValue;
             UserValue = value;
             for (int i = 0; i < Thresholds.Count; i++)
             {

@@ -1,0 +1,149 @@
+/*
+ * The meta-game against the game server stand-in: money (S15), the shop (S16), achievements (S17), daily
+ * rewards (S18), chests (S19) and ranks (S20), and the rules they rest on (the local catalogue and
+ * achievements when the server is away, claims that give nothing).
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using AlreNor.Services.MetaGame;
+using AlreNor.Services.MetaGame.Achievements;
+using AlreNor.Services.MetaGame.Achievements.Model;
+using AlreNor.Services.MetaGame.Chest;
+using AlreNor.Services.MetaGame.DailyReward;
+using AlreNor.Services.MetaGame.DailyRewards.Model;
+using AlreNor.Services.MetaGame.Money;
+using AlreNor.Services.MetaGame.Ranking;
+using AlreNor.Services.MetaGame.Shop;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class MetaGameTests : ServerTest
+    {
+        /// <summary>Each test starts logged out, with no achievements in memory (both are static and outlive a test).</summary>
+        public MetaGameTests()
+        {
+            Account.Logout();
+            Await(AchievementsCatalogue.Get(false, forceReset: true));
+        }
+
+        static void Start() => Assert.True(Await(SDK.Init(true, false)));
+
+        static int ServerCoins() => Await(Account.GetProfile(true)).GetWallet(CURRENCY.COINS).Amount;
+
+        /// <summary>Earns coins and waits until the server has them too (its transaction is sent in the background).</summary>
+        static void Earn(int coins)
+        {
+            Await(MoneyController.Earn(CURRENCY.COINS, coins));
+            RunUntil(() => ServerCoins() == coins);
+        }
+
+        [Fact]
+        public void MoneyEarnThenPayAndPayingMoreThanTheBalanceFails()
+        {
+            Start();
+            Earn(100);
+            Assert.Equal(70, Await(MoneyController.Pay(CURRENCY.COINS, 30)).Amount);
+            Assert.ThrowsAny<Exception>(() => Await(MoneyController.Pay(CURRENCY.COINS, 71)));
+            RunUntil(() => ServerCoins() == 70);
+            Assert.Equal(70, Await(MoneyController.GetWallet(CURRENCY.COINS)).Amount);
+        }
+
+        [Fact]
+        public void BuyABoosterWithCoinsAndActivateIt()
+        {
+            Start();
+            Earn(100);
+            ShopProduct shield = Await(ShopController.GetCategory("boosters")).Products["shield"];
+            Assert.Same(shield, Await(ShopController.Buy(shield, CURRENCY.COINS, 2)));
+            Assert.Equal(2, shield.Quantity);
+            Assert.Equal(0, Await(MoneyController.GetWallet(CURRENCY.COINS)).Amount);
+            Assert.ThrowsAny<Exception>(() => Await(ShopController.Buy(shield, CURRENCY.COINS)));
+            Assert.True(Await(ShopController.ActivateProduct(shield)).Activated);
+
+            ShopProduct onServer = Await(ShopController.GetCatalogue(true)).Catalogue["boosters"].Products["shield"];
+            Assert.Equal((2, true), (onServer.Quantity, onServer.Activated));
+        }
+
+        [Fact]
+        public void PassingAThresholdGivesItsSkinOnce()
+        {
+            Start();
+            Assert.False(Await(AchievementsController.SetUserValue("levels", 4)));
+            AchievementReward reward = Await(AchievementsController.SetUserValueAndClaim("levels", 7, false));
+            ShopProduct ninja = Assert.Single(reward.Products);
+            Assert.Same(Await(ShopController.GetCategory("skins")).Products["ninja"], ninja);
+            Assert.True(ninja.IsOwned);
+            Achievement levels = Await(AchievementsController.GetOne("levels"));
+            Assert.Equal((7, 15), (levels.UserValue, levels.GetNextThreshold().ThresholdValue));
+            Assert.Empty(Await(AchievementsController.ClaimReward("levels")).Products);
+        }
+
+        [Fact]
+        public void WithoutTheServerTheLocalCatalogueAndAchievementsServe()
+        {
+            Server.Dispose();
+            ShopCategory skins = Await(ShopController.GetCatalogue(true)).Catalogue["skins"];
+            Assert.Equal(16, skins.Products.Count);
+            Assert.True(skins.Products["basic"].IsOwned && skins.Products["basic"].Activated);
+
+            Assert.False(Await(AchievementsController.SetUserValue("challenges", 2)));
+            Assert.True(Await(AchievementsController.SetUserValue("challenges", 6)));
+            Assert.Empty(Await(AchievementsController.SetUserValueAndClaim("challenges", 6, false)).Products);
+            List<ShopProduct> given = Await(AchievementsController.SetUserValueAndClaim("challenges", 6, true)).Products;
+            Assert.Equal(new[] { "cowboy", "pirate" }, given.Select(p => p.ProductId).OrderBy(id => id));
+            ShopProduct pirate = skins.Products["pirate"];
+            Assert.Contains(pirate, given);
+            Assert.Empty(Await(AchievementsController.ClaimReward("challenges")).Products);
+            Assert.True(Await(ShopController.ActivateProduct(pirate)).Activated);
+            Assert.False(skins.Products["basic"].Activated);
+        }
+
+        [Fact]
+        public void DailyRewardCheckInListAndClaim()
+        {
+            Start();
+            List<DailyRewardProduct> days = Await(DailyRewardController.Get());
+            Assert.Equal(7, days.Count);
+            Assert.Equal(DailyRewardProduct.STATE.CLAIMABLE, days[0].State);
+            Assert.All(days.Skip(1), day => Assert.Equal(DailyRewardProduct.STATE.UNAVAILABLE, day.State));
+
+            ShopProduct prize = Await(DailyRewardController.Claim(days[0]));
+            Assert.Equal(("shield", 1), (prize.ProductId, prize.Quantity));
+            Assert.Equal(DailyRewardProduct.STATE.CLAIMED, Await(DailyRewardController.Get(true))[0].State);
+        }
+
+        [Fact]
+        public void BuyActivateAndOpenAChest()
+        {
+            Start();
+            Earn(100);
+            ChestProduct wood = Await(ChestController.GetChest("wood_chest"));
+            UserChest bought = Assert.Single(Await(ChestController.Buy(wood, CURRENCY.COINS, 1)));
+            Assert.Equal("wood_chest", Await(ChestController.ClaimFreeOne()).ProductId);
+
+            UserChest activated = Await(ChestController.ActivateOne(bought)).Single(c => c.IsActivated);
+            Assert.ThrowsAny<Exception>(() => Await(ChestController.OpenOne(activated)));
+            Assert.Single(Await(ChestController.AccelerateOne(activated, "ad-token")));
+            Assert.Equal(2, Await(ShopController.GetMineCategory("boosters")).Sum(p => p.Quantity));
+        }
+
+        [Fact]
+        public void SendScoresAndReadTheGlobalRanksInOrder()
+        {
+            Start();
+            using (HttpClient http = new HttpClient())
+                http.PostAsync(Server.Url + "/ranking/send/score", new FormUrlEncodedContent(new Dictionary<string, string>
+                    { ["device_id"] = "other-player", ["score"] = "120", ["rank_id"] = "levels" })).Result.EnsureSuccessStatusCode();
+            Await(Ranks.Send(80, "levels"));
+            Await(Ranks.Send(50, "levels"));
+
+            RankResponse ranks = Await(Ranks.GetGlobalRanks("levels"));
+            Assert.Equal(new[] { 120, 80 }, ranks.Ranks.Select(r => r.BestScore));
+            Assert.Equal(new[] { 1, 2 }, ranks.Ranks.Select(r => r.Rank));
+            Assert.Equal((Session.Instance.Id, 2), (ranks.MyRank.Id, ranks.MyRank.Rank));
+        }
+    }
+}
