@@ -1,10 +1,11 @@
 /*
  * The game's skin shop. At start it makes one Skin per product of the catalogue's skins category,
- * in their order, with the PlayerSkinScriptable whose asset name is the product id, loads their unlock values,
- * takes the activated skin as the selected one (else the first owned) and puts one PlayerCell per
- * skin on the shop page of its kind. UpdateShopUI counts the unlocked skins, refreshes the cells
- * and saves the catalogue, so quantities added by the game's callers are kept. It also previews a
- * skin, opens the shop on the asked page, and unlocks a rewarded skin once enough ads are watched.
+ * in their order, with the PlayerSkinScriptable whose asset name is the product id, loads their
+ * unlock values, takes the activated skin as the selected one (else the first owned) and puts one
+ * PlayerCell per skin on the shop page of its kind. UpdateShopUI counts the unlocked skins,
+ * refreshes the cells and saves the catalogue, so quantities added by the game's callers are kept.
+ * It also previews a skin, opens the shop on the asked page, and unlocks a rewarded skin once
+ * enough ads are watched.
  */
 using System;
 using System.Collections.Generic;

@@ -72,9 +72,8 @@ namespace Host
                         break;
                     case "set":
                         object owner = Member(Find(w[1]), w[2], out string field);
-                        MemberInfo member = (MemberInfo)owner.GetType().GetField(field, Members) ?? owner.GetType().GetProperty(field, Members);
-                        if (member is FieldInfo f) f.SetValue(owner, Parse(w[3], f.FieldType));
-                        else ((PropertyInfo)member).SetValue(owner, Parse(w[3], ((PropertyInfo)member).PropertyType));
+                        FieldInfo f = owner.GetType().GetField(field, Members) ?? throw new ArgumentException("no field " + field);
+                        f.SetValue(owner, Parse(w[3], f.FieldType));
                         break;
                     case "collide":
                     case "trigger":
@@ -120,7 +119,7 @@ namespace Host
         {
             if (call.Length == 0)
             {
-                go.GetComponent<Button>().onClick.Invoke();
+                (go.GetComponent<Button>() ?? throw new ArgumentException(go.name + " has no Button")).onClick.Invoke();
                 return;
             }
             object target = Member(go, call[0], out string name);

@@ -62,8 +62,9 @@ namespace Host
             cam.gameObject.AddComponent<ProCamera2DForwardFocus>();
             foreach (string side in new[] { "Bottom", "Left", "Right" })
             {
-                Add<SpriteRenderer>(cam.gameObject, "CameraLimits" + side).sprite = Blank;
-                cam.transform.Find("CameraLimits" + side).gameObject.AddComponent<BoxCollider2D>();
+                var border = Add<SpriteRenderer>(cam.gameObject, "CameraLimits" + side);
+                border.sprite = Blank;
+                border.gameObject.AddComponent<BoxCollider2D>();
             }
             new GameObject("EventSystem").AddComponent<EventSystem>();
             var mopub = new GameObject("MoPub").AddComponent<MoPubProvider>();

@@ -158,7 +158,7 @@ namespace Game.Tests
         [Fact]
         public void StoreAnswersUnpaidAndPaidOnlyForTests()
         {
-            const string noAds = "com.tortaro.grap1.no.ads";
+            string noAds = AdsManager.noAdsBundle;
             foreach (string field in new[] { "instance", "m_StoreController", "m_StoreExtensionProvider" })
                 typeof(IAPManager).GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             Assert.Null(IAPManager.Instance.GetLocalizedInfos(noAds)); // asked before Init, as a price label may do
