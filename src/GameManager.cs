@@ -109,7 +109,12 @@ public class GameManager : MonoBehaviour
         // ends with this object.
         EventListenerCenter.Default.SubscribeUntilDestroy(AlreNor.Services.ExternalServices.Ads.AdsCenter.Notif_Interstitial_Closed, gameObject, (bool val) => { Extensions.SetTimeScale(1f); }, a => true);
         GameAnalyticsSDK.GameAnalytics.Initialize();
-        this.Wait(() => shopManager.skins != null, () => patcher.StartPatching());
+        // The patches may move the saved level, which the menu has already read: it is read again.
+        this.Wait(() => shopManager.skins != null && levelManager.patternManagers != null, () =>
+        {
+            patcher.StartPatching();
+            levelManager.SetLevel(LevelsManager.GameMode.Normal, modeManager.unlockModes[LevelsManager.GameMode.Normal].GetCurrentLevel(true));
+        });
 
     }
 

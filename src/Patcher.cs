@@ -117,7 +117,7 @@ public class Patcher : MonoBehaviour
 		string oldKey = "CurrentLoadedLevel";
 		string newKey = LevelsManager.GameMode.Normal + "CurrentLevel";
 		JSONNode val = DataCache.GetValue(oldKey, 0);
-		DataCache.CacheValue(newKey, val);
+		if (DataCache.HasDataKey(oldKey)) DataCache.CacheValue(newKey, val);
 		Debug.Log($"Patching: old ({oldKey}: {(string)val}) to new ({newKey}: {(string)val})");
 		DataCache.CacheValue(key, true);
 	}

@@ -5,7 +5,7 @@
  * PlayerCell per skin on the shop page of its kind. UpdateShopUI counts the unlocked skins,
  * refreshes the cells and saves the catalogue, so quantities added by the game's callers are kept.
  * It also previews a skin, opens the shop on the asked page, and unlocks a rewarded skin once
- * enough ads are watched.
+ * enough ads are watched (and tells the server through ShopController).
  */
 using System;
 using System.Collections.Generic;
@@ -144,6 +144,8 @@ public class ShopManager : MonoBehaviour
             return skin.product.AddQuantity(1).Then(quantity =>
             {
                 UpdateShopUI();
+                // The server is told too (here the catalogue already has it), so that a later catalogue from it agrees.
+                ShopController.Give(skin.product, 1);
                 GameManager.Instance.analyticsManager.SendUnlock(skin.product);
                 return true;
             });

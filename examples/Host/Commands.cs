@@ -114,12 +114,14 @@ namespace Host
             return true;
         }
 
-        /// <summary>Invokes the Button's onClick, or calls Component[.field...].Method with the arguments parsed to its parameter types.</summary>
+        /// <summary>Invokes the Button's onClick (refused when it is not interactable), or calls Component[.field...].Method with the arguments parsed to its parameter types.</summary>
         static void Click(GameObject go, string[] call)
         {
             if (call.Length == 0)
             {
-                (go.GetComponent<Button>() ?? throw new ArgumentException(go.name + " has no Button")).onClick.Invoke();
+                Button button = go.GetComponent<Button>() ?? throw new ArgumentException(go.name + " has no Button");
+                if (!button.interactable) throw new ArgumentException(go.name + " is not interactable");
+                button.onClick.Invoke();
                 return;
             }
             object target = Member(go, call[0], out string name);

@@ -94,6 +94,8 @@ namespace Host
             gm.colorChanger = go.AddComponent<ColorChanger>();
             gm.colorChanger.cameraBackground = cam;
             for (int i = 0; i < 3; i++) gm.colorChanger.levelColors.Add(new LevelColors { CameraBackgroundColor = new Color(0.2f * i, 0.5f, 0.8f) });
+            gm.colorChanger.challengeLevelColor = new LevelColors { CameraBackgroundColor = new Color(0.8f, 0.3f, 0.2f) };
+            gm.colorChanger.raceLevelColor = new LevelColors { CameraBackgroundColor = new Color(0.9f, 0.7f, 0.1f) };
             gm.adsManager = go.AddComponent<AdsManager>();
             gm.adsManager.displays = new[] { DisplayType.None, DisplayType.PopupRate, DisplayType.PopupNoAds, DisplayType.Interstitial };
             gm.achievementManager = go.AddComponent<AchievementManager>();
@@ -465,11 +467,13 @@ namespace Host
         #endregion
     }
 
-    /// <summary>The splash screen's animation: it shows the menu on the first frame, then goes away.</summary>
+    /// <summary>The splash screen's animation: it shows the menu once the level manager's delayed setup has run (a
+    /// few frames), then goes away.</summary>
     public class Splash : MonoBehaviour
     {
-        private void Start()
+        private IEnumerator Start()
         {
+            yield return new WaitUntil(() => GameManager.Instance.levelManager.patternManagers != null);
             GameManager.Instance.uiManager.mainMenuCanvas.SetActive(true);
             Destroy(gameObject);
         }

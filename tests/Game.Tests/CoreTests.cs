@@ -1,9 +1,9 @@
 /*
- * The maker's core library and utilities: JSON, cache, scheduling, events, encryption (jobs S1 to S5)
- * and the utilities of S28 (state machine, cached images, web requests, device type, scene loading).
+ * The maker's core library and utilities: JSON, cache, scheduling, events, encryption (jobs S1 to S5),
+ * version patches (S27) and the utilities of S28 (state machine, cached images, web requests, device type,
+ * scene loading).
  */
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -34,14 +34,6 @@ namespace Game.Tests
     public class CoreTests : EngineTest
     {
         const string CHEST = "{\"type\":[{\"category_id\":\"skins\",\"quantity\":2,\"probability\":70}],\"level\":[50,30]}";
-
-        /// <summary>What a restart does to the cache: PlayerPrefs re-read from its file, DataCache's memory gone.</summary>
-        static void Restart()
-        {
-            PlayerPrefs.Reload();
-            foreach (string field in new[] { "_entries", "_savedTexts" })
-                ((IDictionary)typeof(DataCache).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-        }
 
         #region S1 JSON
         [Fact]
@@ -328,6 +320,21 @@ namespace Game.Tests
         }
         #endregion
 
+        #region S27 patches
+        [Fact]
+        public void PatchesNewerThanTheSavedVersionRunOnceInVersionOrder()
+        {
+            var ran = new List<string>();
+            foreach (string v in new[] { "1.10", "1.0.0", "0.9" }) PatchingApplier.RegisterPatch(v, () => ran.Add(v));
+            Assert.Throws<ArgumentException>(() => PatchingApplier.RegisterPatch("0.9", () => ran.Add("again")));
+            PatchingApplier.Apply("0.9");
+            PatchingApplier.Apply("0.9");
+            Assert.Equal(new[] { "1.0.0", "1.10" }, ran);
+            Assert.Equal(Application.version, (string)DataCache.GetValue("PATCH_VERSION"));
+            Assert.Contains("Warning: PATCHS ALREADY APPLIED", Log);
+        }
+        #endregion
+
         #region S28 utilities
         class Page : State
         {
@@ -403,19 +410,11 @@ namespace Game.Tests
         public void DeviceDetectorTellsTabletsFromPhones()
         {
             FieldInfo cache = typeof(DeviceDetector).GetField("active_device", BindingFlags.NonPublic | BindingFlags.Static);
-            try
+            foreach (var (w, h, dpi, type) in new[] { (1536, 2048, 264f, DeviceDetector.DEVICE_TYPE.TABLET), (1080, 1920, 440f, DeviceDetector.DEVICE_TYPE.PHONE) })
             {
-                foreach (var (w, h, dpi, type) in new[] { (1536, 2048, 264f, DeviceDetector.DEVICE_TYPE.TABLET), (1080, 1920, 440f, DeviceDetector.DEVICE_TYPE.PHONE) })
-                {
-                    cache.SetValue(null, DeviceDetector.DEVICE_TYPE.UNKNOWN);
-                    (Screen.width, Screen.height, Screen.dpi) = (w, h, dpi);
-                    Assert.Equal(type, DeviceDetector.GetDeviceType());
-                }
-            }
-            finally
-            {
-                (Screen.width, Screen.height, Screen.dpi) = (1080, 1920, 420f);
-                cache.SetValue(null, DeviceDetector.DEVICE_TYPE.UNKNOWN);
+                cache.SetValue(null, DeviceDetector.DEVICE_TYPE.UNKNOWN); // the type is found once a run
+                (Screen.width, Screen.height, Screen.dpi) = (w, h, dpi);
+                Assert.Equal(type, DeviceDetector.GetDeviceType());
             }
         }
 

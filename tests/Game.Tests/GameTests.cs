@@ -1,29 +1,24 @@
 /*
- * The game's own jobs at class level (G3 to G19): mode progress, screens, skip, end-of-game
+ * The game's jobs (G1 to G20) on the game scene the host builds (its own start, Host.Scene.BuildGame):
+ * the start and levels played by the host's commands, then mode progress, screens, skip, end-of-game
  * display, the skin shop and its popups, no-ads purchase, achievements, race and ghosts, themes,
- * analytics, Game Center, quick actions, the debug console, data patches and the coin burst. Each
- * test loads the game scene as it holds the game's objects (camera and borders, the managers, the
- * canvases, the shop pages, the popups), built here with placeholder art, and drives it by the
- * calls a button, key or command makes, with the game server stand-in behind the SDK.
+ * analytics, Game Center, quick actions, the debug console, data patches, the coin burst and the test
+ * screens, driven by the calls a button, key or command makes, with the game server stand-in behind.
  */
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using AlreNor.Services.DevTools.Cache;
+using AlreNor.Services.DevTools.Event;
 using AlreNor.Services.ExternalServices.Ads;
-using AlreNor.Services.GameTools.PatternSpawner;
-using AlreNor.Services.MetaGame;
-using AlreNor.Services.MetaGame.Achievements.Model;
-using Com.LuisPedroFonseca.ProCamera2D;
+using AlreNor.Services.GameTools;
+using Host;
 using MobileConsole;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 using Xunit;
 using Mode = LevelsManager.GameMode;
 
@@ -32,158 +27,24 @@ namespace Game.Tests
     public class GameTests : ServerTest
     {
         static readonly string[] SkinIds = { "basic", "panda", "bunny", "alien", "ninja", "robot", "astronaut", "knight", "pirate", "cowboy", "wizard", "viking", "samurai", "pharaoh", "king", "queen" };
-        readonly List<string> log = new List<string>();
 
-        /// <summary>Each test starts logged out, with no achievements in memory (both are static and outlive a test).</summary>
-        public GameTests()
+        #region Start
+        /// <summary>Starts the game as the host does; setup changes the scene's settings before its first frame; runs frames until the shop has its skins and cells.</summary>
+        static GameManager Launch(Action<GameManager> setup = null)
         {
-            EngineLoop.LogSink = log.Add;
-            Account.Logout();
-            Await(AchievementsCatalogue.Get(false, forceReset: true));
-        }
-
-        public override void Dispose()
-        {
-            EngineLoop.LogSink = null;
-            base.Dispose();
-        }
-
-        #region Scene
-        /// <summary>Loads the game scene (a restart rebuilds it the same way) and runs frames until the shop has its skins and cells.</summary>
-        GameManager LoadGame(Action<GameManager> setup = null)
-        {
-            EngineLoop.RegisterScene("Game", () => BuildScene(setup));
-            SceneManager.LoadScene("Game");
-            RunUntil(() => GameManager.Instance.shopManager.skins != null);
+            GameManager gm = Scene.BuildGame();
+            setup?.Invoke(gm);
+            RunUntil(() => gm.shopManager.skins != null);
             EngineLoop.Run(2);
-            return GameManager.Instance;
+            return gm;
         }
 
-        /// <summary>What quitting and launching again does: a new world, PlayerPrefs read back from their file, nothing in memory.</summary>
-        GameManager Relaunch(Action<GameManager> setup = null)
+        /// <summary>What quitting and launching again does: a new world, saved data read back, nothing in memory.</summary>
+        static GameManager Relaunch()
         {
             EngineLoop.Reset();
-            PlayerPrefs.Reload();
-            foreach (string field in new[] { "_entries", "_savedTexts" })
-                ((IDictionary)typeof(DataCache).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-            Await(AchievementsCatalogue.Get(false, forceReset: true));
-            return LoadGame(setup);
-        }
-
-        static void BuildScene(Action<GameManager> setup)
-        {
-            var cam = new GameObject("Main Camera").AddComponent<Camera>();
-            foreach (Type t in new[] { typeof(ProCamera2D), typeof(ProCamera2DNumericBoundaries), typeof(ProCamera2DForwardFocus) }) cam.gameObject.AddComponent(t);
-            foreach (string border in new[] { "CameraLimitsBottom", "CameraLimitsLeft", "CameraLimitsRight" })
-                Child(cam, border).AddComponent<SpriteRenderer>().gameObject.AddComponent<BoxCollider2D>();
-            PlayerController.camera = cam;
-
-            var go = new GameObject("GameManager");
-            var gm = go.AddComponent<GameManager>();
-            gm.camera = cam;
-            gm.modeManager = go.AddComponent<ModeManager>();
-            gm.modeManager.unlockModes = new Dictionary<Mode, ModeEnabler>
-            {
-                [Mode.Normal] = Enabler(go, Mode.Normal, 0, 60), [Mode.Challenge] = Enabler(go, Mode.Challenge, 10, 3), [Mode.Race] = Enabler(go, Mode.Race, 20, 2),
-            };
-            gm.levelManager = go.AddComponent<LevelsManager>();
-            go.AddComponent<CameraBoundariesSetter>();
-            UIManager ui = gm.uiManager = Fill(go.AddComponent<UIManager>());
-            ui.shopCanvas.SetActive(false);
-            gm.analyticsManager = go.AddComponent<AnalyticsManager>();
-            gm.colorChanger = Fill(go.AddComponent<ColorChanger>());
-            gm.colorChanger.cameraBackground = cam;
-            for (int i = 0; i < 5; i++) gm.colorChanger.levelColors.Add(new LevelColors { CameraBackgroundColor = new Color(i / 10f, 0, 0) });
-            gm.colorChanger.challengeLevelColor.CameraBackgroundColor = new Color(0, 0, 1);
-            gm.adsManager = go.AddComponent<AdsManager>();
-            gm.adsManager.displays = new[] { DisplayType.None, DisplayType.PopupRate, DisplayType.Interstitial };
-            gm.achievementManager = go.AddComponent<AchievementManager>();
-            gm.patcher = go.AddComponent<Patcher>();
-
-            // The race: ghost saves, two podium rows, the medal coins.
-            var race = go.AddComponent<RaceGhostsManager>();
-            race.saver = ScriptableObject.CreateInstance<GhostSaver>();
-            race.saver.saves = new Dictionary<int, Dictionary<GhostDifficulty, List<GhostSave>>>();
-            race.medalsEarned = new[] { 10, 5 };
-            race.difficultiesWeightList = new List<Dictionary<GhostDifficulty, int>> { new Dictionary<GhostDifficulty, int> { [GhostDifficulty.Beginner] = 1 } };
-            GameObject[] rows = { Child(ui.raceEndGameHolder, "Row0"), Child(ui.raceEndGameHolder, "Row1") };
-            T[] Row<T>(string name) where T : Component => rows.Select(r => Child(r, name).AddComponent<T>()).ToArray();
-            Row<Image>("BGBorder");
-            ui.RaceEndGameRankNames = Row<TextMeshProUGUI>("Name");
-            ui.RaceEndGameRankNbMedalsTexts = Row<TextMeshProUGUI>("Medals");
-            ui.RaceEndGameRankNbMedalsImages = Row<Image>("Medal");
-            ui.RaceEndGameFinishDances = Row<Animator>("Dance");
-            ui.delayBetweenLinesAnimations = new[] { 0f, 0.2f };
-            var prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            CollectedMoneyAnimator coins = ui.collectedMoneyAnimator = Child(ui.raceEndGameHolder, "Coins").AddComponent<CollectedMoneyAnimator>();
-            coins.prefab = Child(prefabs, "Coin").AddComponent<Image>().gameObject.AddComponent<EasingTransition>();
-            coins.totalDuration = 1f;
-            coins.radiusDuration = coins.moveDuration = 0.5f;
-
-            // The shop: a scriptable per skin (asset name = product id), the cell prefab, one page per kind.
-            ShopManager shop = gm.shopManager = Fill(go.AddComponent<ShopManager>());
-            foreach (string id in SkinIds)
-            {
-                var s = ScriptableObject.CreateInstance<PlayerSkinScriptable>();
-                ((UnityEngine.Object)s).name = id;
-                s.name = char.ToUpper(id[0]) + id.Substring(1);
-                s.danceAnimatorController = new RuntimeAnimatorController();
-                shop.skinScriptables.Add(s);
-            }
-            shop.cellPrefab = Fill(Child(prefabs, "PlayerCell").AddComponent<PlayerCell>());
-            shop.shopScrollView = Child(ui.shopCanvas, "ScrollView").AddComponent<PagedScrollView>();
-            shop.shopScrollView.content = Child(shop.shopScrollView, "Content").transform;
-            for (int i = 0; i < 5; i++) Child(shop.shopScrollView.content, ((SkinType)i).ToString());
-            Child(ui.mainMenuCanvas, "LevelText").AddComponent<LevelNumberTextInit>();
-
-            var ads = new GameObject("Ads").AddComponent<MoPubProvider>();
-            foreach (string platform in new[] { "androidPhone", "androidTablet" })
-            {
-                object ids = typeof(MoPubProvider).GetField(platform, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ads);
-                ids.GetType().GetField("isActive", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(ids, true);
-            }
-            new GameObject("GameCenter").AddComponent<GameCenterManager>();
-            var popups = new GameObject("Popups");
-            foreach (Type t in new[] { typeof(SkinPopupManager), typeof(RewardedSkinPopupManager), typeof(NoAdsPopupManager) }) Fill(popups.AddComponent(t));
-            setup?.Invoke(gm);
-        }
-
-        /// <summary>A mode's entry, gated by Normal progress, with a pattern spawner holding that many level definitions.</summary>
-        static ModeEnabler Enabler(GameObject go, Mode mode, int levelToUnlock, int levels)
-        {
-            var spawner = Child(go, mode + "Patterns").AddComponent<PatternSpawnerManager>();
-            var law = new StageLaw();
-            FieldInfo defs = typeof(StageLaw).GetField("LevelDefinitions", BindingFlags.Instance | BindingFlags.NonPublic);
-            var list = (IList)Activator.CreateInstance(defs.FieldType);
-            for (int i = 0; i < levels; i++) list.Add(Activator.CreateInstance(defs.FieldType.GetGenericArguments()[0], true));
-            defs.SetValue(law, list);
-            typeof(PatternSpawnerManager).GetField("secondLaw", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(spawner, law);
-            return new ModeEnabler { mode = mode, inMode = Mode.Normal, levelToUnlock = levelToUnlock, patternSpawner = spawner };
-        }
-
-        static GameObject Child(Component parent, string name) => Child(parent.gameObject, name);
-
-        static GameObject Child(GameObject parent, string name)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent.transform);
-            return go;
-        }
-
-        /// <summary>Gives every empty public field of a scene type (object, text, image, animator, material) its own child object, as the scene does.</summary>
-        static T Fill<T>(T c) where T : Component
-        {
-            foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-            {
-                object v = f.GetValue(c);
-                if (v is UnityEngine.Object o ? o != null : v != null) continue;
-                Type t = f.FieldType;
-                if (t == typeof(GameObject)) f.SetValue(c, Child(c, f.Name));
-                else if (t == typeof(Material)) f.SetValue(c, new Material((Shader)null));
-                else if (t == typeof(Text) || t == typeof(TextMeshProUGUI) || t == typeof(Image) || t == typeof(Animator)) f.SetValue(c, Child(c, f.Name).AddComponent(t));
-            }
-            return c;
+            Restart();
+            return Launch();
         }
 
         static Skin SkinOf(GameManager gm, string id) => gm.shopManager.GetSkinWithId(id);
@@ -207,20 +68,71 @@ namespace Game.Tests
             RunUntil(() => watched != null);
             return watched.Value;
         }
+
+        /// <summary>Plays the current level of the button's mode to the Finish (after the given frames), as the player does.</summary>
+        static void PlayToTheFinish(GameManager gm, string button, int frames = 2)
+        {
+            PlayerController before = PlayerController.player;
+            Commands.Execute("click " + button);
+            RunUntil(() => PlayerController.player != null && PlayerController.player != before);
+            Commands.Execute("frames " + frames);
+            Commands.Execute("collide Player Finish");
+            RunUntil(() => gm.uiManager.endGameCanvas.activeSelf);
+        }
+
+        [Fact]
+        public void StartBuildsTheSceneAndShowsTheMenuWithoutErrors()
+        {
+            GameManager gm = Scene.BuildGame();
+            Commands.Execute("frames 100");
+            RunUntil(() => gm.shopManager.skins != null);
+            Assert.Same(gm, GameManager.Instance);
+            Assert.True(gm.uiManager.mainMenuCanvas.activeInHierarchy);
+            Assert.False(gm.uiManager.inGameCanvas.activeInHierarchy);
+            Assert.Equal(GameManager.cameraSize.x, GameManager.cameraSize.y * gm.camera.aspect, 3);
+            Assert.True(gm.camera.transform.Find("CameraLimitsLeft").position.x < -GameManager.cameraSize.x / 2);
+            Assert.True(AdsCenter.IsInitialized);
+            Assert.Equal(16, gm.shopManager.skins.Count);
+            Assert.Equal("basic", gm.shopManager.selected.product.ProductId);
+            Assert.DoesNotContain(Log, l => l.StartsWith("Error:") || l.StartsWith("Exception:"));
+        }
+
+        [Fact]
+        public void NormalLevelPlayedToTheFinishAdvancesAndIsSaved()
+        {
+            GameManager gm = Launch();
+            Commands.Execute("click PlayButton");
+            RunUntil(() => PlayerController.player != null);
+            Commands.Execute("frames 5");
+            Commands.Execute("press");
+            Commands.Execute("frames 2");
+            Assert.NotNull(PlayerController.player.hookedTarget);
+            Commands.Execute("release");
+            Commands.Execute("frames 2");
+            Assert.Null(PlayerController.player.hookedTarget);
+
+            Commands.Execute("collide Player Finish");
+            RunUntil(() => gm.uiManager.endGameCanvas.activeInHierarchy);
+            Assert.Equal("Level 1 / 10", gm.uiManager.endText.text);
+            Assert.Equal(2, Modes(gm)[Mode.Normal].GetCurrentLevel());
+            PlayerPrefs.Reload();
+            Assert.Equal(2, (int)DataCache.GetValue("NormalCurrentLevel", 0));
+            Assert.DoesNotContain(Log, l => l.StartsWith("Error:") || l.StartsWith("Exception:"));
+        }
         #endregion
 
         #region G3 Modes
         [Fact]
         public void ModesUnlockAfterTheirNormalLevelsAndKeepProgressAcrossARelaunch()
         {
-            GameManager gm = LoadGame();
+            GameManager gm = Launch();
             UIManager ui = gm.uiManager;
             ui.UpdateChallengeUI();
             ui.UpdateRaceUI();
             Assert.True(ui.ChallengeModeLocked.activeSelf && ui.RaceModeLocked.activeSelf);
-            Assert.Equal("LEVEL 10", ui.ChallengeLockedLevelText.text);
+            Assert.Equal("LEVEL 3", ui.ChallengeLockedLevelText.text);
 
-            Modes(gm)[Mode.Normal].SetCurrentLevel(10);
+            Modes(gm)[Mode.Normal].SetCurrentLevel(3);
             Assert.False(Modes(gm)[Mode.Challenge].isUnlocked());
             Modes(gm)[Mode.Normal].IncrementCurrentLevel();
             ui.UpdateChallengeUI();
@@ -234,7 +146,7 @@ namespace Game.Tests
             Assert.Equal("3 / 3", ui.ChallengeFinishedLevelText.text);
 
             gm = Relaunch();
-            Assert.Equal(11, Modes(gm)[Mode.Normal].GetCurrentLevel());
+            Assert.Equal(4, Modes(gm)[Mode.Normal].GetCurrentLevel());
             Assert.True(Modes(gm)[Mode.Challenge].isUnlocked() && Modes(gm)[Mode.Challenge].isFinished());
             Assert.False(Modes(gm)[Mode.Race].isUnlocked());
         }
@@ -244,7 +156,7 @@ namespace Game.Tests
         [Fact]
         public void EscapeAndButtonsSwitchScreensAndTimeScale()
         {
-            GameManager gm = LoadGame();
+            GameManager gm = Launch();
             UIManager ui = gm.uiManager;
             ui.inGameCanvas.SetActive(true);
             Escape();
@@ -271,7 +183,7 @@ namespace Game.Tests
         [Fact]
         public void SkipLevelPlaysTheRewardedAdThenEndsTheLevel()
         {
-            GameManager gm = LoadGame();
+            GameManager gm = Launch();
             RunUntil(() => AdsCenter.Instance.IsRewardedReady);
             gm.uiManager.inGameCanvas.SetActive(true);
             gm.SkipLevel();
@@ -280,7 +192,7 @@ namespace Game.Tests
             Assert.Equal(1f, Time.timeScale);
             Assert.Equal("Level 1 / 10", gm.uiManager.endText.text);
             Assert.Equal(2, (int)DataCache.GetValue("NormalCurrentLevel"));
-            Assert.Contains(log, l => l.Contains("Rewarded") && l.Contains("Skip"));
+            Assert.Contains(Log, l => l.Contains("Rewarded") && l.Contains("Skip"));
         }
         #endregion
 
@@ -288,11 +200,11 @@ namespace Game.Tests
         [Fact]
         public void EndGameDisplayFollowsTheGamesFinishedCount()
         {
-            GameManager gm = LoadGame(g => { g.adsManager.minDelayBetweenInterstials = 0; g.adsManager.adOnFirstGame = true; });
+            GameManager gm = Launch(g => { g.adsManager.minDelayBetweenInterstials = 0; g.adsManager.adOnFirstGame = true; });
             RunUntil(() => AdsCenter.Instance.IsInterstitialReady);
             Assert.False(Await(gm.adsManager.ShowEndGameDisplay()));
             Assert.True(Await(gm.adsManager.ShowEndGameDisplay()));
-            Assert.Contains(log, l => l.Contains("RATE_POPUP"));
+            Assert.Contains(Log, l => l.Contains("RATE_POPUP"));
             Assert.True(Await(gm.adsManager.ShowEndGameDisplay()));
             Assert.Equal(1, (int)DataCache.GetValue("AdsShownCountKey"));
             Assert.Equal(3, (int)DataCache.GetValue("nubmerOfGamesFinishedKey"));
@@ -303,7 +215,7 @@ namespace Game.Tests
         [Fact]
         public void ShopShowsEachSkinStateAndKeepsTheSelectionAcrossARelaunch()
         {
-            GameManager gm = LoadGame();
+            GameManager gm = Launch();
             ShopManager shop = gm.shopManager;
             Assert.Equal(SkinIds, shop.skins.Select(s => s.product.ProductId));
             Assert.Equal("basic", shop.selected.product.ProductId);
@@ -339,7 +251,7 @@ namespace Game.Tests
         [Fact]
         public void RewardedPopupShowsEveryThirdGameAndItsAdsUnlockTheSkin()
         {
-            GameManager gm = LoadGame();
+            GameManager gm = Launch();
             RunUntil(() => AdsCenter.Instance.IsRewardedReady);
             var popup = RewardedSkinPopupManager.Instance;
             popup.ShowRandomRewarded();
@@ -358,11 +270,9 @@ namespace Game.Tests
             }
             RunUntil(() => AdsCenter.Instance.IsRewardedReady);
             popup.WatchRewarded();
-            RunUntil(() => shown.product.IsOwned);
-            EngineLoop.Step();
-            Assert.True(gm.uiManager.shopCanvas.activeSelf);
+            RunUntil(() => shown.product.IsOwned && gm.uiManager.shopCanvas.activeSelf);
             Assert.Equal((int)SkinType.Rewarded, gm.shopManager.shopScrollView.CurrentPage());
-            Assert.Contains(log, l => l.Contains("UNLOCK:" + shown.product.ProductId.ToUpper()));
+            Assert.Contains(Log, l => l.Contains("UNLOCK:" + shown.product.ProductId.ToUpper()));
         }
         #endregion
 
@@ -370,19 +280,18 @@ namespace Game.Tests
         [Fact]
         public void NoAdsPurchaseFailsUnpaidAndWhenPaidRemovesAdsAndGivesThePremiumSkins()
         {
-            GameManager gm = LoadGame();
+            GameManager gm = Launch();
             Assert.ThrowsAny<Exception>(() => Await(gm.adsManager.buyNoAds()));
             Assert.False(gm.adsManager.hasNoAds);
             Assert.False(gm.uiManager.shopScrollViewBlockerButton.activeSelf);
             Assert.ThrowsAny<Exception>(() => Await(gm.adsManager.RestorePurchases()));
 
+            // Paid, through the no-ads popup's button (G8).
             StandardPurchasingModule.PaidForTests = true;
-            try
-            {
-                Assert.True(Await(gm.adsManager.buyNoAds()));
-            }
-            finally { StandardPurchasingModule.PaidForTests = false; }
-            Assert.True(gm.adsManager.hasNoAds);
+            NoAdsPopupManager.Instance.ForceShowNoAds();
+            Assert.True(NoAdsPopupManager.Instance.animator.GetBool("Show"));
+            Commands.Execute("click BuyNoAdsButton");
+            RunUntil(() => gm.adsManager.hasNoAds);
             RunUntil(() => SkinOf(gm, "king").product.IsOwned && SkinOf(gm, "queen").product.IsOwned);
             Assert.True(gm.uiManager.shopCanvas.activeSelf);
             EngineLoop.Run(40);
@@ -395,13 +304,11 @@ namespace Game.Tests
         [Fact]
         public void ClearingTheFifthLevelUnlocksItsSkinAndShowsIt()
         {
-            GameManager gm = LoadGame();
+            GameManager gm = Launch();
             Modes(gm)[Mode.Normal].SetCurrentLevel(5);
-            gm.uiManager.ShowEndGame();
-            RunUntil(() => SkinOf(gm, "ninja").product.IsOwned);
-            EngineLoop.Step();
+            PlayToTheFinish(gm, "PlayButton");
             var popup = SkinPopupManager.Instance;
-            Assert.True(popup.animator.GetBool("Show"));
+            RunUntil(() => SkinOf(gm, "ninja").product.IsOwned && popup.animator.GetBool("Show"));
             Assert.Same(SkinOf(gm, "ninja").GetFinishAnimatorController(), popup.danceAnimator.runtimeAnimatorController);
             Assert.Equal(2, gm.shopManager.nbUnlocked);
             Assert.False(SkinOf(gm, "robot").product.IsOwned);
@@ -412,29 +319,29 @@ namespace Game.Tests
         [Fact]
         public void ARecordedGhostRacesThePlayerWhoseRankEarnsMedalsAndASkin()
         {
-            GameManager gm = LoadGame();
-            RaceGhostsManager race = RaceGhostsManager.Instance;
-            GhostSaver saver = race.saver;
+            GameManager gm = Launch();
+            Modes(gm)[Mode.Normal].SetCurrentLevel(6);
+            GhostSaver saver = RaceGhostsManager.Instance.saver;
+            saver.saves.Clear(); // the scene ships ghosts: this race has only the runs recorded here
 
-            // G12: a run is recorded and saved for each spawn point of race level 0.
-            var runner = new GameObject("Runner").AddComponent<Ghostable2D>();
-            saver.saveReplay = true;
-            saver.difficultyToSave = GhostDifficulty.Beginner;
+            // G12: the designer plays race level 0 from each spawn point and saves the run.
+            (saver.saveReplay, saver.forceLevelRace, saver.levelToSave, saver.difficultyToSave) = (true, true, 0, GhostDifficulty.Beginner);
             foreach (int spawn in new[] { 0, 1 })
             {
-                GhostTool2D.instance.startRecording(new[] { runner }, PlayerGhostController.NameToRecord);
-                for (int i = 0; i < 60; i++) { runner.transform.position = new Vector3(i, 0, 0); EngineLoop.Step(); }
-                GhostTool2D.instance.stopRecording(PlayerGhostController.NameToRecord);
                 saver.spawnPointToSave = spawn;
+                PlayToTheFinish(gm, "RaceButton", 60);
                 saver.SaveLastReplay();
+                Commands.Execute("click HomeButton");
             }
             Assert.Equal(2, saver.saves[0][GhostDifficulty.Beginner].Count);
             saver.saveReplay = false;
+            Modes(gm)[Mode.Race].SetCurrentLevel(1); // the recording runs counted as races
 
-            // G11: the ghost runs the level; the player finishes first.
+            // G11: the ghosts run the level as LevelsManager starts a race; the player finishes first.
+            RaceGhostsManager race = RaceGhostsManager.Instance;
             gm.levelManager.SetMode(Mode.Race);
-            int playerSpawn = race.Init(0);
-            var count = Child(Child(new GameObject("PlayerSpawn"), "Canvas"), "CountText").AddComponent<Text>();
+            race.Init(0);
+            var count = Scene.Child(Scene.Child(new GameObject("PlayerSpawn"), "Canvas"), "CountText").AddComponent<Text>();
             race.SetupStartingUI(Vector2.zero, count);
             bool started = false;
             race.StartRace(() => started = true);
@@ -444,7 +351,6 @@ namespace Game.Tests
             Assert.Equal("1st", gm.uiManager.levelClearedText.text);
             RunUntil(() => gm.uiManager.RacePlayerFinishedText.text.Contains(": 2"));
             Assert.Equal("Me: 1\nBasic: 2\n", gm.uiManager.RacePlayerFinishedText.text);
-
             gm.uiManager.ShowEndGame();
             Assert.Equal("10", gm.uiManager.RaceEndGameRankNbMedalsTexts[0].text);
             Assert.Equal("5", gm.uiManager.RaceEndGameRankNbMedalsTexts[1].text);
@@ -458,19 +364,22 @@ namespace Game.Tests
         [Fact]
         public void ThemeChangesEveryNbLevelsToChangeAndIsRemembered()
         {
-            GameManager gm = LoadGame();
-            Camera cam = gm.colorChanger.cameraBackground;
-            Assert.Equal(new Color(0, 0, 0), cam.backgroundColor);
+            GameManager gm = Launch();
+            ColorChanger colors = gm.colorChanger;
+            Camera cam = colors.cameraBackground;
+            Assert.Equal(colors.levelColors[0].CameraBackgroundColor, cam.backgroundColor);
             Modes(gm)[Mode.Normal].SetCurrentLevel(10);
-            gm.colorChanger.SetLevelColor();
-            Assert.Equal(new Color(0, 0, 0), cam.backgroundColor);
+            colors.SetLevelColor();
+            Assert.Equal(colors.levelColors[0].CameraBackgroundColor, cam.backgroundColor);
             Modes(gm)[Mode.Normal].SetCurrentLevel(11);
-            gm.colorChanger.SetLevelColor();
-            Assert.Equal(new Color(0.1f, 0, 0), cam.backgroundColor);
+            colors.SetLevelColor();
+            Color second = colors.levelColors[1].CameraBackgroundColor;
+            Assert.Equal(second, cam.backgroundColor);
             gm.levelManager.SetMode(Mode.Challenge);
-            Assert.Equal(new Color(0, 0, 1), cam.backgroundColor);
+            Assert.Equal(colors.challengeLevelColor.CameraBackgroundColor, cam.backgroundColor);
+            Assert.NotEqual(second, cam.backgroundColor);
 
-            Assert.Equal(new Color(0.1f, 0, 0), Relaunch().colorChanger.cameraBackground.backgroundColor);
+            Assert.Equal(second, Relaunch().colorChanger.cameraBackground.backgroundColor);
         }
         #endregion
 
@@ -478,15 +387,15 @@ namespace Game.Tests
         [Fact]
         public void LevelStartAndEndReachTheAnalyticsProviders()
         {
-            GameManager gm = LoadGame();
+            GameManager gm = Launch();
             gm.levelManager.SetMode(Mode.Challenge);
             Modes(gm)[Mode.Challenge].SetCurrentLevel(2);
-            log.Clear();
+            Log.Clear();
             gm.analyticsManager.SendStart();
             gm.analyticsManager.SendEnd(true);
-            Assert.Contains(log, l => l.StartsWith("[GameAnalytics]") && l.Contains("Start") && l.Contains("challenge"));
-            Assert.Contains(log, l => l.StartsWith("[GameAnalytics]") && l.Contains("Complete") && l.Contains("challenge"));
-            Assert.Contains(log, l => l.StartsWith("[Facebook]"));
+            Assert.Contains(Log, l => l.StartsWith("[GameAnalytics]") && l.Contains("Start") && l.Contains("challenge"));
+            Assert.Contains(Log, l => l.StartsWith("[GameAnalytics]") && l.Contains("Complete") && l.Contains("challenge"));
+            Assert.Contains(Log, l => l.StartsWith("[Facebook]"));
         }
         #endregion
 
@@ -495,7 +404,7 @@ namespace Game.Tests
         public void GameCenterSignedOutGivesNoScoresAndTheirSyncKeepsLocalProgress()
         {
             DataCache.CacheValue("NormalCurrentLevel", 7);
-            GameManager gm = LoadGame();
+            GameManager gm = Launch();
             var gc = GameCenterManager.Instance;
             Assert.False(gc.isLoggedIn);
             GameCenterManager.GameCenterData data = Await(gc.GetCurrentGCScores());
@@ -510,12 +419,10 @@ namespace Game.Tests
         public void QuickActionsFollowProgressAndShortcutsRoundTripThroughJson()
         {
             DataCache.CacheValue("NormalCurrentLevel", 12);
-            GameManager gm = LoadGame();
-            var quick = new GameObject("QuickActions").AddComponent<QuickActionsManager>();
-            quick.shortcuts = new[] { "StartNextLevel", "StartNextLevelHardcore", "StartNextLevelRace" }
-                .Select(t => new DynamicShortcut { type = t, title = "Play \"now\"/", icon = (UIApplicationShortcutIconType)3 }).ToArray();
-            EngineLoop.Step();
+            GameManager gm = Launch();
+            var quick = gm.GetComponent<QuickActionsManager>();
             Assert.Equal(new[] { "Level 12", "Challenge 1", "Race 1" }, quick.shortcuts.Select(s => s.subtitle));
+            (quick.shortcuts[1].title, quick.shortcuts[2].icon) = ("Play \"now\"/", (UIApplicationShortcutIconType)3);
 
             var list = new DynamicShortcutList { shortcuts = quick.shortcuts.ToList() };
             DynamicShortcutList back = DynamicShortcutList.FromJson(list.ToJson());
@@ -529,12 +436,10 @@ namespace Game.Tests
         [Fact]
         public void ConsoleCommandsChangeLevelsMedalsSkinsAndData()
         {
-            GameManager gm = LoadGame();
-            var gate = new GameObject("Console").AddComponent<ConsoleDisplayer>();
-            bool? enabled = null;
-            gate.OnActivateConsoleEvent.AddListener(b => enabled = b);
-            gate.Awake();
-            Assert.False(enabled);
+            GameManager gm = Launch();
+            GameObject gate = Commands.Find("ConsoleButton");
+            Assert.False(gate.GetComponent<Button>().interactable);
+            Assert.Empty(gate.GetComponent<TextMeshProUGUI>().text);
 
             gm.uiManager.mainMenuCanvas.SetActive(true);
             Assert.True(LogConsole.ExecuteCommand("Data/Set Level", new Dictionary<string, string> { ["mode"] = "Normal", ["level"] = "21" }));
@@ -546,7 +451,7 @@ namespace Game.Tests
             LogConsole.ExecuteCommand("Data/Unlock All");
             RunUntil(() => gm.shopManager.nbUnlocked == SkinIds.Length);
             LogConsole.ExecuteCommand("System/App Info");
-            Assert.Contains(log, l => l.StartsWith("App name:"));
+            Assert.Contains(Log, l => l.StartsWith("App name:"));
 
             LogConsole.ExecuteCommand("Data/No Ads", new Dictionary<string, string> { ["activateNoAds"] = "true" });
             RunUntil(() => GameManager.Instance != gm && GameManager.Instance != null && GameManager.Instance.shopManager.skins != null);
@@ -570,7 +475,7 @@ namespace Game.Tests
         {
             DataCache.CacheValue("CurrentLoadedLevel", 7);
             DataCache.CacheValue("ChallengeCurrentLevel", 4);
-            GameManager gm = LoadGame();
+            GameManager gm = Launch();
             RunUntil(() => (bool)DataCache.GetValue("PatchGCAndMixDataKey", false));
             Assert.Equal(7, (int)DataCache.GetValue("NormalCurrentLevel"));
             RunUntil(() => SkinOf(gm, "pirate").product.IsOwned);
@@ -590,7 +495,9 @@ namespace Game.Tests
         [Fact]
         public void CoinBurstFliesEachCoinToTheTargetThenRemovesIt()
         {
-            GameManager gm = LoadGame();
+            GameManager gm = Launch();
+            gm.uiManager.endGameCanvas.SetActive(true);
+            gm.uiManager.raceEndGameHolder.SetActive(true);
             CollectedMoneyAnimator coins = gm.uiManager.collectedMoneyAnimator;
             var from = new GameObject("From").transform;
             var to = new GameObject("To").transform;
@@ -600,14 +507,14 @@ namespace Game.Tests
             float start = Time.time;
             coins.Animate(from, to, 5);
             var flying = coins.GetComponentsInChildren<EasingTransition>();
-            Assert.Equal(new[] { 0f, 0.2f, 0.4f, 0.6f, 0.8f }, flying.Select(c => c.delayToStart));
+            Assert.Equal(new[] { 0f, 0.1f, 0.2f, 0.3f, 0.4f }, flying.Select(c => c.delayToStart));
             EngineLoop.Step();
             Assert.True(flying[0].GetComponent<Image>().enabled);
             Assert.False(flying[4].GetComponent<Image>().enabled);
             RunUntil(() => coins.transform.childCount == 0);
             Assert.Equal(5, Landing.Positions.Count);
             Assert.All(Landing.Positions, p => Assert.True(Vector3.Distance(p, to.position) < 0.001f));
-            Assert.InRange(Time.time - start, 1.8f, 2f);
+            Assert.InRange(Time.time - start, 0.9f, 1f);
         }
         /// <summary>Notes where each coin is when it is removed.</summary>
         class Landing : MonoBehaviour
@@ -618,11 +525,38 @@ namespace Game.Tests
         }
         #endregion
 
+        #region G20 Test screens
+        [Fact]
+        public void TestScreensDoWhatTheirButtonsSay()
+        {
+            Launch();
+            foreach (string screen in new[] { "AdsTest", "AppstoreTestScene", "SpriteRenderer SequenceTest", "EventTest", "RandomNamesTest", "datacacheTest", "testSound" })
+                Commands.Execute("add " + screen);
+            RunUntil(() => AdsCenter.Instance.IsInterstitialReady && Time.frameCount % 30 == 1);
+            Assert.Equal(Color.green, Commands.Find("AdsTest").GetComponent<AdsTest>().InterstitialReady.color);
+            Commands.Execute("click AdsTest AdsTest.DisplayIntertitial");
+            Commands.Execute("click AppstoreTestScene AppstoreTestScene.OnButtonClick ViewApp");
+            Commands.Execute("click testSound testSound.PlayFx");
+            Type custom = typeof(EventTest).GetNestedType("CustomEvent", BindingFlags.NonPublic);
+            foreach (bool shown in new[] { false, true })
+                typeof(EventDispatcher).GetMethod("Trigger").MakeGenericMethod(custom).Invoke(null, new[] { "trigger", Activator.CreateInstance(custom, shown, "event " + shown) });
+            RunUntil(() => Log.Contains("PUSH → ok") && Log.Contains("second action") && RandomNames.availableNames?.Count > 0);
+            Commands.Execute("click RandomNamesTest RandomNamesTest.getRandomName");
+            Assert.Contains(RandomNames.usedNames, n => n == Commands.Find("RandomNamesTest").GetComponent<RandomNamesTest>().currentNameText.text);
+            Assert.Contains("Inter Done : True", Log);
+            Assert.Contains("Application.OpenURL: market://details?id=YOUR_ANDROID_APP_ID", Log);
+            Assert.Contains(Log, l => l.StartsWith("PLAYED SOUND →"));
+            Assert.Contains("event True", Log);
+            Assert.DoesNotContain("event False", Log);
+            Assert.True(Commands.Find("SequenceTest").GetComponent<SpriteRenderer>().material.color.a <= 0.01f);
+        }
+        #endregion
+
         #region Faults in the rules
         [Fact]
         public void ALockedSkinCannotBeSelectedAndAnAdNotShownCountsNothing()
         {
-            GameManager gm = LoadGame();
+            GameManager gm = Launch();
             Skin panda = SkinOf(gm, "panda");
             Assert.ThrowsAny<Exception>(() => Await(panda.Select()));
             Assert.Equal("basic", gm.shopManager.selected.product.ProductId);
@@ -639,7 +573,7 @@ namespace Game.Tests
         public void NoAdsPlayersGetNoEndGameDisplayAndUseNoSlot()
         {
             DataCache.CacheValue(AdsManager.noAdsKey, true);
-            GameManager gm = LoadGame(g => g.adsManager.minDelayBetweenInterstials = 0);
+            GameManager gm = Launch(g => g.adsManager.minDelayBetweenInterstials = 0);
             Assert.True(gm.adsManager.hasNoAds);
             Assert.False(Await(gm.adsManager.ShowEndGameDisplay()));
             Assert.False(Await(gm.adsManager.ShowInterstitial()));

@@ -1,16 +1,15 @@
 /*
  * The hub, the template shell, cross-promotion, localisation and the rating popup (jobs S6, S22, S23,
- * S25, S26), built as the scenes hold them.
+ * S25, S26): the hub and template scenes as the host builds them, components added as the host adds
+ * them, and the shop and inventory screens built as the template's prefabs hold them.
  */
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using AlreNor.Hub;
 using AlreNor.Hub.Rank;
 using AlreNor.Services.DevTools.EventListener;
 using AlreNor.Services.DevTools.Language;
-using AlreNor.Services.ExternalServices.Ads;
 using AlreNor.Services.MetaGame.Achievements;
 using AlreNor.Services.MetaGame.CrossPromotion;
 using AlreNor.Services.MetaGame.HubApps;
@@ -20,57 +19,29 @@ using AlreNor.Services.MetaGame.Ranking;
 using AlreNor.Services.MetaGame.Rating;
 using AlreNor.Services.MetaGame.Shop;
 using AlreNor.Template;
+using AlreNor.Services.UI.Unity;
+using AlreNor.Template.Achievements;
 using AlreNor.Template.Inventory;
 using AlreNor.Template.Shop;
+using Host;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Video;
 using Xunit;
+using Scene = Host.Scene;
+using SceneManager = UnityEngine.SceneManagement.SceneManager;
 
 namespace Game.Tests
 {
     public class HubTemplateTests : ServerTest
     {
-        readonly List<string> log = new List<string>();
         /// <summary>Inactive holder of the prefabs: they never start, while their copies do.</summary>
         readonly Transform prefabs;
 
         public HubTemplateTests()
         {
-            EngineLoop.LogSink = log.Add;
             prefabs = new GameObject("prefabs").transform;
             prefabs.gameObject.SetActive(false);
-            typeof(AdsCenter).GetProperty(nameof(AdsCenter.Instance)).SetValue(null, null); // another test's ads centre outlives its scene
-            ResetRatingPopUp();
-        }
-
-        /// <summary>The rating popup's counters live for the whole run: each test starts and ends with them fresh.</summary>
-        static void ResetRatingPopUp()
-        {
-            foreach (var (name, value) in new (string, object)[] { ("_numberCalls", 0), ("_numberToCall", 0), ("_alreadyDisplayed", false) })
-                typeof(RatingPopUp).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
-        }
-
-        public override void Dispose()
-        {
-            ResetRatingPopUp();
-            EngineLoop.LogSink = null;
-            Application.systemLanguage = SystemLanguage.English;
-            base.Dispose();
-        }
-
-        /// <summary>Sets a field (any visibility, inherited) as the scene's serialized data would.</summary>
-        static T Set<T>(T target, string field, object value)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f == null) continue;
-                f.SetValue(target, value);
-                return target;
-            }
-            throw new ArgumentException(field);
         }
 
         static T Add<T>(string name, bool active = true) where T : Component
@@ -93,12 +64,17 @@ namespace Game.Tests
         T Prefab<T>(string name) where T : Component => Under<T>(prefabs, name);
 
         #region S6 localisation
-        Text LocalizedText(string key, TEXTCASE_TYPE caseType, bool usesEndedValue)
+        /// <summary>A text with its LocalizedTextBehaviour, added as the host adds components, its key and case set as in the scene.</summary>
+        static Text LocalizedText(string key, TEXTCASE_TYPE caseType, bool usesEndedValue)
         {
-            var text = Add<Text>("label");
-            var localized = text.gameObject.AddComponent<LocalizedTextBehaviour>();
-            Set(Set(Set(localized, "LocalizedKey", key), "CaseType", caseType), "UsesEndedValue", usesEndedValue);
-            return text;
+            Commands.Execute("add Text LocalizedTextBehaviour");
+            GameObject label = Commands.Find("LocalizedTextBehaviour");
+            label.name = key;
+            var localized = label.GetComponent<LocalizedTextBehaviour>();
+            Scene.Set(localized, "LocalizedKey", key);
+            Scene.Set(localized, "CaseType", caseType);
+            Scene.Set(localized, "UsesEndedValue", usesEndedValue);
+            return localized.GetComponent<Text>();
         }
 
         [Fact]
@@ -123,18 +99,19 @@ namespace Game.Tests
         public void LocalizedTextNeedsATextComponent()
         {
             LocalizedTranslate.Init();
-            Add<LocalizedTextBehaviour>("no text");
+            Commands.Execute("add LocalizedTextBehaviour");
             EngineLoop.Step();
-            Assert.Contains(log, l => l.Contains("LocalizedText need a Text or TextMesh component"));
+            Assert.Contains(Log, l => l.Contains("LocalizedText need a Text or TextMesh component"));
         }
         #endregion
 
         #region S22 cross-promotion
-        HUBFeatureImage FeatureImage(out GameObject field)
+        /// <summary>The hub's feature image, added as the host adds components (its image, button and field as child objects).</summary>
+        static HUBFeatureImage FeatureImage(out GameObject field)
         {
-            field = new GameObject("feature field");
-            var feature = Add<HUBFeatureImage>("feature");
-            Set(Set(Set(feature, "FeatureField", field), "Image", feature.gameObject.AddComponent<Image>()), "Button", feature.gameObject.AddComponent<Button>());
+            Commands.Execute("add HUBFeatureImage");
+            var feature = Commands.Find("HUBFeatureImage").GetComponent<HUBFeatureImage>();
+            field = (GameObject)Scene.Get(feature, "FeatureField");
             return feature;
         }
 
@@ -145,9 +122,9 @@ namespace Game.Tests
             EngineLoop.Step();
             RunUntil(() => !feature.IsLoading);
             Assert.True(field.activeSelf);
-            Assert.NotNull(feature.GetComponent<Image>().sprite);
-            feature.GetComponent<Button>().onClick.Invoke();
-            Assert.Contains(log, l => l.StartsWith("Application.OpenURL: market://details?id=com.example.") && !l.EndsWith(".game"));
+            Assert.NotNull(((Image)Scene.Get(feature, "Image")).sprite);
+            ((Button)Scene.Get(feature, "Button")).onClick.Invoke();
+            Assert.Contains(Log, l => l.StartsWith("Application.OpenURL: market://details?id=com.example.") && !l.EndsWith(".game"));
 
             Assert.Equal(new[] { "puzzle-pop", "tiny-racer" }, Await(GlobalAppManager.GetOtherApps()).Select(a => a.Slug).OrderBy(s => s));
             Assert.Equal("game", Await(GlobalAppManager.GetThisApp()).Slug);
@@ -161,7 +138,7 @@ namespace Game.Tests
             EngineLoop.Step();
             RunUntil(() => !feature.IsLoading);
             Assert.False(field.activeSelf);
-            Assert.False(feature.GetComponent<Button>().enabled);
+            Assert.False(((Button)Scene.Get(feature, "Button")).enabled);
         }
         #endregion
 
@@ -173,156 +150,86 @@ namespace Game.Tests
             Assert.Throws<AggregateException>(() => Await(RatingPopUp.ShowRatePopUp("Rate us", "Enjoying the game?")));
             Assert.Equal(MESSAGE_STATE.DECLINED, Await(RatingPopUp.ShowRatePopUp("Rate us", "Enjoying the game?")));
             Assert.Throws<AggregateException>(() => Await(RatingPopUp.ShowRatePopUp("Rate us", "Enjoying the game?")));
-            Assert.Single(log, l => l.StartsWith("[AndroidDialog] Rate us"));
-            Assert.DoesNotContain(log, l => l.Contains("OpenURL"));
+            Assert.Single(Log, l => l.StartsWith("[AndroidDialog] Rate us"));
+            Assert.DoesNotContain(Log, l => l.Contains("OpenURL"));
         }
         #endregion
 
         #region S25 hub
-        sealed class Hub
-        {
-            public SceneController Scene;
-            public HubPageController Pages;
-            public AppsPage Apps;
-            public RankPage Ranks;
-            public LoginPage Login;
-            public ProfilePage Profile;
-            public GameObject MainBack, ProfileBack, SceneCamera;
-            public List<TabController> Tabs = new List<TabController>();
-            public List<PodiumElement> Podiums = new List<PodiumElement>();
-            public List<HUBButton> Buttons = new List<HUBButton>();
-        }
-
-        static T Line<T>(Component parent) where T : RankLine
-        {
-            T line = Under<T>(parent, typeof(T).Name);
-            return Set(line, "Fields", new RankLineFields { Profile = Under<Image>(line, "picture"), UserName = Under<Text>(line, "name"), Score = Under<Text>(line, "score"), Position = Under<Text>(line, "position") });
-        }
-
-        /// <summary>The AlreNorHUB scene: its controller (root), camera, hub pages controller (disabled), four pages and their tab buttons.</summary>
-        Hub BuildHub()
-        {
-            var h = new Hub();
-            h.Scene = new GameObject("AlreNorHUB").AddComponent<SceneController>();
-            h.SceneCamera = Under<Camera>(h.Scene, "hub camera").gameObject;
-            h.Pages = Under<HubPageController>(h.Scene, "pages");
-            h.Pages.enabled = false;
-            h.MainBack = Under(h.Scene, "main back");
-            h.ProfileBack = Under(h.Scene, "profile back", false);
-            GameObject profileIcon = Under(h.Scene, "profile icon"), footer = Under(h.Scene, "footer");
-            Set(Set(Set(Set(h.Scene, "SceneCamera", h.SceneCamera.GetComponent<Camera>()), "anim", Under<Animator>(h.Scene, "anim")),
-                "loaderPlayer", Under<VideoPlayer>(h.Scene, "loader video")), "hubPageContoller", h.Pages);
-
-            h.Apps = Under<AppsPage>(h.Scene, "apps");
-            var feature = Under<HUBFeatureImage>(h.Apps, "feature");
-            Set(Set(Set(feature, "FeatureField", Under(h.Apps, "feature field")), "Image", feature.gameObject.AddComponent<Image>()), "Button", feature.gameObject.AddComponent<Button>());
-            var appLine = Prefab<AppLineBehaviour>("app line");
-            Set(Set(appLine, "Icon", Under<Image>(appLine, "icon")), "button", appLine.gameObject.AddComponent<Button>());
-            Set(Set(Set(Set(Set(h.Apps, "AppIconPrefab", appLine), "AppList", Under<GridLayoutGroup>(h.Apps, "app list").GetComponent<RectTransform>()),
-                "AppContainer", Under(h.Apps, "app container", false)), "FeatureImage", feature), "Loader", Under(h.Apps, "loader"));
-
-            h.Ranks = Under<RankPage>(h.Scene, "ranks");
-            var yourLines = new List<YourController>();
-            for (int i = 0; i < 4; i++)
-            {
-                var tab = Under<TabController>(Under(h.Ranks, "tab content " + i).transform, "tab " + i);
-                var podiums = new List<PodiumElement> { Line<PodiumElement>(tab), Line<PodiumElement>(tab), Line<PodiumElement>(tab) };
-                Set(Set(Set(tab, "podiums", podiums), "RankLinePrefab", Line<RankLine>(prefabs)), "List", Under(tab, "list").transform);
-                h.Tabs.Add(tab);
-                h.Podiums.AddRange(podiums);
-                yourLines.Add(Set(Under<YourController>(h.Ranks, "your line " + i), "yourLine", Line<RankLine>(h.Ranks)));
-            }
-            Set(Set(Set(h.Ranks, "tabs", h.Tabs), "YourLine", yourLines), "Loader", Under(h.Ranks, "loader"));
-
-            h.Login = Under<LoginPage>(h.Scene, "login");
-            Set(Set(Set(Set(Set(h.Login, "MainBack", h.MainBack), "ProfileIcon", profileIcon), "ProfileBack", h.ProfileBack), "Footer", footer), "Loader", Under(h.Login, "loader", false));
-
-            h.Profile = Under<ProfilePage>(h.Scene, "profile");
-            var fields = new ErrorObject { Slug = Under<Text>(h.Profile, "e1"), FirstName = Under<Text>(h.Profile, "e2"), LastName = Under<Text>(h.Profile, "e3"), MainField = Under<Text>(h.Profile, "e4") };
-            foreach (string f in new[] { "Slug", "FirstName", "LastName" })
-            {
-                var input = Under<InputField>(h.Profile, f);
-                input.textComponent = Under<Text>(input, "text");
-                Set(h.Profile, f, input);
-            }
-            Set(Set(Set(Set(Set(Set(Set(h.Profile, "ErrorFields", fields), "ProfileImage", Under<Image>(h.Profile, "picture")), "MainBack", h.MainBack),
-                "ProfileIcon", profileIcon), "ProfileBack", h.ProfileBack), "Footer", footer), "Loader", Under(h.Profile, "loader", false));
-
-            for (int i = 0; i < 4; i++)
-            {
-                var button = Under<HUBButton>(h.Scene, "tab button " + i);
-                h.Buttons.Add(Set(Set(button, "button", button.gameObject.AddComponent<Image>()), "ButtonSelect", Color.white));
-            }
-            Set(Set(Set(Set(h.Pages, "Controller", h.Scene), "pages", new List<AbstractPage> { h.Apps, h.Ranks, h.Login, h.Profile }),
-                "buttons", h.Buttons), "Loader", Under(h.Scene, "loader"));
-            return h;
-        }
-
-        static bool Shown(Hub h, AbstractPage page) =>
-            new AbstractPage[] { h.Apps, h.Ranks, h.Login, h.Profile }.All(p => p.gameObject.activeSelf == (p == page));
+        static T Field<T>(object o, string path) => (T)Scene.Get(o, path);
 
         [Fact]
         public void HubOpensAndNavigatesItsPages()
         {
             Await(Ranks.Send(120));
-            new GameObject("main camera").AddComponent<Camera>();
-            Hub h = null;
-            EngineLoop.RegisterScene("AlreNorHUB", () => h = BuildHub());
-            var access = Add<HubAccessBehaviour>("hub access");
-            Set(access, "Portrait", Set(new SceneField(), "sceneName", "AlreNorHUB"));
-            access.ClickOnButton();
-            RunUntil(() => h != null && Shown(h, h.Apps) && h.Apps.GetComponentInChildren<GridLayoutGroup>().transform.childCount == 2);
-            Assert.True(h.Scene.GetComponentInChildren<Animator>().GetBool("Open"));
-            Assert.True(h.SceneCamera == null);
-            Assert.Equal(Color.white, h.Buttons[0].GetComponent<Image>().color);
+            LoadTemplate();
+            Commands.Execute("click HubButton");
+            HubPageController pages = null;
+            RunUntil(() => (pages = UnityEngine.Object.FindObjectOfType<HubPageController>()) != null);
+            SceneController hub = Field<SceneController>(pages, "Controller");
+            var all = Field<List<AbstractPage>>(pages, "pages");
+            var (apps, ranks, login, profile) = ((AppsPage)all[0], (RankPage)all[1], (LoginPage)all[2], (ProfilePage)all[3]);
+            bool Shown(AbstractPage page) => all.All(p => p.gameObject.activeSelf == (p == page));
+            RunUntil(() => Shown(apps) && apps.GetComponentInChildren<GridLayoutGroup>().transform.childCount == 2);
+            Assert.True(hub.GetComponentInChildren<Animator>().GetBool("Open"));
+            Assert.True(Field<Camera>(hub, "SceneCamera") == null);
+            HUBButton first = Field<List<HUBButton>>(pages, "buttons")[0];
+            Assert.Equal(Field<Color>(first, "ButtonSelect"), Field<Image>(first, "button").color);
 
-            h.Pages.SwitchPage(1);
-            Assert.True(Shown(h, h.Ranks));
-            RunUntil(() => h.Podiums[0].gameObject.activeSelf && h.Tabs[2].gameObject.activeSelf);
-            Assert.Equal("120", h.Podiums[0].transform.Find("score").GetComponent<Text>().text);
-            Assert.False(h.Tabs[0].gameObject.activeSelf); // an anonymous player sees the tabs after the first two
+            pages.SwitchPage(1);
+            Assert.True(Shown(ranks));
+            List<TabController> tabs = Field<List<TabController>>(ranks, "tabs");
+            PodiumElement podium = Field<List<PodiumElement>>(tabs[0], "podiums")[0];
+            RunUntil(() => podium.gameObject.activeSelf && tabs[2].gameObject.activeSelf);
+            Assert.Equal("120", Field<Text>(podium, "Fields.Score").text);
+            Assert.False(tabs[0].gameObject.activeSelf); // an anonymous player sees the tabs after the first two
 
-            h.Pages.SwitchPage(2);
-            Assert.True(Shown(h, h.Login));
-            Assert.True(h.ProfileBack.activeSelf && !h.MainBack.activeSelf);
-            h.Login.FacebookLogin();
-            RunUntil(() => log.Contains("[Analytics] HUB_LOGIN_END {TYPE=Facebook, RESULT=Failure}") && !h.Login.transform.Find("loader").gameObject.activeSelf);
+            pages.SwitchPage(2);
+            Assert.True(Shown(login));
+            GameObject mainBack = Field<GameObject>(login, "MainBack");
+            Assert.True(Field<GameObject>(login, "ProfileBack").activeSelf && !mainBack.activeSelf);
+            login.FacebookLogin();
+            RunUntil(() => Log.Contains("[Analytics] HUB_LOGIN_END {TYPE=Facebook, RESULT=Failure}") && !Field<GameObject>(login, "Loader").activeSelf);
             Assert.Equal(2, HubPageController.IndexPage); // the sign-in stand-in answers "not logged in"
-            h.Pages.Close();
-            Assert.True(Shown(h, h.Apps) && h.MainBack.activeSelf);
+            pages.Close();
+            Assert.True(Shown(apps) && mainBack.activeSelf);
 
-            h.Pages.SwitchPage(3);
-            RunUntil(() => h.Profile.transform.Find("Slug").GetComponent<InputField>().text.StartsWith("player"));
-            h.Pages.Close();
-            Assert.True(Shown(h, h.Apps));
-            h.Pages.Close();
-            RunUntil(() => h.Scene == null);
+            pages.SwitchPage(3);
+            RunUntil(() => Field<InputField>(profile, "Slug").text.StartsWith("player"));
+            pages.Close();
+            Assert.True(Shown(apps));
+            pages.Close();
+            RunUntil(() => hub == null);
         }
         #endregion
 
         #region S26 template shell
+        /// <summary>The host's scenes, registered as the game's start does, with the template scene loaded.</summary>
+        static PageManager LoadTemplate()
+        {
+            Scene.BuildGame();
+            SceneManager.LoadScene(Scene.Template);
+            EngineLoop.Step();
+            return UnityEngine.Object.FindObjectOfType<PageManager>();
+        }
+
         [Fact]
         public void TemplateGoesFromMenuToGameToEndGameAndHome()
         {
-            var pager = Add<PageManager>("pages", false);
-            MenuController menu = Add<MenuController>("menu");
-            GameController game = Add<GameController>("game", false);
-            EndGameController end = Add<EndGameController>("end game", false);
-            Set(Set(Set(pager, "canvasMenu", menu), "canvasGame", game), "canvasEndGame", end);
-            pager.gameObject.SetActive(true);
-            EngineLoop.Step();
+            PageManager pager = LoadTemplate();
+            var (menu, game, end) = ((MenuController)Scene.Get(pager, "canvasMenu"), (GameController)Scene.Get(pager, "canvasGame"), (EndGameController)Scene.Get(pager, "canvasEndGame"));
             Assert.Equal(PAGE_STATUS.MENU, pager.Status);
             game.EndGame(); // only from a game
             Assert.Equal(PAGE_STATUS.MENU, pager.Status);
 
-            menu.Play();
+            Commands.Execute("click PlayButton");
             RunUntil(() => pager.Status == PAGE_STATUS.GAME);
             Assert.True(game.gameObject.activeSelf && !menu.gameObject.activeSelf);
             ListenerPool gamePool = EventListenerCenter.GetPool("game");
-            game.EndGame();
+            Commands.Execute("click EndButton");
             Assert.True(end.gameObject.activeSelf && !game.gameObject.activeSelf);
             Assert.NotSame(gamePool, EventListenerCenter.GetPool("game"));
-            end.Home();
+            Commands.Execute("click HomeButton");
             RunUntil(() => pager.Status == PAGE_STATUS.MENU && menu.gameObject.activeSelf && !end.gameObject.activeSelf);
         }
 
@@ -371,7 +278,7 @@ namespace Game.Tests
             Assert.Equal(new[] { CURRENCY.SOFT, CURRENCY.COINS }, buttons.Select(b => b.Currency).OrderBy(c => c));
             EngineLoop.Step();
             buttons.First(b => b.Currency == CURRENCY.COINS).GetComponent<Button>().onClick.Invoke();
-            RunUntil(() => log.Exists(l => l.EndsWith("/shop/product/add")));
+            RunUntil(() => Log.Exists(l => l.EndsWith("/shop/product/add")));
             Assert.Equal(1, Await(ShopController.GetCategory("boosters")).Products["shield"].Quantity);
             Assert.Equal(50, Await(MoneyController.GetWallet(CURRENCY.COINS)).Amount);
 
@@ -385,9 +292,32 @@ namespace Game.Tests
             Assert.True(basic.Selected && !panda.Selected);
             ninja.OnClick();
             Assert.True(ninja.Selected && !basic.Selected);
-            RunUntil(() => log.Exists(l => l.EndsWith("/shop/product/activate")));
+            RunUntil(() => Log.Exists(l => l.EndsWith("/shop/product/activate")));
             ShopCategory skins = Await(ShopController.GetCategory("skins"));
             Assert.True(skins.Products["ninja"].Activated && !skins.Products["basic"].Activated);
+        }
+
+        [Fact]
+        public void AchievementsScreenListsEachAchievementAndItsPopupClaimsACompleteThreshold()
+        {
+            Assert.True(Await(AchievementsController.SetUserValue("levels", 5)));
+            Commands.Execute("add CustomAchievementPopupComponent");
+            var popup = UnityEngine.Object.FindObjectOfType<CustomAchievementPopupComponent>();
+            var row = Scene.Fill(Prefab<CustomAchievementComponent>("achievement"));
+            Scene.Fill(row.ProgressBar.AddComponent<ProgressBarComponent>());
+            var screen = Add<CustomAchievementsContainerComponent>("achievements", false);
+            (screen.AchievementsContainer, screen.AchievementPrefab, screen.Popup) = (Under(screen, "list"), row.gameObject, popup);
+            screen.gameObject.SetActive(true);
+            RunUntil(() => screen.AchievementsContainer.transform.childCount == Await(AchievementsController.GetAll()).Achievements.Count);
+            CustomAchievementComponent levels = screen.GetComponentsInChildren<CustomAchievementComponent>().Single(a => a.Name.text == "Levels");
+            Assert.Equal("5 / 5", levels.ProgressBar.GetComponent<ProgressBarComponent>().ProgressText.text);
+
+            EngineLoop.Step();
+            levels.GetComponent<Button>().onClick.Invoke();
+            Assert.Equal(("Levels", "Finish level 5"), (popup.Title.text, popup.Description.text));
+            popup.ClaimButton.onClick.Invoke();
+            RunUntil(() => !popup.gameObject.activeSelf && Log.Contains("Calimed reward"));
+            Assert.True(Await(ShopController.GetCategory("skins")).Products["ninja"].IsOwned);
         }
         #endregion
     }

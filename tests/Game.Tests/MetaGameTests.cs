@@ -1,12 +1,16 @@
 /*
- * The meta-game against the game server stand-in: money (S15), the shop (S16), achievements (S17), daily
- * rewards (S18), chests (S19) and ranks (S20), and the rules they rest on (the local catalogue and
- * achievements when the server is away, claims that give nothing).
+ * The meta-game against the game server stand-in: money (S15), the shop and its admin (S16) with the asset
+ * bundle it adds (S28), achievements (S17), daily rewards (S18), chests (S19) and ranks (S20), and the rules
+ * they rest on (the local catalogue and achievements when the server is away, claims that give nothing).
  */
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.IO;
 using System.Net.Http;
+using AlreNor.Services.DevTools;
+using AlreNor.Services.DevTools.Request;
+using AlreNor.Services.GamingCloud;
 using AlreNor.Services.MetaGame;
 using AlreNor.Services.MetaGame.Achievements;
 using AlreNor.Services.MetaGame.Achievements.Model;
@@ -16,19 +20,13 @@ using AlreNor.Services.MetaGame.DailyRewards.Model;
 using AlreNor.Services.MetaGame.Money;
 using AlreNor.Services.MetaGame.Ranking;
 using AlreNor.Services.MetaGame.Shop;
+using Application = UnityEngine.Application;
 using Xunit;
 
 namespace Game.Tests
 {
     public class MetaGameTests : ServerTest
     {
-        /// <summary>Each test starts logged out, with no achievements in memory (both are static and outlive a test).</summary>
-        public MetaGameTests()
-        {
-            Account.Logout();
-            Await(AchievementsCatalogue.Get(false, forceReset: true));
-        }
-
         static void Start() => Assert.True(Await(SDK.Init(true, false)));
 
         static int ServerCoins() => Await(Account.GetProfile(true)).GetWallet(CURRENCY.COINS).Amount;
@@ -99,6 +97,22 @@ namespace Game.Tests
             Assert.Empty(Await(AchievementsController.ClaimReward("challenges")).Products);
             Assert.True(Await(ShopController.ActivateProduct(pirate)).Activated);
             Assert.False(skins.Products["basic"].Activated);
+        }
+
+        [Fact]
+        public void AnAssetBundleTheShopAdminAddsLoadsFromItsLocalCopy()
+        {
+            Await(MemberController.Create("ann@studio.test", "secret", "Ann", "Lee"));
+            Start();
+            ShopProduct ninja = Await(ShopController.GetCategory("skins")).Products["ninja"];
+            string file = Path.Combine(Application.persistentDataPath, "ninja.assetbundle");
+            File.WriteAllBytes(file, new byte[] { 1, 2, 3 });
+            ShopProductAsset model = Await(ShopAdmin.AddAsset(ninja, "model", "assetbundle", new FormFile(file))).GetAsset("model");
+            Tuple<string, string> local = Media.GetAssetBundleInfos(model.URLAssetBundle);
+            Assert.False(File.Exists(file));
+            Assert.True(File.Exists(Path.Combine(Application.streamingAssetsPath, "medias", local.Item1, local.Item2 + ".assetbundle")));
+            Server.Dispose();
+            Assert.NotNull(Await(model.GetAssetBundle()));
         }
 
         [Fact]

@@ -1,7 +1,8 @@
 /*
  * The network layer, account and session against the game server stand-in: custom user data (S24),
- * random names (S10), member login and workspace settings (S27), account and session (S14), and the
- * rules they rest on (replies with errors, the cache and StreamingAssets fallbacks, the shared SDK init).
+ * random names (S10), member login, requests pool, A/B tests, workspace settings and symbols (S27), account
+ * and session (S14), and the rules they rest on (replies with errors, the cache and StreamingAssets
+ * fallbacks, the shared SDK init).
  */
 using System;
 using System.IO;
@@ -15,7 +16,6 @@ using AlreNor.Services.GameTools;
 using AlreNor.Services.GamingCloud;
 using AlreNor.Services.MetaGame;
 using RSG;
-using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -23,9 +23,6 @@ namespace Game.Tests
     public class NetworkTests : ServerTest
     {
         public class Saved { public int Level; public string Name; }
-
-        /// <summary>Each test starts logged out: the session and SDK are static and outlive a test.</summary>
-        public NetworkTests() => Account.Logout();
 
         static string ErrorOf<T>(IPromise<T> promise) => Assert.Throws<AggregateException>(() => Await(promise)).InnerException.Message;
 
@@ -73,19 +70,25 @@ namespace Game.Tests
             Assert.Equal(new[] { "studio", "team" }, organizations.Keys.OrderBy(k => k));
             Assert.Contains(organizations["studio"].Applications, app => app.Slug == "game");
 
-            // A/B test configurations come from the live-ops store that the member fills.
+            // A/B test configurations come from the live-ops store that the member fills: the member's request waits in
+            // the requests pool, which the next SDK start sends.
             JSONObject speed(int v) => new JSONObject { { "speed", new JSONObject { { "v", v } } } };
             JSONObject ab = new JSONObject { { "GROUP", 1 }, { "CONFIGS", new JSONArray { speed(2), speed(3) } } };
-            Await(RequestHandler.PostAsAdmin("/admin/liveops/set", new JSONObject { { "key", "ab_speed" }, { "config", ab } }, true));
+            new RequestsPool().AddRequest(new APIRequest("/admin/liveops/set", new JSONObject { { "key", "ab_speed" }, { "config", ab } }));
+            Assert.True(Await(SDK.Init(true, false)));
             Assert.Equal(3, Await(ABTesting.GetMyConfig("ab_speed"))["speed"]["v"].AsInt);
             Assert.Equal("No data for ab none", ErrorOf(ABTesting.GetMyConfig("none")));
 
             WorkspaceSettings settings = Await(WorkspaceSettings.Get());
-            Await(settings.Save(new JSONObject { { "requestTimeout", 7000 }, { "buildTeamName", "Blue" } }));
+            JSONObject symbols = new JSONObject { { "NO_ADS", true }, { "DEBUG_MENU", false } };
+            Await(settings.Save(new JSONObject { { "requestTimeout", 7000 }, { "buildTeamName", "Blue" }, { "customSymbols", symbols } }));
             DataCache.RemoveAll();
             settings = Await(WorkspaceSettings.Get());
             Assert.Equal((7000, "Blue", WorkspaceSettings.ENVIRONMENT.LOCAL), (settings.RequestTimeout, settings.BuildTeamName, settings.Environment));
             Assert.StartsWith("http://127.0.0.", settings.GetUrl());
+            SymbolsManager kept = Await(SymbolsManager.Get());
+            Assert.True(kept.ContainsIndependentSymbol("NO_ADS") && !kept.ContainsIndependentSymbol("DEBUG_MENU"));
+            Assert.Equal("MJ_LOCAL", kept.GetDependentSymbol("ENVIRONMENT"));
         }
 
         [Fact]

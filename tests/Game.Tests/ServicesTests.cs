@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using AlreNor.Services.ExternalServices.Ads;
 using AlreNor.Services.ExternalServices.Analytics;
 using AlreNor.Services.ExternalServices.IAP;
@@ -14,6 +13,7 @@ using AlreNor.Services.GameTools.PatternSpawner;
 using AlreNor.Services.GameTools.Sound;
 using AlreNor.Services.GameTools.Sound.models;
 using AlreNor.Services.DevTools.EventListener;
+using Host;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
@@ -23,34 +23,11 @@ namespace Game.Tests
 {
     public class ServicesTests : EngineTest
     {
-        readonly List<string> log = new List<string>();
-
-        public ServicesTests() => EngineLoop.LogSink = log.Add;
-
-        public override void Dispose()
-        {
-            EngineLoop.LogSink = null;
-            base.Dispose();
-        }
-
-        /// <summary>Sets a (serialized, possibly internal) field or creates an internal type, as the engine's serializer does.</summary>
-        static object Set(object target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(target, value); return target; }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
-
-        static object Get(object target, string field) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
-
+        /// <summary>An instance of an internal type with its serialized fields set, as the engine's serializer makes it.</summary>
         static object New(Type anyInAssembly, string typeName, params object[] fieldValues)
         {
             object o = Activator.CreateInstance(anyInAssembly.Assembly.GetType(typeName), true);
-            for (int i = 0; i < fieldValues.Length; i += 2) Set(o, (string)fieldValues[i], fieldValues[i + 1]);
+            for (int i = 0; i < fieldValues.Length; i += 2) Scene.Set(o, (string)fieldValues[i], fieldValues[i + 1]);
             return o;
         }
 
@@ -58,9 +35,8 @@ namespace Game.Tests
         /// <summary>The scene's MoPubProvider with both Android platforms active, as the designer sets them.</summary>
         static AdsCenter InitAds(float minDelay, float maxDelay, int nbGames, bool adOnFirstGame)
         {
-            AdsCenter.SetCustomGDPR(null, null);
             var provider = new GameObject("Ads").AddComponent<MoPubProvider>();
-            foreach (string platform in new[] { "androidPhone", "androidTablet" }) Set(Get(provider, platform), "isActive", true);
+            foreach (string platform in new[] { "androidPhone", "androidTablet" }) Scene.Set(provider, platform + ".isActive", true);
             AdsCenter.Init(minDelay, maxDelay, nbGames, adOnFirstGame);
             return AdsCenter.Instance;
         }
@@ -84,30 +60,22 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AdsPacingHonoursFirstGameGamesBetweenAndMaxDelay()
+        public void AdsNeedAProviderAndPaceEndGameInterstitialsByGamesBetweenAndMaxDelay()
         {
+            Assert.Throws<ProviderNotSetupException>(() => AdsCenter.Init(0f, 0f, 0, true));
+
             AdsCenter ads = InitAds(0f, 1000f, 3, false);
+            ads.LoadInterstitial();
+            RunUntil(() => ads.IsInterstitialReady);
             Assert.False(ads.ShouldPlayInterstitial());
-            Assert.False(ads.ShouldPlayInterstitial());
-            Assert.True(ads.ShouldPlayInterstitial());
+            Assert.False(Await(ads.DisplayEndGameInterstitial()));
+            Assert.True(Await(ads.DisplayEndGameInterstitial()));
 
             ads = InitAds(0f, 1f, 100, false);
             ads.ShouldPlayInterstitial();
             Assert.False(ads.ShouldPlayInterstitial());
             EngineLoop.Run(70);
             Assert.True(ads.ShouldPlayInterstitial());
-        }
-
-        [Fact]
-        public void AdsWithoutProviderThrowAndEndGameInterstitialWaitsForItsTurn()
-        {
-            Assert.Throws<ProviderNotSetupException>(() => AdsCenter.Init(0f, 0f, 0, true));
-
-            AdsCenter ads = InitAds(0f, 1000f, 2, false);
-            ads.LoadInterstitial();
-            RunUntil(() => ads.IsInterstitialReady);
-            Assert.False(Await(ads.DisplayEndGameInterstitial()));
-            Assert.True(Await(ads.DisplayEndGameInterstitial()));
         }
 
         [Fact]
@@ -120,7 +88,7 @@ namespace Game.Tests
             {
                 var b = new GameObject(button).AddComponent<Button>();
                 b.transform.SetParent(prefab.transform);
-                Set(prefab, button, b);
+                Scene.Set(prefab, button, b);
             }
             AdsCenter.SetCustomGDPR(prefab, parent);
 
@@ -129,7 +97,7 @@ namespace Game.Tests
             parent.GetChild(0).GetComponent<GDPRPopup>().AcceptButton.onClick.Invoke();
             Assert.True(Await(answer));
             RunUntil(() => ads.IsInterstitialReady && ads.IsRewardedReady && parent.childCount == 0);
-            Assert.Contains("[Analytics] GDPR popup {name=ACCEPTED}", log);
+            Assert.Contains("[Analytics] GDPR popup {name=ACCEPTED}", Log);
 
             // Consent given: no popup unless forced; the provider's own dialog answers no.
             Assert.True(Await(ads.ShowGDPRPopUp()));
@@ -144,23 +112,21 @@ namespace Game.Tests
         public void AnalyticsEventReachesEveryProviderOfTheMaskWithItsValue()
         {
             AnalyticsCenter.SendEvent("LEVEL_UP", 7f, AnalyticsCenter.PROVIDERS.ALL & ~AnalyticsCenter.PROVIDERS.UNITY);
-            RunUntil(() => log.Any(l => l.StartsWith("[GameAnalytics] design LEVEL_UP")));
+            RunUntil(() => Log.Any(l => l.StartsWith("[GameAnalytics] design LEVEL_UP")));
             EngineLoop.Run(2);
-            Assert.Contains("[Facebook] LEVEL_UP value=7", log);
-            Assert.Contains("[Tenjin] event LEVEL_UP 7", log);
-            Assert.Contains("[GameAnalytics] design LEVEL_UP 7", log);
-            Assert.DoesNotContain(log, l => l.StartsWith("[Analytics] LEVEL_UP"));
+            Assert.Contains("[Facebook] LEVEL_UP value=7", Log);
+            Assert.Contains("[Tenjin] event LEVEL_UP 7", Log);
+            Assert.Contains("[GameAnalytics] design LEVEL_UP 7", Log);
+            Assert.DoesNotContain(Log, l => l.StartsWith("[Analytics] LEVEL_UP"));
 
             GameEvents.EndGame(GAME_TYPE.STAGE, COMPLETION_STATUS.FAIL, 3f, false, "Yourself", 12, 40, "race");
-            RunUntil(() => log.Contains("[GameAnalytics] progression Fail race level12  score=3"));
+            RunUntil(() => Log.Contains("[GameAnalytics] progression Fail race level12  score=3"));
         }
 
         [Fact]
         public void StoreAnswersUnpaidAndPaidOnlyForTests()
         {
             string noAds = AdsManager.noAdsBundle;
-            foreach (string field in new[] { "instance", "m_StoreController", "m_StoreExtensionProvider" })
-                typeof(IAPManager).GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             Assert.Null(IAPManager.Instance.GetLocalizedInfos(noAds)); // asked before Init, as a price label may do
             Await(IAPManager.Init(new List<IAPProduct> { new IAPProduct(noAds, ProductType.NonConsumable) }));
             Assert.Equal("$0.99", IAPManager.Instance.GetLocalizedInfos(noAds)["localizedPriceString"].AsString);
@@ -172,15 +138,11 @@ namespace Game.Tests
             Assert.Empty(purchased);
 
             AnalyticsCenter.SendEvent("STORE_OPEN");
-            RunUntil(() => log.Any(l => l.StartsWith("[GameAnalytics] design STORE_OPEN")));
+            RunUntil(() => Log.Any(l => l.StartsWith("[GameAnalytics] design STORE_OPEN")));
             StandardPurchasingModule.PaidForTests = true;
-            try
-            {
-                Assert.Equal(PurchaseProcessingResult.Complete, Await(IAPManager.Instance.BuyProductID(noAds)));
-            }
-            finally { StandardPurchasingModule.PaidForTests = false; }
+            Assert.Equal(PurchaseProcessingResult.Complete, Await(IAPManager.Instance.BuyProductID(noAds)));
             Assert.Equal(noAds, Assert.Single(purchased).definition.id);
-            RunUntil(() => log.Any(l => l.StartsWith("[Tenjin] transaction " + noAds)));
+            RunUntil(() => Log.Any(l => l.StartsWith("[Tenjin] transaction " + noAds)));
         }
         #endregion
 
@@ -239,7 +201,7 @@ namespace Game.Tests
             Assert.Equal(2, first.spawns);
             Assert.NotSame(first, pool.Spawn(prefab));
 
-            Set(pool, "prefabs", new List<PoolObject> { new GameObject("pickup").AddComponent<Pickup>(), prefab });
+            Scene.Set(pool, "prefabs", new List<PoolObject> { new GameObject("pickup").AddComponent<Pickup>(), prefab });
             Assert.IsType<Coin>(pool.Spawn<Coin>());
         }
 
@@ -272,14 +234,14 @@ namespace Game.Tests
             };
             var difficulties = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(t.Assembly.GetType(t.Namespace + ".PatternControllerLevelList")));
             difficulties.Add(New(t, t.Namespace + ".PatternControllerLevelList", "Tag", 0, "Patterns", patterns));
-            Set(Get(manager, "DifficultyPicker"), "Difficulties", difficulties);
+            Scene.Set(manager, "DifficultyPicker.Difficulties", difficulties);
             var selections = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(t.Assembly.GetType(t.Namespace + ".PatternSelection")));
             selections.Add(New(t, t.Namespace + ".PatternSelection", "Difficulty", 0, "Index", 0));
             selections.Add(New(t, t.Namespace + ".PatternSelection", "Difficulty", 0, "IsRandomIndex", true));
             var levels = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(t.Assembly.GetType(t.Namespace + ".LevelDefinition")));
             levels.Add(New(t, t.Namespace + ".LevelDefinition", "FromStage", 0, "ToStage", 5, "Patterns", selections));
-            Set(Get(manager, "secondLaw"), "LevelDefinitions", levels);
-            Set(manager, "selectedLaw", LAW_TYPE.LEVEL);
+            Scene.Set(manager, "secondLaw.LevelDefinitions", levels);
+            Scene.Set(manager, "selectedLaw", LAW_TYPE.LEVEL);
 
             Assert.Equal(2, manager.GetLengthOfStage(3));
             for (int run = 0; run < 4; run++)

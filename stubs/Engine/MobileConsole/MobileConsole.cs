@@ -82,7 +82,7 @@ namespace MobileConsole
             if (values != null)
                 foreach (var pair in values)
                 {
-                    var field = command.GetType().GetField(pair.Key);
+                    var field = command.GetType().GetField(pair.Key) ?? throw new ArgumentException(name + " has no field " + pair.Key);
                     var ft = field.FieldType;
                     field.SetValue(command, ft.IsEnum ? Enum.Parse(ft, pair.Value, true) : Convert.ChangeType(pair.Value, ft, System.Globalization.CultureInfo.InvariantCulture));
                     command.OnValueChanged(pair.Key);

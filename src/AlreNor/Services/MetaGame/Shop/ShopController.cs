@@ -122,7 +122,11 @@ namespace AlreNor.Services.MetaGame.Shop
             });
         }
 
-        private static IPromise<ShopProduct> Give(ShopProduct product, int quantity)
+        /// <summary>
+        /// Gives the product to the user without payment (a reward): adds the quantity in the catalogue when it may (a
+        /// single-ownership product is owned once), saves it and tells the server. Resolves the catalogue's product.
+        /// </summary>
+        public static IPromise<ShopProduct> Give(ShopProduct product, int quantity)
         {
             ShopProductRef productRef = new ShopProductRef { CategoryId = product.CategoryId, ProductId = product.ProductId, Quantity = quantity };
             return GetCatalogue()

@@ -75,8 +75,9 @@ namespace AlreNor.Services.MetaGame.Achievements.Model
             for (int i = 0; i < thresholds.Count; i++)
             {
                 AchievementThreshold source = keepUserData ? (i < Thresholds.Count ? Thresholds[i] : null) : thresholds[i];
+                string actionId = source?.ActionId, actionToken = source?.ActionToken;
                 thresholds[i].ClearActionToken();
-                if (source != null && source.ActionToken != null) thresholds[i].RegisterActionToken(source.ActionId, source.ActionToken);
+                if (actionToken != null) thresholds[i].RegisterActionToken(actionId, actionToken);
                 thresholds[i].Achievement = this;
             }
             Name = other.Name;
