@@ -242,6 +242,16 @@ namespace GameServerStub
 		#endregion
 
 		#region Users
+		/// <summary>For tests: moves every player's daily-reward dates the given number of days back, as if they had not played since.</summary>
+		public void PassDays(int days)
+		{
+			foreach (User u in users.Values.Where(u => u.StrikeStart != DateTime.MinValue))
+			{
+				u.StrikeStart = u.StrikeStart.AddDays(-days);
+				u.LastCheckin = u.LastCheckin.AddDays(-days);
+			}
+		}
+
 		User NewUser(string id)
 		{
 			nextId++;

@@ -2,8 +2,8 @@
  * The game's jobs (G1 to G20) on the game scene the host builds (its own start, Host.Scene.BuildGame):
  * the start and levels played by the host's commands, then mode progress, screens, skip, end-of-game
  * display, the skin shop and its popups, no-ads purchase, achievements, race and ghosts, themes,
- * analytics, Game Center, quick actions, the debug console, data patches, the coin burst and the test
- * screens, driven by the calls a button, key or command makes, with the game server stand-in behind.
+ * analytics, Game Center, quick actions, the debug console, data patches, the small scene components
+ * (coin burst, scene behaviours, camera-target track, screen effects) and the test screens, driven by the calls a button, key or command makes, with the game server stand-in behind.
  */
 using System;
 using System.Collections.Generic;
@@ -12,12 +12,19 @@ using System.Reflection;
 using AlreNor.Services.DevTools.Cache;
 using AlreNor.Services.DevTools.Event;
 using AlreNor.Services.ExternalServices.Ads;
+using AlreNor.Services.ExternalServices.IAP;
 using AlreNor.Services.GameTools;
+using AlreNor.Tools.Unity;
+using Com.LuisPedroFonseca.ProCamera2D;
 using Host;
 using MobileConsole;
+using NitroDrift;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Playables;
 using UnityEngine.Purchasing;
+using UnityEngine.Timeline;
 using UnityEngine.UI;
 using Xunit;
 using Mode = LevelsManager.GameMode;
@@ -522,6 +529,127 @@ namespace Game.Tests
             public static readonly List<Vector3> Positions = new List<Vector3>();
 
             void OnDestroy() => Positions.Add(transform.position);
+        }
+        #endregion
+
+        #region G19 Scene components, camera-target track, screen effects
+        /// <summary>A component on a new object, filled as the scene holds it and set up before its Awake.</summary>
+        static T Place<T>(Action<T> setup, params Type[] with) where T : Component
+        {
+            var go = new GameObject(typeof(T).Name);
+            go.SetActive(false);
+            foreach (Type t in with) go.AddComponent(t);
+            T c = Scene.Fill(go.AddComponent<T>());
+            setup(c);
+            go.SetActive(true);
+            return c;
+        }
+
+        [Fact]
+        public void SceneComponentsBounceFollowGrowShadowPriceHideAndFitTheScreen()
+        {
+            Launch();
+            var bumper = Place<BumperAnimationController>(b => b.forceBounce = true, typeof(Animator));
+            var ball = Place<Rigidbody2D>(r => r.velocity = new Vector2(-6, -9));
+            Commands.Execute("collide BumperAnimationController Rigidbody2D");
+            Assert.True(bumper.GetComponent<Animator>().GetBool("Bounce"));
+            Assert.Equal(new Vector2(1, 1), ball.velocity);
+
+            var hook = Place<BalancingPlayerManager>(_ => { });
+            GameObject held = Commands.Find("balancingPrefab(Clone)");
+            hook.hookPoint.position = new Vector3(540, 1460, 0);
+            EngineLoop.Step();
+            Assert.Equal((Vector3)(Vector2)ProCamera2D.Instance.GetComponent<Camera>().ScreenToWorldPoint(hook.hookPoint.position), held.transform.position);
+            hook.gameObject.SetActive(false);
+            EngineLoop.Step();
+            Assert.True(held == null);
+
+            Transform halo = Place<HaloAppearManager>(_ => { }).transform;
+            Assert.Equal(Vector3.zero, halo.localScale);
+            EngineLoop.Run(9);
+            Assert.InRange(halo.localScale.x, 0.4f, 0.6f);
+            EngineLoop.Run(12);
+            Assert.Equal(Vector3.one, halo.localScale);
+
+            var caster = Place<ImageShadow>(s => (s.offsetX, s.offsetY) = (3, -2), typeof(Image));
+            caster.GetComponent<Image>().sprite = Sprite.Create(new Texture2D(2, 2), default, default);
+            EngineLoop.Step();
+            caster.transform.position = new Vector3(10, 20, 0);
+            EngineLoop.Step();
+            Image shadow = Commands.Find("ImageShadow/Shadow").GetComponent<Image>();
+            Assert.Equal((caster.GetComponent<Image>().sprite, caster.ShadowMaterial), (shadow.sprite, shadow.material));
+            Assert.Equal(new Vector3(13, 18, 0), shadow.transform.position);
+
+            RunUntil(() => IAPManager.Instance.GetLocalizedInfos(AdsManager.noAdsBundle) != null);
+            Assert.Equal("$0.99", Place<InAppPurchasePriceTextSetter>(p => p.inAppBundle = AdsManager.noAdsBundle, typeof(Text)).GetComponent<Text>().text);
+
+            Application.platform = RuntimePlatform.IPhonePlayer;
+            var onIPhones = Place<PlatformHidder>(h => (h.showOnIOS, h.showOnPhones) = (true, true));
+            var onIPads = Place<PlatformHidder>(h => (h.showOnIOS, h.showOnTablets) = (true, true));
+            EngineLoop.Step();
+            Assert.True(onIPhones != null && onIPads == null);
+
+            Commands.Execute("add EventSystem AdaptDpiDragThreshold");
+            Assert.Equal(34, Commands.Find("AdaptDpiDragThreshold").GetComponent<EventSystem>().pixelDragThreshold); // 420 dpi / 100 * 8
+            (Screen.width, Screen.height) = (1080, 2340);
+            var resized = (Camera)Scene.Get(Place<CameraResizer>(r => Scene.Set(r, "Ratio", new Vector2(9, 16))), "cam");
+            Assert.Equal(6.094f, resized.orthographicSize, 0.001f); // 5 * (9/16) / (1080/2340)
+        }
+
+        [Fact]
+        public void CameraTargetTrackAddsItsTargetAtOneClipAndRemovesItAtTheNext()
+        {
+            var camera = new GameObject("Camera").AddComponent<ProCamera2D>();
+            var target = new GameObject("Target").transform;
+            var track = ScriptableObject.CreateInstance<PC2DAddOrRemoveCameraTargetTrack>();
+            foreach (var (start, action) in new[] { (1.0, PC2DAddOrRemoveCameraTarget.Add), (2.0, PC2DAddOrRemoveCameraTarget.Remove) })
+            {
+                var clip = ScriptableObject.CreateInstance<PC2DAddOrRemoveCameraTargetClip>();
+                clip.cameraTarget.defaultValue = target;
+                clip.template.action = action;
+                track.clips.Add(new TimelineClip { start = start, asset = clip });
+            }
+            // As a timeline builds it: the track's mixer, then each clip's playable on its input, under the timeline's root.
+            var graph = PlayableGraph.Create();
+            Playable mixer = track.CreatePlayable(graph, null);
+            for (int i = 0; i < track.clips.Count; i++) graph.Connect(((PlayableAsset)track.clips[i].asset).CreatePlayable(graph, null), 0, mixer, i);
+            Playable timeline = ScriptPlayable<PlayableBehaviour>.Create(graph, 1);
+            graph.Connect(mixer, 0, timeline, 0);
+            var targets = new List<int>();
+            for (double t = 0; t < 3; t += 0.25)
+            {
+                timeline.SetTime(t);
+                ((ScriptPlayable<PC2DAddOrRemoveCameraTargetMixerBehaviour>)mixer).GetBehaviour().ProcessFrame(mixer, default, null);
+                targets.Add(camera.CameraTargets.Count(c => c.TargetTransform == target));
+            }
+            Assert.Equal(new[] { 0, 0, 0, 0, 0, 1, 1, 1, 1, 0, 0, 0 }, targets);
+        }
+
+        [Fact]
+        public void ScreenEffectsPassTheirSettingsToTheirMaterialsEveryFrame()
+        {
+            Commands.Execute("add Camera Dissolve Inverter DirectionalBlur Deform ShockWave");
+            GameObject cam = Commands.Find("ShockWave");
+            Material Of(Component c) => (Material)Scene.Get(c, "material");
+            EngineLoop.Step();
+            cam.transform.position = new Vector3(4, 2, -10);
+            var dissolve = cam.GetComponent<Dissolve>();
+            dissolve.PerspectiveFactor = 0.5f;
+            var inverter = cam.GetComponent<Inverter>();
+            inverter.Center = new Vector2(0.3f, 0.7f);
+            var blur = cam.GetComponent<FX.DirectionalBlur>();
+            blur.Progress = 0.5f;
+            Scene.Set(blur, "blurStrength", 0.01f);
+            var deform = cam.GetComponent<Graphic.Deform>();
+            deform.Force = 0.2f;
+            var wave = cam.GetComponent<Graphic.ShockWave>();
+            (wave.Progress, wave.Origin) = (0.6f, new Vector2(0.25f, 0.75f));
+            EngineLoop.Step();
+            Assert.Equal(new Vector4(2, 1, 0, 0), Of(dissolve).GetVector("_Offset"));
+            Assert.Equal((0.3f, 0.7f, 1080f), (Of(inverter).GetFloat("_centerX"), Of(inverter).GetFloat("_centerY"), Of(inverter).GetFloat("_screenW")));
+            Assert.Equal(2.1f, Of(blur).GetFloat("_Progress"), 0.0001f); // 0.5 * 0.01 * 420 dpi
+            Assert.Equal((0.2f, deform.Mask), (Of(deform).GetFloat("_Force"), Of(deform).GetTexture("_DeformTexture")));
+            Assert.Equal((0.6f, new Vector4(0.25f, 0.75f, 0, 0)), (Of(wave).GetFloat("_Progress"), Of(wave).GetVector("_Origin")));
         }
         #endregion
 

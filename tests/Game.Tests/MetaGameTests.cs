@@ -1,7 +1,8 @@
 /*
  * The meta-game against the game server stand-in: money (S15), the shop and its admin (S16) with the asset
- * bundle it adds (S28), achievements (S17), daily rewards (S18), chests (S19) and ranks (S20), and the rules
- * they rest on (the local catalogue and achievements when the server is away, claims that give nothing).
+ * bundle it adds (S28), achievements (S17), daily rewards (S18), chests (S19), ranks (S20) and the Facebook
+ * friends import (S21), and the rules they rest on (the local catalogue and achievements when the server is
+ * away, claims that give nothing).
  */
 using System;
 using System.Collections.Generic;
@@ -9,6 +10,7 @@ using System.Linq;
 using System.IO;
 using System.Net.Http;
 using AlreNor.Services.DevTools;
+using AlreNor.Libs.JSON;
 using AlreNor.Services.DevTools.Request;
 using AlreNor.Services.GamingCloud;
 using AlreNor.Services.MetaGame;
@@ -130,6 +132,58 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AMissedDayIsRestoredForCoinsThenClaimAllGivesEveryOpenDay()
+        {
+            Start();
+            Await(DailyRewardController.Get());
+            Assert.ThrowsAny<Exception>(() => Await(DailyRewardController.Restore(CURRENCY.COINS)));
+            Server.PassDays(2);
+            List<DailyRewardProduct> days = Await(DailyRewardController.Get());
+            Assert.Equal((DailyRewardProduct.STATE.CLAIMABLE, DailyRewardProduct.STATE.MISSED), (days[0].State, days[1].State));
+            Assert.True(DailyRewardController.ShouldRestore());
+            Earn(100);
+            Assert.NotNull(Await(DailyRewardController.Restore(CURRENCY.COINS)));
+            Assert.Equal((false, 0), (DailyRewardController.ShouldRestore(), ServerCoins()));
+
+            Assert.Null(Await(DailyRewardController.ClaimAll()));
+            Assert.False(DailyRewardController.ShouldClaim());
+            Assert.All(Await(DailyRewardController.Get(true)).Take(2), day => Assert.Equal(DailyRewardProduct.STATE.CLAIMED, day.State));
+            Assert.Equal(new[] { ("magnet", 1), ("shield", 1) },
+                Await(ShopController.GetMineCategory("boosters")).Select(p => (p.ProductId, p.Quantity)).OrderBy(p => p.ProductId));
+        }
+
+        [Fact]
+        public void ResetAfterAMissedDayStartsTheStrikeAgain()
+        {
+            Start();
+            Await(DailyRewardController.Get());
+            Assert.ThrowsAny<Exception>(() => Await(DailyRewardController.Reset()));
+            Server.PassDays(3);
+            Await(DailyRewardController.Get());
+            DailyRewardResetResponse reset = Await(DailyRewardController.Reset());
+            Assert.Same(Await(ShopController.GetCategory("boosters")).Products["shield"], reset.Products[0]);
+            Assert.False(DailyRewardController.ShouldRestore());
+            List<DailyRewardProduct> days = Await(DailyRewardController.Get(true));
+            Assert.Equal(DailyRewardProduct.STATE.CLAIMABLE, days[0].State);
+            Assert.All(days.Skip(1), day => Assert.Equal(DailyRewardProduct.STATE.UNAVAILABLE, day.State));
+        }
+
+        [Fact]
+        public void DailyRewardAdminChangesTheRewardsAndRestorePrices()
+        {
+            Await(MemberController.Create("ann@studio.test", "secret", "Ann", "Lee"));
+            Start();
+            var config = Await(DailyRewardAdmin.Get());
+            Assert.Equal((7, 100f), (config.Rewards.Count, config.GetSingleRestorePrice(CURRENCY.COINS).Price));
+            JSONObject json = JSONNode.Parse(config.ToJSON().ToString()).AsObject;
+            json["rewards"][0]["product_id"] = "magnet";
+            json["restore_price"]["coins"]["price"] = 50;
+            config = Await(DailyRewardAdmin.Update(json));
+            Assert.Equal(("magnet", 50f), (config.Rewards[0].ProductId, config.GetSingleRestorePrice(CURRENCY.COINS).Price));
+            Assert.Equal("magnet", Await(DailyRewardController.Get())[0].Product.ProductId);
+        }
+
+        [Fact]
         public void BuyActivateAndOpenAChest()
         {
             Start();
@@ -142,6 +196,36 @@ namespace Game.Tests
             Assert.ThrowsAny<Exception>(() => Await(ChestController.OpenOne(activated)));
             Assert.Single(Await(ChestController.AccelerateOne(activated, "ad-token")));
             Assert.Equal(2, Await(ShopController.GetMineCategory("boosters")).Sum(p => p.Quantity));
+        }
+
+        [Fact]
+        public void ChestAdminCreatesUpdatesAndRemovesAChest()
+        {
+            Await(MemberController.Create("ann@studio.test", "secret", "Ann", "Lee"));
+            Start();
+            JSONObject iron = new JSONObject { { "product_id", "iron_chest" }, { "name", "Iron chest" }, { "activationTime", 30 } };
+            ChestProduct created = Await(ChestAdmin.CreateChest(iron, null));
+            Assert.Equal(("iron_chest", 30), (created.ProductId, created.ActivationTime));
+            Assert.Equal("Iron chest", Await(ChestAdmin.GetChest("iron_chest")).Name);
+
+            string icon = Path.Combine(Application.persistentDataPath, "iron.png");
+            File.WriteAllBytes(icon, new byte[] { 1, 2, 3 });
+            ChestProduct updated = Await(ChestAdmin.UpdateChest(new JSONObject { { "product_id", "iron_chest" }, { "name", "Iron" } }, new FormFile(icon)));
+            Assert.Equal(("Iron", 30), (updated.Name, updated.ActivationTime));
+            Assert.StartsWith(Server.Url + "/media/", updated.IconURL);
+
+            Await(ChestAdmin.RemoveChest(updated));
+            Assert.Equal(new[] { "gold_chest", "wood_chest" }, Await(ChestAdmin.GetChests()).Select(c => c.ProductId).OrderBy(id => id));
+        }
+
+        [Fact]
+        public void FacebookImportRejectsWhileLoggedOutAndImportedIdsBecomeFriends()
+        {
+            Start();
+            Assert.Contains("/me/friends", Assert.ThrowsAny<Exception>(() => Await(Friendship.ImportAllFacebookFriends(true))).Message);
+            Assert.Same(APIResponse.SuccessResponse, Await(Friendship.AddFacebookFriends(new JSONArray(), true)));
+            Assert.Equal(1, Await(Friendship.AddFacebookFriend("fb_alice", false)).Data["added"].AsInt);
+            Assert.Equal(1, Await(Account.GetProfile(true)).NbFriends);
         }
 
         [Fact]

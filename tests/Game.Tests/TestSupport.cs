@@ -73,7 +73,7 @@ namespace Game.Tests
                 f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
             }
             (Screen.width, Screen.height, Screen.dpi) = (1080, 1920, 420f);
-            Application.systemLanguage = SystemLanguage.English;
+            (Application.systemLanguage, Application.platform) = (SystemLanguage.English, RuntimePlatform.Android);
             StandardPurchasingModule.PaidForTests = false;
             string assets = Application.streamingAssetsPath;
             if (Directory.Exists(assets)) Directory.Delete(assets, true);

@@ -1,5 +1,5 @@
 /* Part of the Unity engine stand-in: the driver that plays the engine's part (not Unity API). It runs
- * frames (Start, FixedUpdate, Update, coroutines, LateUpdate, end of frame, destroys), delivers
+ * frames (Start, FixedUpdate, Update, coroutines, LateUpdate, image effects, end of frame, destroys), delivers
  * messages found by reflection, and resets the whole world between tests. */
 using System;
 using System.Collections;
@@ -44,6 +44,7 @@ namespace UnityEngine {
             foreach (var b in bs) if (IsLive(b) && b.started) Call(b, "Update");
             Coroutine.RunPhase(false);
             foreach (var b in bs) if (IsLive(b) && b.started) Call(b, "LateUpdate");
+            foreach (var b in bs) if (IsLive(b) && b.started) RenderImage(b);
             Coroutine.RunPhase(true);
             for (int guard = 0; guard < 100; guard++) {
                 var due = pendingDestroy.Where(p => p.time <= Time.time + 1e-4f).ToList();
@@ -94,6 +95,19 @@ namespace UnityEngine {
         #endregion
 
         #region Internals
+        static readonly Dictionary<Type, MethodInfo> imageEffects = new Dictionary<Type, MethodInfo>();
+
+        /// <summary>The end of a camera's render: an image effect on an enabled Camera gets OnRenderImage(the image, null = the screen).</summary>
+        static void RenderImage(MonoBehaviour b) {
+            var type = b.GetType();
+            if (!imageEffects.TryGetValue(type, out var m))
+                imageEffects[type] = m = type.GetMethod("OnRenderImage", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(RenderTexture), typeof(RenderTexture) }, null);
+            var cam = m == null ? null : b.GetComponent<Camera>();
+            if (cam == null || !cam.enabled) return;
+            try { m.Invoke(b, new object[] { new RenderTexture(Screen.width, Screen.height, 24), null }); }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+        }
+
         static List<MonoBehaviour> Behaviours() {
             var list = new List<MonoBehaviour>();
             foreach (var g in objects.ToArray())

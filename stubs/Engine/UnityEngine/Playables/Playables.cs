@@ -35,8 +35,6 @@ namespace UnityEngine.Playables
         public Playable GetInput(int inputPort) => new Playable(node.inputs[inputPort]);
         public double GetTime() => node.time;
         public void SetTime(double time) { node.time = time; }
-        /// <summary>Connects input as this playable's next input.</summary>
-        public void AddInput(Playable input) { node.inputs.Add(input.node); input.node.hasOutput = true; }
     }
 
     public struct PlayableGraph
@@ -54,6 +52,14 @@ namespace UnityEngine.Playables
         }
 
         public IExposedPropertyTable GetResolver() => resolver;
+
+        /// <summary>Makes source the destination's input at that port (what a timeline does with each clip).</summary>
+        public bool Connect(Playable source, int sourceOutputPort, Playable destination, int destinationInputPort)
+        {
+            destination.node.inputs[destinationInputPort] = source.node;
+            source.node.hasOutput = true;
+            return true;
+        }
 
         internal PlayableNode Add(PlayableBehaviour behaviour, int inputCount)
         {
