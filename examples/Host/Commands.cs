@@ -72,8 +72,12 @@ namespace Host
                         break;
                     case "set":
                         object owner = Member(Find(w[1]), w[2], out string field);
-                        FieldInfo f = owner.GetType().GetField(field, Members) ?? throw new ArgumentException("no field " + field);
-                        f.SetValue(owner, Parse(w[3], f.FieldType));
+                        if (owner.GetType().GetProperty(field, Members) is PropertyInfo typed) typed.SetValue(owner, Parse(w[3], typed.PropertyType)); // typed text
+                        else
+                        {
+                            FieldInfo f = owner.GetType().GetField(field, Members) ?? throw new ArgumentException("no field " + field);
+                            f.SetValue(owner, Parse(w[3], f.FieldType));
+                        }
                         break;
                     case "collide":
                     case "trigger":
@@ -95,6 +99,7 @@ namespace Host
                         go.SetActive(true);
                         break;
                     case "load":
+                        if (w[1] == Scene.Hub) throw new ArgumentException("the hub opens from the Template's HubButton");
                         SceneManager.LoadScene(w[1]);
                         break;
                     case "show":
@@ -114,13 +119,14 @@ namespace Host
             return true;
         }
 
-        /// <summary>Invokes the Button's onClick (refused when it is not interactable), or calls Component[.field...].Method with the arguments parsed to its parameter types.</summary>
+        /// <summary>Invokes the Button's onClick (refused when it is not interactable or its lock overlay lies over it), or calls Component[.field...].Method with the arguments parsed to its parameter types.</summary>
         static void Click(GameObject go, string[] call)
         {
             if (call.Length == 0)
             {
                 Button button = go.GetComponent<Button>() ?? throw new ArgumentException(go.name + " has no Button");
                 if (!button.interactable) throw new ArgumentException(go.name + " is not interactable");
+                if (go.transform.Cast<Transform>().Any(c => c.gameObject.activeSelf && c.name.EndsWith("Locked"))) throw new ArgumentException(go.name + " is covered by its lock");
                 button.onClick.Invoke();
                 return;
             }
@@ -154,7 +160,7 @@ namespace Host
             return Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
         }
 
-        /// <summary>An active object by name, path end ("Menu/PlayButton") or name of its copy ("Player" for
+        /// <summary>An active object by name or path end ("Menu/PlayButton"), a copy by its original's names ("Player" for
         /// "Player(Clone)"); "Name[2]" is the third of that name.</summary>
         public static GameObject Find(string name)
         {
@@ -162,9 +168,9 @@ namespace Host
             int index = m.Success ? int.Parse(m.Groups[2].Value) : 0;
             if (m.Success) name = m.Groups[1].Value;
             var all = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).ToList();
-            foreach (string n in new[] { name, name + "(Clone)" })
+            foreach (bool copies in new[] { false, true })
             {
-                GameObject found = all.Where(g => PathOf(g) == n || PathOf(g).EndsWith("/" + n)).Skip(index).FirstOrDefault();
+                GameObject found = all.Where(g => ("/" + (copies ? PathOf(g).Replace("(Clone)", "") : PathOf(g))).EndsWith("/" + name)).Skip(index).FirstOrDefault();
                 if (found != null) return found;
             }
             throw new ArgumentException("no active object " + name);

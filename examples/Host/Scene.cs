@@ -17,7 +17,13 @@ using AlreNor.Services.GameTools.Sound.models;
 using AlreNor.Services.MetaGame.CrossPromotion;
 using AlreNor.Services.MetaGame.HubApps;
 using AlreNor.Services.MetaGame.Ranking;
+using AlreNor.Services.MetaGame.Money.Unity;
+using AlreNor.Services.MetaGame.Shop;
+using AlreNor.Services.UI.Unity;
 using AlreNor.Template;
+using AlreNor.Template.Achievements;
+using AlreNor.Template.Inventory;
+using AlreNor.Template.Shop;
 using Com.LuisPedroFonseca.ProCamera2D;
 using TMPro;
 using UnityEngine;
@@ -75,7 +81,7 @@ namespace Host
             sound.Mixers = new[] { "Music", "Fx" }.Select(id => new IdentifiedMixer(new AudioMixerGroup(), id)).ToList();
             sound.Snapshots = new[] { "TEST", "MUTE" }.Select(id => new IdentifiedSnapshot(new AudioMixerSnapshot(), id)).ToList();
             sound.AudioClips = new[] { ("Music", new[] { "Theme" }), ("Fx", new[] { "Drum", "Bell" }) }
-                .Select(c => new AudioClipsCategory(c.Item2.Select(id => new IdentifiedAudioClip(new AudioClip(), id)).ToList(), c.Item1)).ToList();
+                .Select(c => new AudioClipsCategory(c.Item2.Select(id => new IdentifiedAudioClip(new AudioClip(), id, c.Item1 == "Music" ? SoundType.Music : SoundType.FX)).ToList(), c.Item1)).ToList();
 
             var go = new GameObject("GameManager");
             var gm = go.AddComponent<GameManager>();
@@ -183,8 +189,11 @@ namespace Host
             // Buttons, wired as in the scene.
             LevelsManager lm = gm.levelManager;
             Btn(ui.mainMenuCanvas, "PlayButton", () => ui.StartGame(Mode.Normal), out _);
-            Btn(ui.mainMenuCanvas, "ChallengeButton", () => ui.StartGame(Mode.Challenge), out _);
-            Btn(ui.mainMenuCanvas, "RaceButton", () => ui.StartGame(Mode.Race), out _);
+            Btn(ui.mainMenuCanvas, "ChallengeButton", () => ui.StartGame(Mode.Challenge), out GameObject challenge);
+            Btn(ui.mainMenuCanvas, "RaceButton", () => ui.StartGame(Mode.Race), out GameObject raceButton);
+            // Each lock overlay lies over its button (catching the touch) and is shown only by UIManager.
+            (ui.ChallengeModeLocked = Child(challenge, "ChallengeModeLocked")).SetActive(false);
+            (ui.RaceModeLocked = Child(raceButton, "RaceModeLocked")).SetActive(false);
             Btn(ui.mainMenuCanvas, "ShopButton", ui.GoToShop, out _);
             Btn(ui.mainMenuCanvas, "NoAdsButton", gm.adsManager.buyNoAdsNoPromise, out GameObject noAds);
             Btn(ui.mainMenuCanvas, "RestoreButton", gm.adsManager.RestorePurchasesNoPromise, out _);
@@ -233,8 +242,10 @@ namespace Host
             Btn(skinPopup.gameObject, "SkinPopupNextButton", skinPopup.Next, out _);
             var rewarded = Fill(Add<RewardedSkinPopupManager>(root, "RewardedSkinPopup"));
             Btn(rewarded.gameObject, "WatchButton", rewarded.WatchRewarded, out _);
+            Btn(rewarded.gameObject, "RewardedCloseButton", rewarded.Hide, out _);
             var noAdsPopup = Fill(Add<NoAdsPopupManager>(root, "NoAdsPopup"));
             Btn(noAdsPopup.gameObject, "BuyNoAdsButton", noAdsPopup.BuyNoAds, out _);
+            Btn(noAdsPopup.gameObject, "NoAdsCloseButton", noAdsPopup.Hide, out _);
             var console = Add<TextMeshProUGUI>(ui.mainMenuCanvas, "ConsoleButton").gameObject;
             console.AddComponent<Button>();
             var displayer = console.AddComponent<ConsoleDisplayerText>();
@@ -371,6 +382,48 @@ namespace Host
             Set(access, "Portrait.sceneName", Hub);
             access.gameObject.AddComponent<Button>().onClick.AddListener(access.ClickOnButton);
             Add<GoToSceneComponent>(menu.gameObject, "GameButton").TargetSceneName = Game;
+
+            // The shop, inventory and achievements screens (hidden until their menu button opens them, each with a
+            // BackButton) and the prefabs they copy.
+            var prefabs = Child(pager.gameObject, "Prefabs");
+            prefabs.SetActive(false);
+            var purchase = Add<CustomPurchaseButtonComponent>(prefabs, "PurchaseButton");
+            purchase.gameObject.AddComponent<Image>();
+            var amount = purchase.AmountCurrencyComponent = Fill(Add<AmountCurrencyComponent>(purchase.gameObject, "Amount"));
+            foreach (CURRENCY c in Enum.GetValues(typeof(CURRENCY))) amount.CurrencySettings.Add(new CurrencySetting { Currency = c, BaseColor = Color.green, Logo = Blank });
+            var product = Add<CustomShopProductComponent>(prefabs, "ShopProduct");
+            product.PurchaseButtonPrefab = purchase.gameObject;
+            var shelf = Add<CustomShopShelfComponent>(prefabs, "ShopShelf");
+            shelf.ShopProductPrefab = Fill(product).gameObject;
+            var tile = Add<CustomInventoryProductComponent>(prefabs, "InventoryProduct");
+            Fill(tile).SelectedOverlay.gameObject.SetActive(false);
+            tile.Badge.SetActive(false);
+            tile.gameObject.AddComponent<Button>().onClick.AddListener(tile.OnClick);
+            var inventoryShelf = Add<CustomInventoryShelfComponent>(prefabs, "InventoryShelf");
+            inventoryShelf.ShopProductPrefab = tile.gameObject;
+            var row = Fill(Add<CustomAchievementComponent>(prefabs, "Achievement"));
+            Fill(row.ProgressBar.AddComponent<ProgressBarComponent>());
+            var setter = Fill(Add<CustomAchievementSetterComponent>(prefabs, "AchievementSetter"));
+
+            var shop = Add<CustomShopShelvesComponent>(pager.gameObject, "Shop");
+            shop.DefaultShopShelfPrefab = Fill(shelf).gameObject;
+            var inventory = Add<CustomInventoryShelvesComponent>(pager.gameObject, "Inventory");
+            inventory.ShelvesContainer = Add<RectTransform>(inventory.gameObject, "ShelvesContainer").gameObject;
+            inventory.DefaultInventoryShelfPrefab = Fill(inventoryShelf).gameObject;
+            inventory.ValidCat = new List<string> { "skins" };
+            var achievements = Add<CustomAchievementsContainerComponent>(pager.gameObject, "Achievements");
+            achievements.AchievementPrefab = row.gameObject;
+            achievements.Popup = Fill(Add<CustomAchievementPopupComponent>(pager.gameObject, "AchievementPopup"));
+            achievements.Popup.gameObject.SetActive(false);
+            var setters = achievements.gameObject.AddComponent<CustomAchievementsSetterContainerComponent>();
+            setters.AchievementSetterPrefab = setter.gameObject;
+            Fill(setters);
+            foreach (Component screen in new Component[] { Fill(shop), Fill(inventory), Fill(achievements) })
+            {
+                screen.gameObject.SetActive(false);
+                Btn(menu.gameObject, screen.name + "Button", () => screen.gameObject.SetActive(true), out _);
+                Btn(screen.gameObject, "BackButton", () => screen.gameObject.SetActive(false), out _);
+            }
         }
         #endregion
 

@@ -134,10 +134,10 @@ namespace Game.Tests
         {
             GameManager gm = Launch();
             UIManager ui = gm.uiManager;
-            ui.UpdateChallengeUI();
-            ui.UpdateRaceUI();
             Assert.True(ui.ChallengeModeLocked.activeSelf && ui.RaceModeLocked.activeSelf);
             Assert.Equal("LEVEL 3", ui.ChallengeLockedLevelText.text);
+            Commands.Execute("click RaceButton"); // the lock lies over the button
+            Assert.False(ui.inGameCanvas.activeSelf);
 
             Modes(gm)[Mode.Normal].SetCurrentLevel(3);
             Assert.False(Modes(gm)[Mode.Challenge].isUnlocked());
@@ -152,10 +152,13 @@ namespace Game.Tests
             Assert.True(ui.ChallengeModeFinished.activeSelf);
             Assert.Equal("3 / 3", ui.ChallengeFinishedLevelText.text);
 
+            Modes(gm)[Mode.Normal].SetCurrentLevel(6);
+            Modes(gm)[Mode.Race].SetCurrentLevel(2);
             gm = Relaunch();
-            Assert.Equal(4, Modes(gm)[Mode.Normal].GetCurrentLevel());
             Assert.True(Modes(gm)[Mode.Challenge].isUnlocked() && Modes(gm)[Mode.Challenge].isFinished());
-            Assert.False(Modes(gm)[Mode.Race].isUnlocked());
+            Assert.False(gm.uiManager.ChallengeModeLocked.activeSelf || gm.uiManager.RaceModeLocked.activeSelf);
+            Commands.Execute("click RaceButton");
+            Assert.True(gm.uiManager.inGameCanvas.activeSelf && gm.levelManager.gameMode == Mode.Race);
         }
         #endregion
 
@@ -266,6 +269,8 @@ namespace Game.Tests
             Assert.False(popup.animator.GetBool("Show"));
             popup.ShowRandomRewarded();
             Assert.True(popup.animator.GetBool("Show"));
+            Commands.Execute("click RewardedCloseButton");
+            Assert.True(popup.animator.GetBool("Hide"));
             Skin shown = gm.shopManager.skins.Single(s => s.GetFinishAnimatorController() == popup.danceAnimator.runtimeAnimatorController);
             Assert.Equal(SkinType.Rewarded, shown.GetType());
 
@@ -292,6 +297,9 @@ namespace Game.Tests
             Assert.False(gm.adsManager.hasNoAds);
             Assert.False(gm.uiManager.shopScrollViewBlockerButton.activeSelf);
             Assert.ThrowsAny<Exception>(() => Await(gm.adsManager.RestorePurchases()));
+            NoAdsPopupManager.Instance.ForceShowNoAds();
+            Commands.Execute("click NoAdsCloseButton");
+            Assert.True(NoAdsPopupManager.Instance.animator.GetBool("Hide"));
 
             // Paid, through the no-ads popup's button (G8).
             StandardPurchasingModule.PaidForTests = true;
@@ -327,7 +335,7 @@ namespace Game.Tests
         public void ARecordedGhostRacesThePlayerWhoseRankEarnsMedalsAndASkin()
         {
             GameManager gm = Launch();
-            Modes(gm)[Mode.Normal].SetCurrentLevel(6);
+            Commands.Execute("click GameManager LevelsManager.SetLevel Normal 6"); // the designer's inspector button
             GhostSaver saver = RaceGhostsManager.Instance.saver;
             saver.saves.Clear(); // the scene ships ghosts: this race has only the runs recorded here
 

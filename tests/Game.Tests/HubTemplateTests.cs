@@ -1,7 +1,7 @@
 /*
  * The hub, the template shell, cross-promotion, localisation and the rating popup (jobs S6, S22, S23,
- * S25, S26): the hub and template scenes as the host builds them, components added as the host adds
- * them, and the shop and inventory screens built as the template's prefabs hold them.
+ * S25, S26): the hub and template scenes as the host builds them (the template's shop, inventory and
+ * achievements screens among them) and components added as the host adds them.
  */
 using System;
 using System.Collections.Generic;
@@ -35,34 +35,6 @@ namespace Game.Tests
 {
     public class HubTemplateTests : ServerTest
     {
-        /// <summary>Inactive holder of the prefabs: they never start, while their copies do.</summary>
-        readonly Transform prefabs;
-
-        public HubTemplateTests()
-        {
-            prefabs = new GameObject("prefabs").transform;
-            prefabs.gameObject.SetActive(false);
-        }
-
-        static T Add<T>(string name, bool active = true) where T : Component
-        {
-            var go = new GameObject(name);
-            go.SetActive(active);
-            return go.AddComponent<T>();
-        }
-
-        static GameObject Under(Component parent, string name, bool active = true)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent.transform);
-            go.SetActive(active);
-            return go;
-        }
-
-        static T Under<T>(Component parent, string name) where T : Component => Under(parent, name).AddComponent<T>();
-
-        T Prefab<T>(string name) where T : Component => Under<T>(prefabs, name);
-
         #region S6 localisation
         /// <summary>A text with its LocalizedTextBehaviour, added as the host adds components, its key and case set as in the scene.</summary>
         static Text LocalizedText(string key, TEXTCASE_TYPE caseType, bool usesEndedValue)
@@ -233,38 +205,6 @@ namespace Game.Tests
             RunUntil(() => pager.Status == PAGE_STATUS.MENU && menu.gameObject.activeSelf && !end.gameObject.activeSelf);
         }
 
-        CustomShopShelvesComponent ShopScreen()
-        {
-            var purchase = Prefab<CustomPurchaseButtonComponent>("buy button");
-            purchase.gameObject.AddComponent<Image>();
-            var amount = purchase.AmountCurrencyComponent = Under<AmountCurrencyComponent>(purchase, "amount");
-            (amount.CurrencyAmount, amount.CurrencyName, amount.CurrencyLogo) = (Under<Text>(amount, "amount"), Under<Text>(amount, "name"), Under<Image>(amount, "logo"));
-            foreach (CURRENCY c in Enum.GetValues<CURRENCY>())
-                amount.CurrencySettings.Add(new CurrencySetting { Currency = c, BaseColor = Color.green });
-            var product = Prefab<CustomShopProductComponent>("product");
-            (product.ProductTitle, product.ProductImage, product.ProductPlaceHolder) = (Under<Text>(product, "title"), Under<Image>(product, "image"), Under<Image>(product, "placeholder"));
-            (product.PurchaseButtonPrefab, product.PurchaseButtonsContainer) = (purchase.gameObject, Under(product, "buttons"));
-            var shelf = Prefab<CustomShopShelfComponent>("shelf");
-            (shelf.ProductsContainer, shelf.ShopProductPrefab, shelf.CategoryNameView) = (Under(shelf, "products"), product.gameObject, Under<Text>(shelf, "name"));
-            var shelves = Add<CustomShopShelvesComponent>("shop", false);
-            (shelves.ShelvesContainer, shelves.DefaultShopShelfPrefab) = (Under(shelves, "shelves"), shelf.gameObject);
-            return shelves;
-        }
-
-        CustomInventoryShelvesComponent InventoryScreen()
-        {
-            var tile = Prefab<CustomInventoryProductComponent>("tile");
-            (tile.ProductTitle, tile.Amount, tile.Badge) = (Under<TextMeshProUGUI>(tile, "title"), Under<TextMeshProUGUI>(tile, "amount"), Under(tile, "badge", false));
-            (tile.ProductImage, tile.ProductPlaceHolder, tile.Overlay, tile.SelectedOverlay) = (Under<Image>(tile, "image"), Under<Image>(tile, "placeholder"), Under<Image>(tile, "overlay"), Under<Image>(tile, "selected"));
-            tile.SelectedOverlay.gameObject.SetActive(false);
-            var shelf = Prefab<CustomInventoryShelfComponent>("inventory shelf");
-            (shelf.ProductsContainer, shelf.ShopProductPrefab) = (Under(shelf, "products"), tile.gameObject);
-            var shelves = Add<CustomInventoryShelvesComponent>("inventory", false);
-            (shelves.ShelvesContainer, shelves.DefaultInventoryShelfPrefab) = (Under<RectTransform>(shelves, "shelves").gameObject, shelf.gameObject);
-            shelves.ValidCat = new List<string> { "skins" };
-            return shelves;
-        }
-
         static T Tile<T>(string productId) where T : ShopProductComponent =>
             UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(t => t.Product?.ProductId == productId);
 
@@ -272,8 +212,9 @@ namespace Game.Tests
         public void ShopScreenBuysAndInventoryActivatesOwnedSkins()
         {
             Await(MoneyController.Earn(CURRENCY.COINS, 100));
-            ShopScreen().gameObject.SetActive(true);
-            RunUntil(() => Tile<CustomShopProductComponent>("shield") != null);
+            LoadTemplate();
+            Commands.Execute("click ShopButton");
+            RunUntil(() => Tile<CustomShopProductComponent>("shield")?.PurchaseButtonsContainer.transform.childCount == 2);
             var buttons = Tile<CustomShopProductComponent>("shield").PurchaseButtonsContainer.GetComponentsInChildren<CustomPurchaseButtonComponent>();
             Assert.Equal(new[] { CURRENCY.SOFT, CURRENCY.COINS }, buttons.Select(b => b.Currency).OrderBy(c => c));
             EngineLoop.Step();
@@ -281,16 +222,17 @@ namespace Game.Tests
             RunUntil(() => Log.Exists(l => l.EndsWith("/shop/product/add")));
             Assert.Equal(1, Await(ShopController.GetCategory("boosters")).Products["shield"].Quantity);
             Assert.Equal(50, Await(MoneyController.GetWallet(CURRENCY.COINS)).Amount);
+            Commands.Execute("click BackButton");
 
             Await(AchievementsController.SetUserValueAndClaim("levels", 5, false)); // wins the ninja skin
-            InventoryScreen().gameObject.SetActive(true);
+            Commands.Execute("click InventoryButton");
             RunUntil(() => Tile<CustomInventoryProductComponent>("ninja") != null);
-            CustomInventoryProductComponent basic = Tile<CustomInventoryProductComponent>("basic"), ninja = Tile<CustomInventoryProductComponent>("ninja"),
-                panda = Tile<CustomInventoryProductComponent>("panda");
+            CustomInventoryProductComponent basic = Tile<CustomInventoryProductComponent>("basic"), ninja = Tile<CustomInventoryProductComponent>("ninja");
             Assert.True(basic.Selected && !ninja.Selected);
-            panda.OnClick(); // not owned
+            CustomInventoryProductComponent panda = Tile<CustomInventoryProductComponent>("panda");
+            panda.GetComponent<Button>().onClick.Invoke(); // not owned
             Assert.True(basic.Selected && !panda.Selected);
-            ninja.OnClick();
+            ninja.GetComponent<Button>().onClick.Invoke();
             Assert.True(ninja.Selected && !basic.Selected);
             RunUntil(() => Log.Exists(l => l.EndsWith("/shop/product/activate")));
             ShopCategory skins = Await(ShopController.GetCategory("skins"));
@@ -300,22 +242,24 @@ namespace Game.Tests
         [Fact]
         public void AchievementsScreenListsEachAchievementAndItsPopupClaimsACompleteThreshold()
         {
-            Assert.True(Await(AchievementsController.SetUserValue("levels", 5)));
-            Commands.Execute("add CustomAchievementPopupComponent");
-            var popup = UnityEngine.Object.FindObjectOfType<CustomAchievementPopupComponent>();
-            var row = Scene.Fill(Prefab<CustomAchievementComponent>("achievement"));
-            Scene.Fill(row.ProgressBar.AddComponent<ProgressBarComponent>());
-            var screen = Add<CustomAchievementsContainerComponent>("achievements", false);
-            (screen.AchievementsContainer, screen.AchievementPrefab, screen.Popup) = (Under(screen, "list"), row.gameObject, popup);
-            screen.gameObject.SetActive(true);
-            RunUntil(() => screen.AchievementsContainer.transform.childCount == Await(AchievementsController.GetAll()).Achievements.Count);
-            CustomAchievementComponent levels = screen.GetComponentsInChildren<CustomAchievementComponent>().Single(a => a.Name.text == "Levels");
-            Assert.Equal("5 / 5", levels.ProgressBar.GetComponent<ProgressBarComponent>().ProgressText.text);
-
+            Await(AchievementsController.SetUserValue("levels", 4));
+            LoadTemplate();
+            Commands.Execute("click AchievementsButton");
+            int count = Await(AchievementsController.GetAll()).Achievements.Count;
+            RunUntil(() => UnityEngine.Object.FindObjectsOfType<CustomAchievementSetterComponent>().Length == count
+                && UnityEngine.Object.FindObjectsOfType<CustomAchievementComponent>().Length == count);
             EngineLoop.Step();
-            levels.GetComponent<Button>().onClick.Invoke();
+            Commands.Execute("set AchievementSetter/ValueField InputField.text 5"); // the first, Levels
+            Commands.Execute("click AchievementSetter/SetButton");
+            RunUntil(() => Log.Contains("Got reward : True"));
+
+            var levels = Commands.Find("Achievement").GetComponent<CustomAchievementComponent>();
+            Assert.Equal(("Levels", "4 / 5"), (levels.Name.text, levels.ProgressBar.GetComponent<ProgressBarComponent>().ProgressText.text));
+            Commands.Execute("click Achievement");
+            var popup = UnityEngine.Object.FindObjectOfType<CustomAchievementPopupComponent>();
             Assert.Equal(("Levels", "Finish level 5"), (popup.Title.text, popup.Description.text));
-            popup.ClaimButton.onClick.Invoke();
+            EngineLoop.Step();
+            Commands.Execute("click ClaimButton");
             RunUntil(() => !popup.gameObject.activeSelf && Log.Contains("Calimed reward"));
             Assert.True(Await(ShopController.GetCategory("skins")).Products["ninja"].IsOwned);
         }

@@ -148,35 +148,36 @@ namespace Game.Tests
 
         #region Game tools (S7, S8, S9)
         [Fact]
-        public void SoundPlaysMutesAndStops()
+        public void SoundPlaysMutesPausesAndStops()
         {
-            var manager = new GameObject("Sound").AddComponent<SoundManagerComponent>();
-            var clip = new IdentifiedAudioClip(new AudioClip { name = "jump" }, "jump", SoundType.FX);
-            manager.AudioClips.Add(new AudioClipsCategory(new List<IdentifiedAudioClip> { clip }, "Jump"));
-            var buttonObject = new GameObject("Mute");
-            buttonObject.AddComponent<Image>();
-            var button = buttonObject.AddComponent<MuteButtonComponent>();
-            button.ActiveMute = MuteButtonComponent.MuteType.FX;
-            button.MuteSoundImage = new Sprite();
-
-            AlreNorAudioSource played = SoundManagerComponent.Play("Jump");
-            Assert.True(played.AudioSource.isPlaying);
+            Scene.BuildGame(); // its SoundManager and clips
+            Commands.Execute("add testSound");
+            Commands.Execute("add Image MuteButtonComponent");
+            Commands.Execute("set MuteButtonComponent MuteButtonComponent.ActiveMute Music");
+            Commands.Execute("click testSound testSound.PlayMusic");
+            Commands.Execute("click testSound testSound.PlayFx");
+            var sources = UnityEngine.Object.FindObjectsOfType<AlreNorAudioSource>();
+            AlreNorAudioSource music = sources.Single(s => s.Clip.Type == SoundType.Music), fx = sources.Single(s => s != music);
+            var button = Commands.Find("MuteButtonComponent").GetComponent<MuteButtonComponent>();
             try
             {
-                button.OnClick();
-                Assert.True(SoundManager.IsFXMuted && played.AudioSource.mute);
-                Assert.False(SoundManager.IsMusicMuted);
+                Commands.Execute("click MuteButtonComponent MuteButtonComponent.OnClick");
+                Assert.True(SoundManager.IsMusicMuted && music.AudioSource.mute && !fx.AudioSource.mute);
                 EngineLoop.Run(1);
                 Assert.True(button.IsMute);
-                button.OnClick();
-                Assert.False(played.AudioSource.mute);
-                Assert.Same(button.MuteSoundImage, buttonObject.GetComponent<Image>().sprite);
+                Commands.Execute("click MuteButtonComponent MuteButtonComponent.OnClick");
+                Assert.False(music.AudioSource.mute);
             }
             finally { SoundManager.UnMuteAll(); }
 
-            SoundManagerComponent.Stop(played);
+            Commands.Execute("click testSound testSound.Pause");
+            Commands.Execute("frames 60");
+            Commands.Execute("click testSound testSound.Resume");
+            Assert.True(music.AudioSource.isPlaying && !music.IsStopped);
+            Commands.Execute("click testSound testSound.Stop");
             EngineLoop.Run(1);
-            Assert.True(played.IsStopped && played == null);
+            Assert.Single(Log, "ONEND Music");
+            Assert.True(music.IsStopped && music == null);
         }
 
         class Pickup : PoolObject
