@@ -84,6 +84,7 @@ namespace Host
                                     w[0] == "collide" ? new Collision2D(from) : (object)(from.GetComponent<Collider2D>() ?? from.AddComponent<BoxCollider2D>()));
                         break;
                     case "console":
+                        Click(Find("ConsoleButton"), new string[0]); // the console opens only where its gate lets the player in
                         string name = string.Join(" ", w.Skip(1).Where(x => !x.Contains('=')));
                         var values = w.Skip(1).Where(x => x.Contains('=')).ToDictionary(x => x.Split('=')[0], x => x.Substring(x.IndexOf('=') + 1));
                         if (!LogConsole.ExecuteCommand(name, values)) Console.WriteLine("no console command " + name + "; there are: " + string.Join(", ", LogConsole.CommandNames));

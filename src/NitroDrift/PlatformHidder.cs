@@ -15,7 +15,7 @@ namespace NitroDrift
     
         public void Awake()
         {
-            perform(Application.platform == RuntimePlatform.IPhonePlayer ? showOnIOS : Application.platform == RuntimePlatform.WebGLPlayer ? showOnWebGL : showOnAndroid);
+            perform(showOnAndroid);
         }
     
         void perform(bool b)

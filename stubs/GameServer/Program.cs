@@ -155,11 +155,7 @@ namespace GameServerStub
 					lock (this)
 					{
 						req.User = ResolveUser(req);
-						if (!routes.TryGetValue(path, out Func<Req, JsonNode> handler))
-						{
-							if (!path.Contains("admin") && !path.Contains("master")) throw new ApiError(404, "Unknown route " + path);
-							handler = StoreAdmin;
-						}
+						if (!routes.TryGetValue(path, out Func<Req, JsonNode> handler)) throw new ApiError(404, "Unknown route " + path);
 						reply["data"] = handler(req) ?? new JsonObject();
 					}
 				}

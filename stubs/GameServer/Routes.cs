@@ -6,7 +6,6 @@
  *   /user/session/create    {device_id|deviceId, username?}                          -> {id, token, deviceId, now, isAnonymous, profile}
  *   /application/get        {app_slug?}                                              -> {application}   (modules_config.chests.nbSlots)
  *   /liveops/get            {key}                                                    -> {key, config}   (/admin/liveops/set {key, config})
- *   /shop/product/buy       {category_id, product_id, currency, quantity?}           -> {product, currency, balance, transaction}
  *   /shop/product/add       {category_id, product_id, quantity?}                     -> {product}
  *   /shop/product/activate  {category_id, product_id, activated?}                    -> {product, products}
  *   /shop/product/get/owned {category_id?}                                           -> {products}
@@ -60,7 +59,6 @@ namespace GameServerStub
 				["/shop/product/get/one"] = r => new JsonObject { ["product"] = View(Product(r.Need("category_id"), r.Need("product_id")), r.User) },
 				["/admin/shop/product/get/one"] = r => new JsonObject { ["product"] = View(Product(r.Need("category_id"), r.Need("product_id")), null) },
 				["/shop/product/get/owned"] = OwnedProducts,
-				["/shop/product/buy"] = ShopBuy,
 				["/shop/product/add"] = r => new JsonObject { ["product"] = Grant(r.User, r.Need("category_id"), r.Need("product_id"), r.I("quantity", 1)) },
 				["/shop/product/activate"] = ShopActivate,
 				["/admin/shop/category/create"] = r => SaveCategory(r, true),
@@ -112,13 +110,6 @@ namespace GameServerStub
 			foreach (KeyValuePair<string, string> kv in r.Fields)
 				if (!SessionFields.Contains(kv.Key)) body[kv.Key] = kv.Key.EndsWith("id") ? JsonValue.Create(kv.Value) : Parse(kv.Value);
 			return body;
-		}
-
-		JsonNode StoreAdmin(Req r)
-		{
-			if (!adminPosts.TryGetValue(r.Route, out List<JsonObject> list)) adminPosts[r.Route] = list = new List<JsonObject>();
-			list.Add(Body(r));
-			return new JsonObject();
 		}
 
 		#region Account, friends, custom data, money, ranks
@@ -307,22 +298,6 @@ namespace GameServerStub
 			IEnumerable<JsonObject> owned = AllProducts().Where(p => (r.S("category_id") ?? Str(p["category_id"])) == Str(p["category_id"])
 				&& Owned(r.User, Str(p["category_id"]), Str(p["product_id"])).Quantity > 0);
 			return new JsonObject { ["products"] = new JsonArray(owned.Select(p => (JsonNode)View(p, r.User)).ToArray()) };
-		}
-
-		JsonNode ShopBuy(Req r)
-		{
-			string categoryId = r.Need("category_id"), productId = r.Need("product_id"), currency = Currency(r.Need("currency"));
-			JsonObject product = Product(categoryId, productId);
-			int quantity = Math.Max(1, r.I("quantity", 1));
-			JsonNode price = product["prices"]?[currency];
-			if (Bool(product["notBuyable"]) || price == null) throw new ApiError(700, productId + " cannot be bought with " + currency);
-			if (!Bool(Category(categoryId)["multiOwnership"]) && Owned(r.User, categoryId, productId).Quantity > 0) throw new ApiError(702, productId + " is already owned");
-			JsonObject transaction = Transact(r.User, currency, currency == "IAP" ? 0 : -Int(price) * quantity, 0);
-			return new JsonObject
-			{
-				["product"] = Grant(r.User, categoryId, productId, quantity), ["currency"] = currency,
-				["balance"] = currency == "IAP" ? 0 : r.User.Wallet[currency], ["transaction"] = transaction
-			};
 		}
 
 		JsonNode ShopActivate(Req r)

@@ -1,7 +1,7 @@
 /*
  * Part of the stand-in of the game's server: what it keeps in memory (users with wallets, ownership,
- * scores, chests, achievements and daily-reward state; members and organisations) and the small seed
- * catalogue it starts from, which JSON files in a seed folder may replace.
+ * scores, chests, achievements and daily-reward state; members and organisations) and the seed it starts
+ * from: the data files of a seed folder (the catalogue, achievements, daily rewards and bot names) and the rest.
  */
 using System;
 using System.Collections.Generic;
@@ -56,61 +56,11 @@ namespace GameServerStub
 	public sealed partial class GameServer
 	{
 		const string SEED = @"{
- ""catalogue"": {
-  ""skins"": {""name"": ""Skins"", ""activable"": true, ""multiActivations"": 1, ""products"": [
-   {""product_id"": ""basic"", ""name"": ""Basic"", ""order"": 0, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""default"", ""levels""]},
-   {""product_id"": ""panda"", ""name"": ""Panda"", ""order"": 1, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""rewarded""], ""custom"": {""ads"": 3}},
-   {""product_id"": ""bunny"", ""name"": ""Bunny"", ""order"": 2, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""rewarded""], ""custom"": {""ads"": 5}},
-   {""product_id"": ""alien"", ""name"": ""Alien"", ""order"": 3, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""rewarded""], ""custom"": {""ads"": 8}},
-   {""product_id"": ""ninja"", ""name"": ""Ninja"", ""order"": 4, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""levels""], ""achievement_ids"": [""levels""]},
-   {""product_id"": ""robot"", ""name"": ""Robot"", ""order"": 5, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""levels""], ""achievement_ids"": [""levels""]},
-   {""product_id"": ""astronaut"", ""name"": ""Astronaut"", ""order"": 6, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""levels""], ""achievement_ids"": [""levels""]},
-   {""product_id"": ""knight"", ""name"": ""Knight"", ""order"": 7, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""levels""], ""achievement_ids"": [""levels""]},
-   {""product_id"": ""pirate"", ""name"": ""Pirate"", ""order"": 8, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""challenges""], ""achievement_ids"": [""challenges""]},
-   {""product_id"": ""cowboy"", ""name"": ""Cowboy"", ""order"": 9, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""challenges""], ""achievement_ids"": [""challenges""]},
-   {""product_id"": ""wizard"", ""name"": ""Wizard"", ""order"": 10, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""challenges""], ""achievement_ids"": [""challenges""]},
-   {""product_id"": ""viking"", ""name"": ""Viking"", ""order"": 11, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""race""], ""achievement_ids"": [""medals""]},
-   {""product_id"": ""samurai"", ""name"": ""Samurai"", ""order"": 12, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""race""], ""achievement_ids"": [""medals""]},
-   {""product_id"": ""pharaoh"", ""name"": ""Pharaoh"", ""order"": 13, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""race""], ""achievement_ids"": [""medals""]},
-   {""product_id"": ""king"", ""name"": ""King"", ""order"": 14, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""premium""], ""achievement_ids"": [""premium""]},
-   {""product_id"": ""queen"", ""name"": ""Queen"", ""order"": 15, ""notBuyable"": true, ""notInChest"": true, ""tags"": [""premium""], ""achievement_ids"": [""premium""]} ] },
-  ""boosters"": {""name"": ""Boosters"", ""buyable"": true, ""consommable"": true, ""activable"": true, ""multiActivations"": 1, ""multiOwnership"": true, ""stacked"": true, ""inChest"": true, ""products"": [
-   {""product_id"": ""shield"", ""name"": ""Shield"", ""order"": 0, ""prices"": {""coins"": 50, ""soft_currency"": 5}},
-   {""product_id"": ""magnet"", ""name"": ""Magnet"", ""order"": 1, ""prices"": {""coins"": 80}} ] },
-  ""chests"": {""name"": ""Chests"", ""buyable"": true, ""activable"": true, ""multiOwnership"": true, ""products"": [
-   {""product_id"": ""wood_chest"", ""name"": ""Wooden chest"", ""order"": 0, ""notInChest"": true, ""prices"": {""coins"": 100}, ""activationTime"": 60, ""probabilities"": [{""type"": [{""category_id"": ""boosters"", ""quantity"": 2, ""probability"": 100}], ""level"": [100]}]},
-   {""product_id"": ""gold_chest"", ""name"": ""Golden chest"", ""order"": 1, ""notInChest"": true, ""prices"": {""premium_currency"": 10}, ""activationTime"": 600, ""probabilities"": [{""type"": [{""category_id"": ""boosters"", ""quantity"": 5, ""probability"": 100}], ""level"": [100]}]} ] }
- },
- ""achievements"": {
-  ""levels"": { ""name"": ""Levels"", ""thresholds"": [
-   {""xp"": 10, ""description"": ""Finish level 5"", ""value"": 5, ""prize"": {""category_id"": ""skins"", ""product_id"": ""ninja"", ""quantity"": 1}},
-   {""xp"": 20, ""description"": ""Finish level 15"", ""value"": 15, ""prize"": {""category_id"": ""skins"", ""product_id"": ""robot"", ""quantity"": 1}},
-   {""xp"": 30, ""description"": ""Finish level 30"", ""value"": 30, ""prize"": {""category_id"": ""skins"", ""product_id"": ""astronaut"", ""quantity"": 1}},
-   {""xp"": 50, ""description"": ""Finish level 50"", ""value"": 50, ""prize"": {""category_id"": ""skins"", ""product_id"": ""knight"", ""quantity"": 1}} ] },
-  ""challenges"": { ""name"": ""Challenges"", ""thresholds"": [
-   {""xp"": 20, ""description"": ""Finish 3 challenges"", ""value"": 3, ""prize"": {""category_id"": ""skins"", ""product_id"": ""pirate"", ""quantity"": 1}},
-   {""xp"": 30, ""description"": ""Finish 6 challenges"", ""value"": 6, ""prize"": {""category_id"": ""skins"", ""product_id"": ""cowboy"", ""quantity"": 1}},
-   {""xp"": 50, ""description"": ""Finish 10 challenges"", ""value"": 10, ""prize"": {""category_id"": ""skins"", ""product_id"": ""wizard"", ""quantity"": 1}} ] },
-  ""medals"": { ""name"": ""Medals"", ""thresholds"": [
-   {""xp"": 20, ""description"": ""Win 10 medals"", ""value"": 10, ""prize"": {""category_id"": ""skins"", ""product_id"": ""viking"", ""quantity"": 1}},
-   {""xp"": 30, ""description"": ""Win 25 medals"", ""value"": 25, ""prize"": {""category_id"": ""skins"", ""product_id"": ""samurai"", ""quantity"": 1}},
-   {""xp"": 50, ""description"": ""Win 50 medals"", ""value"": 50, ""prize"": {""category_id"": ""skins"", ""product_id"": ""pharaoh"", ""quantity"": 1}} ] },
-  ""premium"": { ""name"": ""Premium"", ""thresholds"": [
-   {""xp"": 0, ""description"": ""Go premium"", ""value"": 1, ""prize"": {""category_id"": ""skins"", ""product_id"": ""king"", ""quantity"": 1}},
-   {""xp"": 0, ""description"": ""Go premium"", ""value"": 1, ""prize"": {""category_id"": ""skins"", ""product_id"": ""queen"", ""quantity"": 1}} ] }
- },
- ""daily_reward"": [
-  {""category_id"": ""boosters"", ""product_id"": ""shield"", ""quantity"": 1}, {""category_id"": ""boosters"", ""product_id"": ""magnet"", ""quantity"": 1},
-  {""category_id"": ""boosters"", ""product_id"": ""shield"", ""quantity"": 2}, {""category_id"": ""chests"", ""product_id"": ""wood_chest"", ""quantity"": 1},
-  {""category_id"": ""boosters"", ""product_id"": ""shield"", ""quantity"": 3}, {""category_id"": ""boosters"", ""product_id"": ""magnet"", ""quantity"": 2},
-  {""category_id"": ""chests"", ""product_id"": ""gold_chest"", ""quantity"": 1} ],
  ""restore_price"": {
   ""coins"": { ""active"": true, ""price"": 100 }, ""premium_currency"": { ""active"": true, ""price"": 5 },
   ""soft_currency"": { ""active"": false, ""price"": 0 }, ""iap"": { ""active"": true, ""price"": 0.99, ""currency"": ""USD"", ""sku"": ""daily_reward_restore"" } },
  ""organization"": { ""name"": ""Studio"", ""slug"": ""studio"", ""icon_url"": ""{media}/studio.png"" },
  ""applications"": [ [""game"", ""Game"", ""com.example.game""], [""puzzle-pop"", ""Puzzle Pop"", ""com.example.puzzlepop""], [""tiny-racer"", ""Tiny Racer"", ""com.example.tinyracer""] ],
- ""usernames"": [ ""Ava"", ""Ben"", ""Chloe"", ""Dylan"", ""Emma"", ""Felix"", ""Grace"", ""Hugo"", ""Iris"", ""Jack"", ""Kira"", ""Leo"", ""Mia"", ""Noah"", ""Olive"",
-  ""Paul"", ""Quinn"", ""Rosa"", ""Sam"", ""Tara"", ""Ugo"", ""Vera"", ""Will"", ""Xena"", ""Yann"", ""Zoe"", ""Bot"", ""BotRunner"", ""Botanist"" ],
  ""users"": [ [""Alice"", ""Martin"", ""fb_alice""], [""Albert"", ""Stone"", ""fb_albert""], [""Bob"", ""Lee"", ""fb_bob""], [""Carla"", ""Diaz"", ""fb_carla""] ]
 }";
 		static readonly string[] CategoryFlags = { "hasAssets", "buyable", "consommable", "activable", "multiOwnership", "stacked", "isCustomizable", "inChest" };
@@ -125,29 +75,23 @@ namespace GameServerStub
 		readonly Dictionary<string, JsonObject> organizations = new Dictionary<string, JsonObject>();
 		readonly Dictionary<string, JsonNode> liveOps = new Dictionary<string, JsonNode>();
 		readonly Dictionary<string, Upload> media = new Dictionary<string, Upload>();
-		/// <summary>What admin routes without their own handler received, by route.</summary>
-		readonly Dictionary<string, List<JsonObject>> adminPosts = new Dictionary<string, List<JsonObject>>();
 		readonly Random random = new Random(1);
 		int nextId;
 
 		#region Seed
-		/// <summary>Builds the seed; shop_catalogue.json, achievements.json, daily_reward.json and bot_names.json in seedDir replace its parts.</summary>
+		/// <summary>Builds the seed from shop_catalogue.json, achievements.json, daily_reward.json and bot_names.json in seedDir (by default the repository's src/StreamingAssets).</summary>
 		void Seed(string seedDir)
 		{
 			JsonObject seed = JsonNode.Parse(SEED.Replace("{media}", Url + "/media")).AsObject();
-			JsonNode FromFile(string name, string part)
-			{
-				string path = seedDir == null ? null : Path.Combine(seedDir, name);
-				return path != null && File.Exists(path) ? JsonNode.Parse(File.ReadAllText(path)) : seed[part];
-			}
+			JsonNode FromFile(string name) => JsonNode.Parse(File.ReadAllText(Path.Combine(seedDir ?? Path.Combine(AppContext.BaseDirectory, "../../../../../src/StreamingAssets"), name)));
 
-			JsonNode shop = FromFile("shop_catalogue.json", "catalogue");
+			JsonNode shop = FromFile("shop_catalogue.json");
 			if (shop is JsonArray wrapped) shop = wrapped[0];
 			catalogue = new JsonObject();
 			foreach (KeyValuePair<string, JsonNode> kv in shop.AsObject()) catalogue[kv.Key] = NormCategory(kv.Key, kv.Value);
-			achievements = (JsonObject)Clone(FromFile("achievements.json", "achievements"));
-			dailyRewards = (JsonArray)Clone(FromFile("daily_reward.json", "daily_reward"));
-			usernames = FromFile("bot_names.json", "usernames").AsArray().Select(n => Str(n)).ToList();
+			achievements = (JsonObject)FromFile("achievements.json");
+			dailyRewards = (JsonArray)FromFile("daily_reward.json");
+			usernames = FromFile("bot_names.json").AsArray().Select(n => Str(n)).ToList();
 			restorePrice = (JsonObject)Clone(seed["restore_price"]);
 			organizationSeed = (JsonObject)Clone(seed["organization"]);
 

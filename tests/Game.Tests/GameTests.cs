@@ -17,7 +17,6 @@ using AlreNor.Services.GameTools;
 using AlreNor.Tools.Unity;
 using Com.LuisPedroFonseca.ProCamera2D;
 using Host;
-using MobileConsole;
 using NitroDrift;
 using TMPro;
 using UnityEngine;
@@ -441,38 +440,27 @@ namespace Game.Tests
 
         #region G17 Console
         [Fact]
-        public void ConsoleCommandsChangeLevelsMedalsSkinsAndData()
+        public void ConsoleGateStaysShutAndTheDesignerSetsLevelsAndMedals()
         {
             GameManager gm = Launch();
             GameObject gate = Commands.Find("ConsoleButton");
             Assert.False(gate.GetComponent<Button>().interactable);
             Assert.Empty(gate.GetComponent<TextMeshProUGUI>().text);
+            Commands.Execute("click ConsoleButton");
+            Commands.Execute("console Data/No Ads activateNoAds=true");
+            Commands.Execute("console Data/Unlock All");
+            EngineLoop.Run(30);
+            Assert.DoesNotContain(Log, l => l.StartsWith("[MobileConsole]"));
+            Assert.Same(gm, GameManager.Instance);
+            Assert.False((bool)DataCache.GetValue(AdsManager.noAdsKey, false));
+            Assert.Equal(1, gm.shopManager.nbUnlocked);
 
-            gm.uiManager.mainMenuCanvas.SetActive(true);
-            Assert.True(LogConsole.ExecuteCommand("Data/Set Level", new Dictionary<string, string> { ["mode"] = "Normal", ["level"] = "21" }));
+            Commands.Execute("click GameManager LevelsManager.SetLevel Normal 21");
             Assert.Equal("LEVEL 21", gm.uiManager.mainMenuCanvas.GetComponentInChildren<TextMeshProUGUI>().text);
             Assert.False(gm.uiManager.RaceModeLocked.activeSelf);
-            LogConsole.ExecuteCommand("Data/Set Medals", new Dictionary<string, string> { ["level"] = "30" });
+            Commands.Execute("click GameManager LevelsManager.SetMedals 30");
             RunUntil(() => SkinOf(gm, "samurai").product.IsOwned);
             Assert.Equal(30, Await(gm.achievementManager.GetNbMedals()));
-            LogConsole.ExecuteCommand("Data/Unlock All");
-            RunUntil(() => gm.shopManager.nbUnlocked == SkinIds.Length);
-            LogConsole.ExecuteCommand("System/App Info");
-            Assert.Contains(Log, l => l.StartsWith("App name:"));
-
-            LogConsole.ExecuteCommand("Data/No Ads", new Dictionary<string, string> { ["activateNoAds"] = "true" });
-            RunUntil(() => GameManager.Instance != gm && GameManager.Instance != null && GameManager.Instance.shopManager.skins != null);
-            gm = GameManager.Instance;
-            EngineLoop.Step();
-            Assert.True(gm.adsManager.hasNoAds);
-            Assert.Equal(21, Modes(gm)[Mode.Normal].GetCurrentLevel());
-
-            LogConsole.ExecuteCommand("Data/Reset Data");
-            RunUntil(() => GameManager.Instance != gm && GameManager.Instance != null && GameManager.Instance.shopManager.skins != null);
-            gm = GameManager.Instance;
-            EngineLoop.Step();
-            Assert.Equal(1, Modes(gm)[Mode.Normal].GetCurrentLevel());
-            Assert.False(gm.adsManager.hasNoAds);
         }
         #endregion
 
@@ -583,11 +571,10 @@ namespace Game.Tests
             RunUntil(() => IAPManager.Instance.GetLocalizedInfos(AdsManager.noAdsBundle) != null);
             Assert.Equal("$0.99", Place<InAppPurchasePriceTextSetter>(p => p.inAppBundle = AdsManager.noAdsBundle, typeof(Text)).GetComponent<Text>().text);
 
-            Application.platform = RuntimePlatform.IPhonePlayer;
-            var onIPhones = Place<PlatformHidder>(h => (h.showOnIOS, h.showOnPhones) = (true, true));
-            var onIPads = Place<PlatformHidder>(h => (h.showOnIOS, h.showOnTablets) = (true, true));
+            var onPhones = Place<PlatformHidder>(h => (h.showOnAndroid, h.showOnPhones) = (true, true));
+            var onTablets = Place<PlatformHidder>(h => (h.showOnAndroid, h.showOnTablets) = (true, true));
             EngineLoop.Step();
-            Assert.True(onIPhones != null && onIPads == null);
+            Assert.True(onPhones != null && onTablets == null);
 
             Commands.Execute("add EventSystem AdaptDpiDragThreshold");
             Assert.Equal(34, Commands.Find("AdaptDpiDragThreshold").GetComponent<EventSystem>().pixelDragThreshold); // 420 dpi / 100 * 8
@@ -700,9 +687,10 @@ namespace Game.Tests
         [Fact]
         public void NoAdsPlayersGetNoEndGameDisplayAndUseNoSlot()
         {
-            DataCache.CacheValue(AdsManager.noAdsKey, true);
+            StandardPurchasingModule.PaidForTests = true;
             GameManager gm = Launch(g => g.adsManager.minDelayBetweenInterstials = 0);
-            Assert.True(gm.adsManager.hasNoAds);
+            gm.adsManager.buyNoAds();
+            RunUntil(() => gm.adsManager.hasNoAds);
             Assert.False(Await(gm.adsManager.ShowEndGameDisplay()));
             Assert.False(Await(gm.adsManager.ShowInterstitial()));
             Assert.Equal(0, (int)DataCache.GetValue("nubmerOfGamesFinishedKey", 0));

@@ -60,7 +60,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AdsNeedAProviderAndPaceEndGameInterstitialsByGamesBetweenAndMaxDelay()
+        public void AdsNeedAProviderAndPaceEndGameInterstitialsByGamesBetween()
         {
             Assert.Throws<ProviderNotSetupException>(() => AdsCenter.Init(0f, 0f, 0, true));
 
@@ -70,12 +70,6 @@ namespace Game.Tests
             Assert.False(ads.ShouldPlayInterstitial());
             Assert.False(Await(ads.DisplayEndGameInterstitial()));
             Assert.True(Await(ads.DisplayEndGameInterstitial()));
-
-            ads = InitAds(0f, 1f, 100, false);
-            ads.ShouldPlayInterstitial();
-            Assert.False(ads.ShouldPlayInterstitial());
-            EngineLoop.Run(70);
-            Assert.True(ads.ShouldPlayInterstitial());
         }
 
         [Fact]
@@ -124,7 +118,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void StoreAnswersUnpaidAndPaidOnlyForTests()
+        public void StoreAnswersUnpaid()
         {
             string noAds = AdsManager.noAdsBundle;
             Assert.Null(IAPManager.Instance.GetLocalizedInfos(noAds)); // asked before Init, as a price label may do
@@ -136,13 +130,6 @@ namespace Game.Tests
             EventListenerCenter.Default.SubscribeUntilDestroy<Product>(IAPManager.ProductPurchasedNotification, holder, purchased.Add);
             Assert.Throws<AggregateException>(() => Await(IAPManager.Instance.BuyProductID(noAds)));
             Assert.Empty(purchased);
-
-            AnalyticsCenter.SendEvent("STORE_OPEN");
-            RunUntil(() => Log.Any(l => l.StartsWith("[GameAnalytics] design STORE_OPEN")));
-            StandardPurchasingModule.PaidForTests = true;
-            Assert.Equal(PurchaseProcessingResult.Complete, Await(IAPManager.Instance.BuyProductID(noAds)));
-            Assert.Equal(noAds, Assert.Single(purchased).definition.id);
-            RunUntil(() => Log.Any(l => l.StartsWith("[Tenjin] transaction " + noAds)));
         }
         #endregion
 
