@@ -150,12 +150,12 @@ public class GameManager : MonoBehaviour
 	{
         Extensions.SetTimeScale(0f);
         // Time stays frozen while the rewarded ad plays and returns to 1 on success, on no reward
-        // and on error; only a shown ad ends the level and sends the end event.
+        // and on error; only a shown ad sends the end event and ends the level.
         adsManager.StartRewarded(levelManager.gameMode == LevelsManager.GameMode.Challenge ? "SkipChallenge" : "Skip").Then(shown => {
             Extensions.SetTimeScale(1f);
             if (!shown) { return; }
-            uiManager.ShowEndGame();
             analyticsManager.SendEnd(true, -1);
+            uiManager.ShowEndGame();
         }).Catch((System.Exception err) => {
             Extensions.SetTimeScale(1f);
         });

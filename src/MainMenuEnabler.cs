@@ -10,7 +10,7 @@ public class MainMenuEnabler : MonoBehaviour
     {
         if (GameManager.Instance == null) { return; }
         GameManager.Instance.levelManager.gameMode = LevelsManager.GameMode.Normal;
-        GameManager.Instance.colorChanger.SetLevelColor(-1);
+        GameManager.Instance.colorChanger.SetLevelColor(-1, true);
         GameManager.Instance.uiManager.UpdateChallengeUI();
         GameManager.Instance.uiManager.UpdateRaceUI();
     }

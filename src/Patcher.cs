@@ -13,10 +13,10 @@ public class Patcher : MonoBehaviour
 {
 	public IPromise<bool> StartPatching()
 	{
+		PatchCurrentLevelSave();
 		PatchShop(); // more reward unlock
 		PatchShopChallenges(); // unlock skins for challenge vs medals
 		PatchRewardedSkinsUnlock();
-		PatchCurrentLevelSave();
 		return PatchGameCenter();
 	}
 
@@ -28,7 +28,7 @@ public class Patcher : MonoBehaviour
 			return;
 		}
 		
-		int level = GameManager.Instance.modeManager.unlockModes[LevelsManager.GameMode.Normal].GetCurrentLevel(false);
+		int level = GameManager.Instance.modeManager.unlockModes[LevelsManager.GameMode.Normal].GetCurrentLevel(true);
 		GameManager.Instance.achievementManager.SendLevelAchievement(level, true).Then(delegate( List<ShopProduct> rewards )
 		{
 			if (rewards != null && rewards.Count > 0)

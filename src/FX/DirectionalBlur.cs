@@ -57,9 +57,9 @@ namespace FX {
 
 
             material.SetVector("_Center", ScreenSpaceCenter);
-            // Converts the 0–1 progress into a screen-density-scaled amount. For example, Progress
-            // 0.5, blurStrength 0.01 and 458 dpi give 2.29.
-            material.SetFloat("_Progress", Progress * blurStrength * Dpi);
+            // Converts the eased 0–1 progress into a screen-density-scaled amount. For example, an
+            // eased progress of 0.5, blurStrength 0.01 and 458 dpi give 2.29.
+            material.SetFloat("_Progress", actualProgress * blurStrength * Dpi);
 
             Graphics.Blit(input, output, material);
         }

@@ -200,6 +200,7 @@ namespace Game.Tests
             Assert.Equal("Level 1 / 10", gm.uiManager.endText.text);
             Assert.Equal(2, (int)DataCache.GetValue("NormalCurrentLevel"));
             Assert.Contains(Log, l => l.Contains("Rewarded") && l.Contains("Skip"));
+            Assert.Contains(Log, l => l.Contains("[Analytics] END_GAME") && l.Contains("progression02=level1,"));
         }
         #endregion
 

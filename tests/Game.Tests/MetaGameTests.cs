@@ -191,9 +191,11 @@ namespace Game.Tests
             ChestProduct wood = Await(ChestController.GetChest("wood_chest"));
             UserChest bought = Assert.Single(Await(ChestController.Buy(wood, CURRENCY.COINS, 1)));
             Assert.Equal("wood_chest", Await(ChestController.ClaimFreeOne()).ProductId);
+            Assert.Equal(2, Await(ShopController.GetMineCategory("chests")).Count);
 
             UserChest activated = Await(ChestController.ActivateOne(bought)).Single(c => c.IsActivated);
             Assert.ThrowsAny<Exception>(() => Await(ChestController.OpenOne(activated)));
+            Assert.ThrowsAny<Exception>(() => Await(ChestController.ClaimOne(activated)));
             Assert.Single(Await(ChestController.AccelerateOne(activated, "ad-token")));
             Assert.Equal(2, Await(ShopController.GetMineCategory("boosters")).Sum(p => p.Quantity));
         }
@@ -216,6 +218,9 @@ namespace Game.Tests
 
             Await(ChestAdmin.RemoveChest(updated));
             Assert.Equal(new[] { "gold_chest", "wood_chest" }, Await(ChestAdmin.GetChests()).Select(c => c.ProductId).OrderBy(id => id));
+            Await(ChestAdmin.UpdateChest(new JSONObject { { "product_id", "wood_chest" }, { "activationTime", 0 } }, null));
+            Await(ChestController.ClaimOne(Await(ChestController.ActivateOne(Await(ChestController.ClaimFreeOne()))).Single()));
+            Assert.Empty(Await(ChestController.GetMine()));
         }
 
         [Fact]

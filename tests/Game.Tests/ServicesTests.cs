@@ -177,6 +177,9 @@ namespace Game.Tests
             SoundManagerComponent.Stop(played);
             EngineLoop.Run(1);
             Assert.True(played.IsStopped && played == null);
+            var two = new[] { SoundManagerComponent.Play("Jump"), SoundManagerComponent.Play("Jump") };
+            SoundManagerComponent.Stop(source => two.Contains(source));
+            Assert.True(two.All(source => source.IsStopped));
         }
 
         class Pickup : PoolObject

@@ -1,8 +1,9 @@
 /*
  * Loads the SDK's models from the server through RequestHandler, keeping each in DataCache under the
  * caller's key for the caller's lifetime. A valid cache entry can answer without a request
- * (byPassCache) and forceReset drops it first. When the request fails, the last cached value answers,
- * even expired, then the caller's StreamingAssets file, then the caller's fallback JSON.
+ * (byPassCache) and forceReset drops it first. When the server cannot be reached, the last cached value
+ * answers, even expired, then the caller's StreamingAssets file, then the caller's fallback JSON; a
+ * refusal of the server rejects with its error.
  */
 using System;
 using System.Collections.Generic;
@@ -39,7 +40,7 @@ namespace AlreNor.Services.DevTools
 				T one = data.AsObject.ConvertInto<T>();
 				if (cacheKey != null) DataCache.CacheOne(cacheKey, one, lifetime, timeUnit);
 				return one;
-			}).Catch(error => cached != null
+			}).Catch(error => IsRefusal(error) ? Promise<T>.Rejected(error) : cached != null
 				? Promise<T>.Resolved(cached.Extract<T>())
 				: Local(streamingAssetsName, fallback, error).Then(json => (json.AsObject ?? json[0].AsObject).ConvertInto<T>()));
 		}
@@ -66,7 +67,7 @@ namespace AlreNor.Services.DevTools
 				List<T> list = data.AsArray.ConvertIntoList<T>() ?? new List<T>();
 				if (cacheKey != null) DataCache.CacheList(cacheKey, list, lifetime, timeUnit);
 				return list;
-			}).Catch(error => cached != null && cached.Data != null
+			}).Catch(error => IsRefusal(error) ? Promise<List<T>>.Rejected(error) : cached != null && cached.Data != null
 				? Promise<List<T>>.Resolved(cached.ConvertToList<T>())
 				: Local(streamingAssetsName, fallback, error).Then(json => json.AsArray.ConvertIntoList<T>()));
 		}
@@ -104,7 +105,7 @@ namespace AlreNor.Services.DevTools
 				JSONArray array = data.AsArray;
 				if (cache_key != null) DataCache.CacheValue(cache_key, array, nbCacheTime, timeUnit);
 				return array;
-			}).Catch(error => cached != null && cached.Data != null
+			}).Catch(error => IsRefusal(error) ? Promise<JSONArray>.Rejected(error) : cached != null && cached.Data != null
 				? Promise<JSONArray>.Resolved(cached.Data[0].AsArray)
 				: Local(file_path, null, error).Then(json => json.AsArray));
 		}
@@ -126,6 +127,12 @@ namespace AlreNor.Services.DevTools
 				? Promise<JSONNode>.Rejected(error)
 				: StreamingAssets.GetFileBytes(streamingAssetsName).Then(bytes => JSON.Parse(Encoding.UTF8.GetString(bytes)));
 			return file.Catch(fileError => fallback != null ? Promise<JSONNode>.Resolved(fallback) : Promise<JSONNode>.Rejected(error));
+		}
+
+		// A reply of the server that refuses the request, as opposed to a server that cannot be reached.
+		private static bool IsRefusal(Exception error)
+		{
+			return error is AlreNorError refusal && refusal.Code != ERROR_STATUS.NETWORK_ERROR;
 		}
 	}
 }

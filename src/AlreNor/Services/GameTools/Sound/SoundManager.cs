@@ -249,7 +249,7 @@ namespace AlreNor.Services.GameTools.Sound
             List<AlreNorAudioSource> list = new List<AlreNorAudioSource>();
             foreach (List<AlreNorAudioSource> audioSources in _activeSounds.Values)
             {
-                foreach (AlreNorAudioSource audioSource in audioSources)
+                foreach (AlreNorAudioSource audioSource in new List<AlreNorAudioSource>(audioSources))
                 {
                     if (filter(audioSource))
                     {

@@ -41,7 +41,8 @@ namespace AlreNor.Services.MetaGame.Chest
 			JSONObject data = new JSONObject();
 			data.Add("product_id", chest.ProductId);
 			data.Add("user_category_product_ownership_id", chest.UserCategoryProductOwnerShipId);
-      return DataLoader.GetOne<UserChest>("/chest/claim", "chest", data, CACHE_KEY, false, null, false, false, false);
+      return DataLoader.GetOne<UserChest>("/chest/claim", "chest", data, CACHE_KEY, false, null, false, false, false)
+        .Then(claimed => { DevTools.Cache.DataCache.RemoveOne(CACHE_KEY); return claimed; });
     }
 
     public static IPromise<UserChest> OpenOne(UserChest chest)

@@ -39,14 +39,16 @@ namespace AlreNor.Services.MetaGame.Shop
         }
 
         /// <summary>
-        /// The products of the category that the user owns, once the server's list of owned products is merged in.
+        /// The products of the category that the user owns, once the server's list of owned products is merged in; in a
+        /// category that does not stack (chests, each with its own ownership), a product comes once per unit owned.
         /// </summary>
         public static IPromise<List<ShopProduct>> GetMineCategory(string categoryId)
         {
             return Send("/shop/product/get/owned", new JSONObject { { "category_id", categoryId } })
                 .Then(data => data == null ? Promise<List<ShopProduct>>.Resolved(null) : UpdateProducts(data["products"].AsArray.ConvertIntoList<ShopProduct>()))
                 .Then(merged => GetCategory(categoryId))
-                .Then(category => category == null ? new List<ShopProduct>() : category.GetOwnedProducts().Values.ToList());
+                .Then(category => category == null ? new List<ShopProduct>() : category.GetOwnedProducts().Values
+                    .SelectMany(product => Enumerable.Repeat(product, category.Stacked ? 1 : product.Quantity)).ToList());
         }
 
         /// <summary>
