@@ -165,6 +165,9 @@ namespace Game.Tests
             EngineLoop.Run(1);
             Assert.Single(Log, "ONEND Music");
             Assert.True(music.IsStopped && music == null);
+            var two = new[] { fx, SoundManagerComponent.Play("Fx", "Bell") };
+            SoundManagerComponent.Stop(source => two.Contains(source));
+            Assert.True(two.All(source => source.IsStopped));
         }
 
         class Pickup : PoolObject
