@@ -589,8 +589,8 @@ public class UIManager : MonoBehaviour
         shopCanvas.SetActive(false);
         inGameCanvas.SetActive(false);
         endGameCanvas.SetActive(false);
-        mainMenuCanvas.SetActive(true);
         GameManager.Instance.GoHome();
+        mainMenuCanvas.SetActive(true);
 
     }
 

@@ -185,6 +185,16 @@ namespace Game.Tests
             ui.endGameCanvas.SetActive(true);
             ui.GoToHome();
             Assert.True(ui.mainMenuCanvas.activeSelf && !ui.endGameCanvas.activeSelf);
+
+            Commands.Execute("click GameManager LevelsManager.SetLevel Normal 6");
+            Commands.Execute("click ChallengeButton");
+            Commands.Execute("frames 90");
+            Commands.Execute("click PauseButton");
+            Commands.Execute("click QuitButton");
+            Commands.Execute("frames 60");
+            Commands.Execute("click ChallengeButton");
+            Commands.Execute("frames 300");
+            Assert.NotNull(PlayerController.player); // the quit Challenge's level was unloaded
         }
         #endregion
 
