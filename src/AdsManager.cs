@@ -278,13 +278,17 @@ public class AdsManager : MonoBehaviour
                 {
                     GameManager.Instance.uiManager.shopScrollViewBlockerButton.SetActive(false);
                     // Only a Complete result opens the shop's premium page, turns ads off and
-                    // resolves true.
+                    // resolves true; any other result resolves false.
                     if (result == PurchaseProcessingResult.Complete)
                     {
                         ShowPremiumSkins();
                         ActivateNoAds();
                         prm.Resolve(true);
                         GameManager.Instance.analyticsManager.BuyNoAds();
+                    }
+                    else
+                    {
+                        prm.Resolve(false);
                     }
                 })
                 .Catch((e) =>

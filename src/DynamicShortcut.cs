@@ -71,6 +71,7 @@ public class DynamicShortcut
 		// opening quote, and 3 collects the value and then applies it. Colons, commas and braces
 		// are skipped in states 0 and 2.
 		int state = 0;
+		bool escaped = false;
 		string propertyName = string.Empty;
 		string propertyValue = string.Empty;
 		StringBuilder builder = new StringBuilder ();
@@ -90,9 +91,9 @@ public class DynamicShortcut
 				break;
 
 			case 1:
-				// A quote after a backslash is kept as text, backslash included; FromJsonString
-				// later drops the backslash.
-				if (jsonChars [i] == '"' && jsonChars [i - 1] != '\\') {
+				// A quote after an escaping backslash is kept as text, backslash included;
+				// FromJsonString later decodes the escape.
+				if (jsonChars [i] == '"' && !escaped) {
 					propertyName = builder.ToString ();
 					builder.Length = 0;
 					state = 2;
@@ -114,7 +115,7 @@ public class DynamicShortcut
 
 				// Unknown names still get a full value read, so the parser stays in step with the
 				// following pairs.
-				if (jsonChars [i] == '"' && jsonChars [i - 1] != '\\') {
+				if (jsonChars [i] == '"' && !escaped) {
 					propertyValue = builder.ToString ();
 					builder.Length = 0;
 					state = 0;
@@ -128,6 +129,8 @@ public class DynamicShortcut
 			default:
 				break;
 			}
+			// A backslash escapes the next character unless it is itself escaped.
+			escaped = !escaped && jsonChars [i] == '\\';
 
 		}
 
@@ -205,8 +208,19 @@ public class StringHelpers
 			return string.Empty;
 		}
 
-		// Deletes every backslash; for the quote and slash escapes this restores the text, so
-		// a\"b\/c gives a"b/c.
-		return s.Replace ("\\", string.Empty);
+		// Decodes each escape of ToJsonString, so a\"b\/c gives a"b/c and \n a newline.
+		StringBuilder sb = new StringBuilder(s.Length);
+		for (int i = 0; i < s.Length; i++) {
+			char c = s[i];
+			if (c == '\\' && i + 1 < s.Length) {
+				c = s[++i];
+				int escape = "btnfr".IndexOf(c);
+				if (escape >= 0) {
+					c = "\b\t\n\f\r"[escape];
+				}
+			}
+			sb.Append(c);
+		}
+		return sb.ToString();
 	}
 }

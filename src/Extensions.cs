@@ -466,10 +466,7 @@ using UnityEngine.UI;
 
 		public static void SetAndStretchToParentSize(this RectTransform _mRect) 
 		{
-			// The parent must have a RectTransform; otherwise _pRect is null and the following
-			// line throws.
-			RectTransform _pRect = _mRect.parent.GetComponent<RectTransform>();
-			_mRect.anchoredPosition = _pRect.position;
+			_mRect.anchoredPosition = Vector2.zero;
 			_mRect.anchorMin = new Vector2(0, 0);
 			_mRect.anchorMax = new Vector2(1, 1);
 			_mRect.pivot = new Vector2 (0.5f, 0.5f);

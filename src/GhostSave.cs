@@ -78,7 +78,7 @@ public class GhostSave
             GetData().Then(d2 =>
             {
                 var b = true;
-                if(d1.Length != d2.Length)
+                if(d1 == null || d2 == null || d1.Length != d2.Length)
                 {
                     b = false;
                 }

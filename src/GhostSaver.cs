@@ -184,8 +184,12 @@ public class GhostSaver : SerializedScriptableObject
         l[index].ConvertToNexFormatPromise(level).Then(b =>
         {
             Debug.LogWarning("Ghost: " + l[index].name + " Fixed");
-            SubFixData(l, index + 1);
-        }).Catch(Debug.LogError);
+            SubFixData(l, index + 1).Then(prm.Resolve).Catch(prm.Reject);
+        }).Catch(e =>
+        {
+            Debug.LogError(e);
+            prm.Reject(e);
+        });
 
         return prm;
     }

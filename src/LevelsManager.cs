@@ -150,6 +150,14 @@ public class LevelsManager : SerializedMonoBehaviour
                 {
                     tmpPos = (Vector2)tmpSpawn.transform.position;
                 }
+                else
+                {
+                    // no spawn point in the level: one at the player's starting position, held by the level
+                    // so it goes with it
+                    tmpSpawn = new GameObject(currentSpawnName);
+                    tmpSpawn.transform.SetParent(patternManager.SpawnedPatterns[0].transform);
+                    tmpSpawn.transform.position = tmpPos;
+                }
                 ProCamera2D.Instance.MoveCameraInstantlyToPosition(Vector2.zero);
                 ProCamera2D.Instance.RemoveAllCameraTargets();
                 ProCamera2D.Instance.AddCameraTarget(tmpSpawn.transform, 1f, 1, 0);                

@@ -268,8 +268,9 @@ public class PlayerController : MonoBehaviour
 
             UpdateClosestTarget();
 
-            if (hookedTarget == null && (_t.position.x < -10 || _t.position.y < -10))
+            if (hookedTarget == null && canRespawn && (_t.position.x < -10 || _t.position.y < -10))
             {
+                canRespawn = false;
                 Respawn(true);
                 return;
             }

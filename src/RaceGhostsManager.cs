@@ -184,7 +184,7 @@ public partial class RaceGhostsManager: SerializedSingleton<RaceGhostsManager>
             if (save == null)
             {
                 Debug.LogError("Could not load save for level " + level + " at spawnpoint " + i);
-                return;
+                continue;
             }
 
             opponentsSaves.Add(save);
@@ -307,7 +307,11 @@ public partial class RaceGhostsManager: SerializedSingleton<RaceGhostsManager>
             {
                 GhostTool2D.instance.receiveReplay(opponentsSaves[receiveId].name, data);
                 nbLoaded++;
-            }).Catch(Debug.LogError);
+            }).Catch(e =>
+            {
+                Debug.LogError(e);
+                nbLoaded++;
+            });
         }
 
         System.Action waitAction = null;
@@ -318,7 +322,7 @@ public partial class RaceGhostsManager: SerializedSingleton<RaceGhostsManager>
 
         waitAction = () =>
         {
-            if (nbLoaded >= nbOpponents)
+            if (nbLoaded >= opponentsSaves.Count)
             {
                 loadedReplays = true;
             }

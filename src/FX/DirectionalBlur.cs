@@ -63,5 +63,10 @@ namespace FX {
 
             Graphics.Blit(input, output, material);
         }
+
+        void OnDestroy() {
+            // Immediate, as edit mode allows no deferred Destroy.
+            DestroyImmediate(material);
+        }
     }
 }

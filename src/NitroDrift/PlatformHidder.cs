@@ -15,7 +15,13 @@ namespace NitroDrift
     
         public void Awake()
         {
+#if UNITY_IOS
+            perform(showOnIOS);
+#elif UNITY_WEBGL
+            perform(showOnWebGL);
+#else
             perform(showOnAndroid);
+#endif
         }
     
         void perform(bool b)

@@ -124,6 +124,12 @@ namespace Game.Tests
             PlayerPrefs.Reload();
             Assert.Equal(2, (int)DataCache.GetValue("NormalCurrentLevel", 0));
             Assert.DoesNotContain(Log, l => l.StartsWith("Error:") || l.StartsWith("Exception:"));
+
+            gm.playerPrefab.transform.parent.Find("Pattern/Spawn").name = "Start"; // a level without a spawn point
+            Commands.Execute("click NextButton");
+            RunUntil(() => PlayerController.player != null);
+            Commands.Execute("frames 5");
+            Assert.Equal((Vector3)gm.playerPrefab.GetComponent<PlayerController>().startingPos, PlayerController.player.transform.position);
         }
         #endregion
 
@@ -220,7 +226,7 @@ namespace Game.Tests
         [Fact]
         public void EndGameDisplayFollowsTheGamesFinishedCount()
         {
-            GameManager gm = Launch(g => { g.adsManager.minDelayBetweenInterstials = 0; g.adsManager.adOnFirstGame = true; });
+            GameManager gm = Launch(g => { g.adsManager.minDelayBetweenInterstials = g.adsManager.maxDelayBetweenInterstials = 0; g.adsManager.adOnFirstGame = true; });
             RunUntil(() => AdsCenter.Instance.IsInterstitialReady);
             Assert.False(Await(gm.adsManager.ShowEndGameDisplay()));
             Assert.True(Await(gm.adsManager.ShowEndGameDisplay()));
@@ -228,6 +234,16 @@ namespace Game.Tests
             Assert.True(Await(gm.adsManager.ShowEndGameDisplay()));
             Assert.Equal(1, (int)DataCache.GetValue("AdsShownCountKey"));
             Assert.Equal(3, (int)DataCache.GetValue("nubmerOfGamesFinishedKey"));
+
+            // A fall while the death interstitial is about to show: one ad, one respawn.
+            Commands.Execute("click PlayButton");
+            RunUntil(() => PlayerController.player != null && AdsCenter.Instance.IsInterstitialReady);
+            Commands.Execute("frames 5");
+            Log.Clear();
+            PlayerController.player.transform.position = new Vector3(0, -20, 0);
+            Commands.Execute("frames 60");
+            Assert.Single(Log, l => l.StartsWith("[MoPub] showing interstitial"));
+            Assert.Single(Log, l => l.StartsWith("[Analytics] START_GAME"));
         }
         #endregion
 
@@ -382,6 +398,17 @@ namespace Game.Tests
             RunUntil(() => SkinOf(gm, "viking").product.IsOwned);
             Assert.Equal(10, Await(gm.achievementManager.GetNbMedals()));
             Assert.Equal(2, Modes(gm)[Mode.Race].GetCurrentLevel());
+
+            // A race still starts on a level without ghosts, or whose ghosts' data cannot be read.
+            PlayerSkinScriptable skin = saver.saves[0][GhostDifficulty.Beginner][0].skin;
+            foreach (var ghosts in new[] { new List<GhostSave>(), new[] { 0, 1 }.Select(s => new GhostSave("Cut", new byte[3], s, skin, 1, "Ghosts/0/Beginner/")).ToList() })
+            {
+                saver.saves[0][GhostDifficulty.Beginner] = ghosts;
+                race.Init(0);
+                started = false;
+                race.StartRace(() => started = true);
+                RunUntil(() => started);
+            }
         }
         #endregion
 
@@ -586,6 +613,10 @@ namespace Game.Tests
             Image shadow = Commands.Find("ImageShadow/Shadow").GetComponent<Image>();
             Assert.Equal((caster.GetComponent<Image>().sprite, caster.ShadowMaterial), (shadow.sprite, shadow.material));
             Assert.Equal(new Vector3(13, 18, 0), shadow.transform.position);
+            var inner = new GameObject("Inner").AddComponent<RectTransform>();
+            inner.parent = shadow.transform;
+            inner.SetAndStretchToParentSize(); // fills the shadow, which is not at the origin
+            Assert.Equal(Vector2.zero, inner.anchoredPosition);
 
             RunUntil(() => IAPManager.Instance.GetLocalizedInfos(AdsManager.noAdsBundle) != null);
             Assert.Equal("$0.99", Place<InAppPurchasePriceTextSetter>(p => p.inAppBundle = AdsManager.noAdsBundle, typeof(Text)).GetComponent<Text>().text);

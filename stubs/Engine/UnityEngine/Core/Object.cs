@@ -1,6 +1,6 @@
 /* Part of the Unity engine stand-in: the base of every engine object. A destroyed object compares
- * equal to null; Destroy is deferred to the end of the frame; Instantiate deep-copies a GameObject
- * hierarchy and points references into the original at the copies. */
+ * equal to null; Destroy is deferred to the end of the frame, DestroyImmediate is not; Instantiate
+ * deep-copies a GameObject hierarchy and points references into the original at the copies. */
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -31,6 +31,10 @@ namespace UnityEngine {
         public static void Destroy(Object obj, float t) {
             if (IsNull(obj)) return;
             EngineLoop.pendingDestroy.Add((obj, Time.time + Math.Max(0f, t)));
+        }
+        public static void DestroyImmediate(Object obj) {
+            if (IsNull(obj)) return;
+            EngineLoop.DestroyNow(obj);
         }
         public static void DontDestroyOnLoad(Object target) {
             var go = target as GameObject ?? (target as Component)?.gameObject;
