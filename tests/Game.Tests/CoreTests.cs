@@ -266,6 +266,8 @@ namespace Game.Tests
             Assert.Equal(0.75f, 0.5f.Interpolate(Ease.QuadraticEaseOut), 4);
             Assert.Equal(0.5f, 0.5f.Interpolate(Ease.SineEaseInOut), 4);
             Assert.True(0.2f.Interpolate(Ease.BackEaseIn) < 0 && 0.8f.Interpolate(Ease.BackEaseOut) > 1);
+            foreach (var type in new[] { Interpolation.Type.CircleOut, Interpolation.Type.SwingIn })
+                Assert.Equal((0f, 1f), (Interpolation.Interpolate(type, 0f), Interpolation.Interpolate(type, 1f)));
         }
         #endregion
 
@@ -373,6 +375,30 @@ namespace Game.Tests
             CachedImage back = DataCache.GetOne<CachedImage>("W6_avatar");
             Assert.True(back.SuffixEquals("_big") && !back.SuffixEquals(null));
             Assert.Equal((4, 3), (back.GetSprite().texture.width, back.GetSprite().texture.height));
+
+            for (int i = 0; i < 12; i++) sprite.texture.SetPixel(i % 4, i / 4, Color.red);
+            Texture2D cover = sprite.Rescale(8, 8, RESCALE_MODE.COVER).texture, fit = sprite.Rescale(8, 8).texture;
+            Assert.Equal((4, 3, 10, 8, 8, 6), (sprite.texture.width, sprite.texture.height, cover.width, cover.height, fit.width, fit.height));
+            Assert.Equal(Color.red, fit.GetPixelBilinear(.9f, .9f));
+        }
+
+        class RandomHolder : MonoBehaviour
+        {
+            public WeightedRandomizer<string> Names;
+        }
+
+        [Fact]
+        public void RandomPickersKeepTheirItemsAndWeights()
+        {
+            var holder = new GameObject("holder").AddComponent<RandomHolder>();
+            holder.Names = new WeightedRandomizer<string>(2, "a");
+            UnityEngine.Random.InitState(1077281552); // its first float draw is the top of the range
+            Assert.Equal("a", UnityEngine.Object.Instantiate(holder).Names.RandomElement());
+
+            var shuffler = new Shuffler<int>(new[] { 0, 1 });
+            shuffler.AddRange(new[] { 2 });
+            Assert.Equal(new[] { 0, 1, 2 }, shuffler.Cast<int>().OrderBy(i => i));
+            Assert.Equal(new[] { 0, 1, 2 }, shuffler.GetAllPossibleValues());
         }
 
         [Fact]
@@ -404,6 +430,12 @@ namespace Game.Tests
             Assert.Equal("/get", (string)Await(WebRequest.GetRequest(url + "get"))["path"]);
             Assert.Throws<AggregateException>(() => Await(WebRequest.PostRequest(url + "fail", new JSONObject())));
             Assert.Equal("http://h/p?x=1&a=1&b=c", WebRequest.BuildQueryString("http://h/p?x=1", new JSONObject { { "a", 1 }, { "b", "c" } }));
+            Assert.Equal("http://h/p?q=a%20b%26c%3D%23", WebRequest.BuildQueryString("http://h/p", new JSONObject { { "q", "a b&c=#" } }));
+
+            var mute = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            mute.Start(); // takes the connection and never answers
+            Assert.Throws<AggregateException>(() => Await(WebRequest.PostRequest("http://127.0.0.1:" + ((System.Net.IPEndPoint)mute.LocalEndpoint).Port + "/", null, 1000), 10));
+            mute.Stop();
         }
 
         [Fact]

@@ -168,6 +168,8 @@ namespace Game.Tests
 
             pages.SwitchPage(3);
             RunUntil(() => Field<InputField>(profile, "Slug").text.StartsWith("player"));
+            profile.Logout(); // the offline account cannot create an anonymous one
+            RunUntil(() => !Field<GameObject>(profile, "Loader").activeSelf);
             pages.Close();
             Assert.True(Shown(apps));
             pages.Close();

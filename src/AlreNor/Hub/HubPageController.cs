@@ -2,7 +2,7 @@
  * On Start, sends an open event, shows the loader, initialises localisation and the SDK, then
  * initialises every page and shows one. SwitchPage sets the static IndexPage and refreshes pages
  * and buttons by position, so both lists must be in the same order. Close steps back to page 0
- * while the stack counter is positive, and otherwise closes the scene controller.
+ * from page 2 or 3, and otherwise closes the scene controller.
  */
 using System.Collections.Generic;
 using AlreNor.Services.ExternalServices.Analytics;
@@ -32,8 +32,8 @@ namespace AlreNor.Hub
         public static int IndexPage = 0;
 
         /// <summary>
-        /// Counts entries into pages 2 and 3. Each Close consumes one count before the hub itself
-        /// can close.
+        /// 1 while page 2 or 3 is shown, else 0. A Close with a count consumes it before the hub
+        /// itself can close.
         /// </summary>
         private int stack = 0;
 
@@ -79,10 +79,9 @@ namespace AlreNor.Hub
                 return;
 
             IndexPage = i;
-            // For example, going from page 0 to page 2 makes stack 1. The first Close then returns
-            // to page 0 and makes stack 0, and the next Close closes the hub.
-            if (i == 2 || i == 3)
-                stack++;
+            // For example, going from page 0 to page 2 (and on to page 3) makes stack 1. The first
+            // Close then returns to page 0 and makes stack 0, and the next Close closes the hub.
+            stack = i == 2 || i == 3 ? 1 : 0;
             UpdateHUB();
         }
 

@@ -97,9 +97,12 @@ namespace AlreNor.Hub
 				yield return endOfFram;
 				delayToWait -= 0.1f;
 			}
-			// Check Slug
-			Account.CheckSlugAvailable(Slug.text)
+			// Check Slug; an answer for a slug that was edited since is dropped
+			var slug = Slug.text;
+			Account.CheckSlugAvailable(slug)
 				.Then(result => {
+					if(slug != Slug.text)
+						return;
 					if(!result) {
 						Slug.textComponent.color = Color.red;
 						ErrorFields.SetError("Fail", 0);
@@ -154,6 +157,10 @@ namespace AlreNor.Hub
 					AfterInit();
 					Loader.SetActive(false);
 					ClosePage();
+				})
+				.Catch(err => {
+					Debug.LogError(err);
+					Loader.SetActive(false);
 				});
 		}
 	}

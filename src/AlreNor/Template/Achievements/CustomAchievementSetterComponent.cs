@@ -18,7 +18,8 @@ namespace AlreNor.Template.Achievements
         {
            SetButton.onClick.AddListener(() =>
            {
-               var value = int.Parse(ValueField.text);
+               if (!int.TryParse(ValueField.text, out var value))
+                   return;
                AchievementsController.SetUserValue(_achievement.Id, value).Then((gotReward) =>
                {
                    Debug.Log("Got reward : "+gotReward);

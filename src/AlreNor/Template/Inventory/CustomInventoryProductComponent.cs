@@ -88,6 +88,11 @@ namespace AlreNor.Template.Inventory
             ShopController.ActivateProduct(Product).Then((ShopProduct catalog) =>
             {
                 _clicked = false;
+            }).Catch(err =>
+            {
+                _clicked = false;
+                UnSelect();
+                Debug.LogError(err);
             });
         }
     }

@@ -40,9 +40,12 @@ namespace AlreNor.Template.Shop
             }).Catch(Debug.Log);
             // Old buttons are removed so a second Init on a reused tile does not stack a new set
             // beside the previous one.
-            foreach (var child in PurchaseButtonsContainer.GetChildren())
+            if (PurchaseButtonsContainer != null)
             {
-                Destroy(child);
+                foreach (var child in PurchaseButtonsContainer.GetChildren())
+                {
+                    Destroy(child);
+                }
             }
 
             if (PurchaseButtonPrefab != null && PurchaseButtonsContainer != null)

@@ -18,7 +18,8 @@ namespace AlreNor.Tools.Class {
         private void UpdatePixelDrag(float screenDpi) {
             EventSystem eventSystem = GetComponent<EventSystem>();
             // Example with the defaults: at 400 dpi, 400 / 100 * 8 = 32 pixels; if Screen.dpi
-            // reports 0, the threshold becomes 0.
+            // reports 0 (unknown), the reference dpi is assumed, giving 8 pixels.
+            if (screenDpi <= 0) screenDpi = referenceDpi;
             eventSystem.pixelDragThreshold = Mathf.RoundToInt(screenDpi / referenceDpi * referencePixelDrag);
         }
     }

@@ -10,7 +10,7 @@ namespace AlreNor.Tools.Extensions
         public static Sprite Rescale(this Sprite sprite, int width, int height, RESCALE_MODE fit = RESCALE_MODE.FIT)
         {
             var texture = sprite.texture.Rescale(width, height, fit);
-            var rect = new Rect(0, 0, width, height);
+            var rect = new Rect(0, 0, Mathf.Min(width, texture.width), Mathf.Min(height, texture.height));
             return Sprite.Create(texture, rect, PIVOT);
         }
 
@@ -21,8 +21,16 @@ namespace AlreNor.Tools.Extensions
             var heightScale = height / (float) texture.height;
             var scale = fit == RESCALE_MODE.COVER ? Mathf.Max(widthScale, heightScale) : Mathf.Min(widthScale, heightScale);
             var scaledSize = new Rect(0, 0, texture.width * scale, texture.height * scale);
-            texture.Resize((int) scaledSize.width, (int) scaledSize.height);
-            return texture;
+            var scaled = new Texture2D((int) scaledSize.width, (int) scaledSize.height);
+            for (var y = 0; y < scaled.height; y++)
+            {
+                for (var x = 0; x < scaled.width; x++)
+                {
+                    scaled.SetPixel(x, y, texture.GetPixelBilinear((x + 0.5f) / scaled.width, (y + 0.5f) / scaled.height));
+                }
+            }
+            scaled.Apply();
+            return scaled;
         }
 
         public static byte[] GetBytes(this Texture2D texture)

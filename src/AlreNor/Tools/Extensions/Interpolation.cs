@@ -117,7 +117,8 @@ namespace AlreNor.Tools.Extensions
 
         public static float CircleOut(float t)
         {
-            return Mathf.Log(t);
+            t--;
+            return Mathf.Sqrt(1 - t * t);
         }
 
         public static float Swing(float t)
@@ -135,7 +136,7 @@ namespace AlreNor.Tools.Extensions
 
         public static float SwingIn(float t)
         {
-            return 1 - SwingOut(t);
+            return 1 - SwingOut(1 - t);
         }
 
         private static float SwingOut(float t, float rate)

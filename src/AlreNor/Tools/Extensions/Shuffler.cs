@@ -61,7 +61,10 @@ namespace AlreNor.Tools.Extensions
             pool.RemoveAt(index);
     
             if(IsPoolEmpty())
+            {
                 last = el;
+                hasLast = true;
+            }
             
             return el;
         }
@@ -71,7 +74,7 @@ namespace AlreNor.Tools.Extensions
             pool.Clear();
             pool.AddRange(allItems);
 
-            if (PoolCount > 1)
+            if (PoolCount > 1 && hasLast)
             {
                 RemoveLastFromPool();
             }
@@ -97,6 +100,7 @@ namespace AlreNor.Tools.Extensions
         }
 
         private T last;
+        private bool hasLast;
 
         private readonly List<T> allItems = new List<T>();
         private readonly List<T> pool = new List<T>();
@@ -104,7 +108,7 @@ namespace AlreNor.Tools.Extensions
 
         public void AddRange(IEnumerable<T> values)
         {
-            pool.AddRange(values);
+            allItems.AddRange(values);
         }
     }
 }

@@ -18,7 +18,9 @@ namespace AlreNor.Tools.Extensions {
                 Weight = weight;
                 Item = item;
             }
+            [field: SerializeField]
             public double Weight { get; set; }
+            [field: SerializeField]
             public T Item { get; set; }
         }
 
@@ -50,10 +52,10 @@ namespace AlreNor.Tools.Extensions {
                 // An empty pool has no weight range to pick from.
                 throw new Exception("Cannot call next on a empty pool !");
             }
-            // Draws a number across the total weight. With weights 1 and 3 (sum 4), a draw of 2.5
-            // is not below 1, leaves 1.5 after subtracting, and then falls under 3, so the second
-            // item is chosen.
-            double rnd = UnityEngine.Random.Range(0f, GetWeightsSum());
+            // Draws a number below the total weight (the int Range excludes its max). With weights
+            // 1 and 3 (sum 4), a draw of 2.5 is not below 1, leaves 1.5 after subtracting, and then
+            // falls under 3, so the second item is chosen.
+            double rnd = UnityEngine.Random.Range(0, int.MaxValue) / (double) int.MaxValue * GetWeightsSum();
             foreach (var i in pool) {
                 if (rnd < i.Weight) {
                     return i.Item;
@@ -73,13 +75,12 @@ namespace AlreNor.Tools.Extensions {
             }
         }
 
-        float GetWeightsSum() {
+        double GetWeightsSum() {
             double t = 0;
             foreach (var i in pool) {
                 t += i.Weight;
             }
-            // Narrowed to float because UnityEngine.Random.Range is called with float bounds.
-            return (float)t;
+            return t;
         }
 
         public void Add(double weight, T item) {

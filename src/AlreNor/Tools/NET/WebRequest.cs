@@ -3,8 +3,8 @@
  * each reply body as JSON and settling a promise with the parsed node or with the error.
  * PostRequest builds the form and hands the coroutine to MainThreadExecutor, so the returned
  * promise settles later, once the coroutine finishes. A second coroutine gets the same result by
- * polling a WWW object each frame. BuildQueryString joins key=value pairs and appends them to a
- * URL.
+ * polling a WWW object each frame. BuildQueryString joins escaped key=value pairs and appends them
+ * to a URL.
  */
 using AlreNor.Libs.JSON;
 using AlreNor.Services.DevTools.Request;
@@ -80,7 +80,8 @@ namespace AlreNor.Tools.NET
 		{
 			using (UnityWebRequest www = UnityWebRequest.Post(url, form))
 			{
-				www.timeout = requestTimeout;
+				// requestTimeout is in milliseconds, UnityWebRequest.timeout in seconds
+				www.timeout = Mathf.CeilToInt(requestTimeout / 1000f);
 				yield return www.SendWebRequest();
 
 				if (www.isNetworkError || www.isHttpError)
@@ -129,11 +130,11 @@ namespace AlreNor.Tools.NET
 			string urlFinal = string.Empty;
 
 			// pos counts keys from 1, so no '&' follows the last pair; keys a=1 and b=2 give
-			// "a=1&b=2".
+			// "a=1&b=2". Keys and values are escaped, so a=x&y gives "a=x%26y".
 			int pos = 1;
 			foreach (var key in queryStrings.Keys)
 			{
-				queryString += key + "=" + (string)queryStrings[key];
+				queryString += Uri.EscapeDataString(key) + "=" + Uri.EscapeDataString((string)queryStrings[key] ?? string.Empty);
 				if (queryStrings.Count != pos)
 				{
 					queryString += "&";

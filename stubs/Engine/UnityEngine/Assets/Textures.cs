@@ -1,6 +1,8 @@
 /* Stands in for Unity's textures, sprites, materials, shaders and image effects as data holders.
  * Texture2D keeps the PNG/JPG bytes it loads (reading only the size from them) and encodes a blank
- * PNG of its size when it holds none; materials keep the values set; Graphics.Blit draws nothing. */
+ * PNG of its size when it holds none; it keeps the pixels set one by one and reads them back (the
+ * nearest one for a bilinear read, clear where none was set); Sprite.Create refuses a rect
+ * past its texture; materials keep the values set; Graphics.Blit draws nothing. */
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
@@ -47,11 +49,23 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         private byte[] image;
+        private Color[] pixels;
 
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
 
         /// <summary>Changes the size; the former content is dropped.</summary>
-        public bool Resize(int width, int height) { this.width = width; this.height = height; image = null; return true; }
+        public bool Resize(int width, int height) { this.width = width; this.height = height; image = null; pixels = null; return true; }
+
+        public void SetPixel(int x, int y, Color color)
+        {
+            if (pixels == null) pixels = new Color[width * height];
+            pixels[y * width + x] = color;
+        }
+
+        public Color GetPixelBilinear(float u, float v) =>
+            pixels == null ? default : pixels[Mathf.Clamp((int)(v * height), 0, height - 1) * width + Mathf.Clamp((int)(u * width), 0, width - 1)];
+
+        public void Apply() { }
 
         /// <summary>Keeps PNG or JPG bytes and takes the image's size; false for anything else.</summary>
         public bool LoadImage(byte[] data)
@@ -85,7 +99,7 @@ namespace UnityEngine
             return png.ToArray();
         }
 
-        private bool Take(byte[] data, int w, int h) { image = (byte[])data.Clone(); width = w; height = h; return true; }
+        private bool Take(byte[] data, int w, int h) { image = (byte[])data.Clone(); pixels = null; width = w; height = h; return true; }
 
         private static int BigEndian(byte[] b, int at, int n) { int v = 0; for (int i = 0; i < n; i++) v = (v << 8) | b[at + i]; return v; }
 
@@ -113,6 +127,12 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
+        /// <summary>As Unity does, refuses a rect that reaches past the texture.</summary>
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
+        {
+            if (rect.x + rect.width > texture.width || rect.y + rect.height > texture.height)
+                throw new System.ArgumentException($"Could not create sprite {rect} from a {texture.width}x{texture.height} texture.");
+            return new Sprite { texture = texture };
+        }
     }
 }
