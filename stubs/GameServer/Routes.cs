@@ -496,7 +496,7 @@ namespace GameServerStub
 
 		JsonNode ChestBuy(Req r)
 		{
-			// The client pays through /money_transaction/pay before posting this, so nothing is taken here.
+			// The client pays through /money_transaction/pay once this succeeds, so nothing is taken here.
 			int quantity = Math.Max(1, r.I("quantity", 1));
 			if (r.User.Chests.Count + quantity > Slots(r)) throw new ApiError(700, "Your slots are full");
 			Grant(r.User, "chests", r.Need("product_id"), quantity);

@@ -334,7 +334,7 @@ namespace GameServerStub
 					throw new ApiError(currency == "coins" ? 703 : 711, "Not enough " + currency + ": " + u.Wallet[currency] + " < " + -amount);
 				u.Wallet[currency] += amount;
 			}
-			JsonObject transaction = new JsonObject { ["amout"] = amount, ["amount"] = amount, ["source"] = source, ["date"] = (int)UnixNow, ["currency"] = currency };
+			JsonObject transaction = new JsonObject { ["amount"] = amount, ["source"] = source, ["date"] = (int)UnixNow, ["currency"] = currency };
 			u.Transactions.Add(transaction);
 			return new JsonObject { [currency] = currency == "IAP" ? 0 : u.Wallet[currency], ["coins_transaction"] = Clone(transaction) };
 		}

@@ -223,6 +223,7 @@ namespace Game.Tests
             Assert.Equal(1, Await(ShopController.GetCategory("boosters")).Products["shield"].Quantity);
             Assert.Equal(50, Await(MoneyController.GetWallet(CURRENCY.COINS)).Amount);
             Commands.Execute("click BackButton");
+            new GameObject("Amount").AddComponent<AmountCurrencyComponent>().Init(); // without name text, logo or currency settings
 
             Await(AchievementsController.SetUserValueAndClaim("levels", 5, false)); // wins the ninja skin
             Commands.Execute("click InventoryButton");

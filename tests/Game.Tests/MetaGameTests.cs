@@ -10,6 +10,7 @@ using System.Linq;
 using System.IO;
 using System.Net.Http;
 using AlreNor.Services.DevTools;
+using AlreNor.Services.DevTools.Cache;
 using AlreNor.Libs.JSON;
 using AlreNor.Services.DevTools.Request;
 using AlreNor.Services.GamingCloud;
@@ -49,6 +50,8 @@ namespace Game.Tests
             Assert.ThrowsAny<Exception>(() => Await(MoneyController.Pay(CURRENCY.COINS, 71)));
             RunUntil(() => ServerCoins() == 70);
             Assert.Equal(70, Await(MoneyController.GetWallet(CURRENCY.COINS)).Amount);
+            Transaction paid = new Transaction(JSONNode.Parse("{\"coins\": 70, \"coins_transaction\": {\"amount\": -30, \"date\": 1700000000}}").AsObject);
+            Assert.Equal((-30, 2023), (paid.Amount, paid.Date.Year));
         }
 
         [Fact]
@@ -65,6 +68,7 @@ namespace Game.Tests
 
             ShopProduct onServer = Await(ShopController.GetCatalogue(true)).Catalogue["boosters"].Products["shield"];
             Assert.Equal((2, true), (onServer.Quantity, onServer.Activated));
+            Assert.False(Await(ShopController.GetCatalogue()).Update(null));
         }
 
         [Fact]
@@ -79,6 +83,7 @@ namespace Game.Tests
             Achievement levels = Await(AchievementsController.GetOne("levels"));
             Assert.Equal((7, 15), (levels.UserValue, levels.GetNextThreshold().ThresholdValue));
             Assert.Empty(Await(AchievementsController.ClaimReward("levels")).Products);
+            Assert.NotSame(Await(AchievementsController.GetAll()), Await(AchievementsSDK.GetAll(true)));
         }
 
         [Fact]
@@ -96,6 +101,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "cowboy", "pirate" }, given.Select(p => p.ProductId).OrderBy(id => id));
             ShopProduct pirate = skins.Products["pirate"];
             Assert.Contains(pirate, given);
+            Assert.Null(pirate.GetAsset("model")); // the local catalogue lists no assets
             Assert.Empty(Await(AchievementsController.ClaimReward("challenges")).Products);
             Assert.True(Await(ShopController.ActivateProduct(pirate)).Activated);
             Assert.False(skins.Products["basic"].Activated);
@@ -129,6 +135,16 @@ namespace Game.Tests
             ShopProduct prize = Await(DailyRewardController.Claim(days[0]));
             Assert.Equal(("shield", 1), (prize.ProductId, prize.Quantity));
             Assert.Equal(DailyRewardProduct.STATE.CLAIMED, Await(DailyRewardController.Get(true))[0].State);
+            DataCache.RemoveOne("DAILY_REWARD_CHECK_IN"); // as on a new install of a profile that checked in today
+            Assert.Null(Await(DailyRewardController.ClaimAll()));
+
+            for (int day = 1; day < days.Count; day++)
+            {
+                Server.PassDays(1);
+                Await(DailyRewardController.Claim(Await(DailyRewardController.Get())[day]));
+            }
+            Server.PassDays(2); // the last day claimed, then a day missed: the next cycle starts
+            Assert.Equal("shield", Await(DailyRewardController.GetActive()).Product.ProductId);
         }
 
         [Fact]
@@ -200,6 +216,12 @@ namespace Game.Tests
             Assert.Equal(2, Await(ShopController.GetMineCategory("boosters")).Sum(p => p.Quantity));
             Await(ChestController.AccelerateOne(Await(ChestController.ActivateOne(free)).Single(c => c.IsActivated), "ad-token"));
             Assert.Empty(Await(ShopController.GetMineCategory("chests"))); // opened chests take no slot
+
+            Earn(500);
+            Assert.ThrowsAny<Exception>(() => Await(ChestController.Buy(wood, CURRENCY.COINS, 5))); // more chests than slots
+            Assert.Equal(500, Await(MoneyController.GetWallet(CURRENCY.COINS)).Amount);
+            Assert.Equal(2, Await(ChestController.Buy(wood, CURRENCY.COINS, 2)).Count);
+            Assert.Equal(300, Await(MoneyController.GetWallet(CURRENCY.COINS)).Amount);
         }
 
         [Fact]
@@ -249,6 +271,7 @@ namespace Game.Tests
             Assert.Equal(new[] { 120, 80 }, ranks.Ranks.Select(r => r.BestScore));
             Assert.Equal(new[] { 1, 2 }, ranks.Ranks.Select(r => r.Rank));
             Assert.Equal((Session.Instance.Id, 2), (ranks.MyRank.Id, ranks.MyRank.Rank));
+            Assert.Equal(new[] { 80 }, Await(Ranks.GetGlobalRanks("levels", "1")).Ranks.Select(r => r.BestScore));
         }
     }
 }

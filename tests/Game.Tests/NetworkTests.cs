@@ -15,6 +15,7 @@ using AlreNor.Services.DevTools.Request;
 using AlreNor.Services.GameTools;
 using AlreNor.Services.GamingCloud;
 using AlreNor.Services.MetaGame;
+using AlreNor.Services.MetaGame.Shop;
 using RSG;
 using Xunit;
 
@@ -29,7 +30,10 @@ namespace Game.Tests
         [Fact]
         public void DataSaveSetPushClearAndPullBack()
         {
+            DataSave.DisableSetPush(); // before the first Set, as an app sets it up at its start
             DataSave.Set("w1_saved", new Saved { Level = 7, Name = "seven" });
+            Assert.False(DataSave.SetPushEnabled);
+            DataSave.SetMaxSetPush(10); // back on, for the tests after this one
             Assert.True(Await(DataSave.Push()).IsSuccess);
             DataSave.ClearCache();
             Assert.False(DataSave.Exist("w1_saved"));
@@ -64,6 +68,8 @@ namespace Game.Tests
             Assert.Equal("Wrong password", ErrorOf(MemberController.Login("ann@studio.test", "nope")));
             Await(MemberController.Login("ann@studio.test", "secret"));
             Assert.True(MemberController.IsSessionOpen());
+            // Sessions built at a start read what their own environment saved (only STAGE and PRODUCTION logged in).
+            Assert.Equal((true, false), (new MemberSession(WorkspaceSettings.ENVIRONMENT.PRODUCTION).IsOpen, new MemberSession(WorkspaceSettings.ENVIRONMENT.LOCAL).IsOpen));
 
             Await(OrganizationController.Create("Team", "team"));
             var organizations = Await(MemberController.GetApplications());
@@ -102,6 +108,9 @@ namespace Game.Tests
             Assert.Equal(me.Id, Await(Account.ReloadMyself()).Id);
             Assert.Equal(1, Await(me.ProfilePicture).texture.width);
             Assert.Equal("game", ApplicationController.Application.Slug);
+            SelfUser richer = new SelfUser(me.ToJSON());
+            richer.Wallets[CURRENCY.COINS].SetBalance(40);
+            Assert.True(me.Update(richer));
 
             string id = me.Id;
             Account.Logout();

@@ -56,7 +56,9 @@ namespace Game.Tests
             EngineLoop.Run(70);
             Assert.True(ads.ShouldPlayInterstitial());
 
-            Assert.Equal("DISPLAY_REWARDED", Await(ads.DisplayRewarded()).action_id);
+            var reward = Await(ads.DisplayRewarded());
+            Assert.Equal("DISPLAY_REWARDED", reward.action_id);
+            Assert.True(reward.date > 1600000000); // seconds since 1970, as the server dates its tokens
         }
 
         [Fact]

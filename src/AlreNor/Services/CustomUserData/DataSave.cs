@@ -33,31 +33,27 @@ namespace AlreNor.Services.CustomUserData
 		private const string PULL_URL = "/custom_user_data/get";
 		private const string PUSH_URL = "/custom_user_data/send";
 
-		public static bool TimePushEnabled { get; private set; }
-		public static bool SetPushEnabled { get; private set; }
+		public static bool TimePushEnabled { get; private set; } = true;
+		public static bool SetPushEnabled { get; private set; } = true;
 
 		private const int DEFAULT_MAX_TIME_PUSH = 30;
 		private const int DEFAULT_MAX_SET_PUSH = 10;
 
 		private DataSave()
 		{
-			TimePushEnabled = true;
-			SetPushEnabled = true;
-			MAX_SET_PUSH = DEFAULT_MAX_SET_PUSH;
-			MAX_TIME_PUSH = DEFAULT_MAX_TIME_PUSH;
 		}
 
 		public static int MAX_TIME_PUSH
 		{
 			get;
 			protected set;
-		}
+		} = DEFAULT_MAX_TIME_PUSH;
 
 		public static int MAX_SET_PUSH
 		{
 			get;
 			protected set;
-		}
+		} = DEFAULT_MAX_SET_PUSH;
 
 		static DataSave _instance;
 		private static DataSave _Instance

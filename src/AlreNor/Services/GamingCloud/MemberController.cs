@@ -131,7 +131,7 @@ namespace AlreNor.Services.GamingCloud
         public MemberSession(WorkspaceSettings.ENVIRONMENT environment) : base()
         {
             Environment = environment;
-            var json = DataCache.GetJSONObject(CACHE_KEY);
+            var json = DataCache.GetJSONObject(CACHE_KEY + "_" + environment);
             this.Init(json);
         }
 
@@ -204,7 +204,7 @@ namespace AlreNor.Services.GamingCloud
 
         public void Save()
         {
-            DataCache.CacheOne(CACHE_KEY, this, environment : this.Environment);
+            DataCache.CacheOne(CACHE_KEY + "_" + this.Environment, this, environment : this.Environment);
         }
     }
 }

@@ -67,7 +67,7 @@ namespace AlreNor.Services.GamingCloud
 			.Then((JSONObject json) =>
       {
 					settings = new WorkspaceSettings(json != null ? json.AsObject : (JSONObject) null);
-          settings.Save();
+          if (json != null) settings.Save();
 				return Promise<WorkspaceSettings>.Resolved(settings);
 			});
 		}

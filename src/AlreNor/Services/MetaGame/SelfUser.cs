@@ -130,6 +130,7 @@ namespace AlreNor.Services.MetaGame
 
 			foreach (var wallet in otherEntry.Wallets)
 			{
+				isUpdated = isUpdated || Wallets[wallet.Key].Amount != wallet.Value.Amount;
 				Wallets[wallet.Key].SetBalance(wallet.Value.Amount);
 			}
 			

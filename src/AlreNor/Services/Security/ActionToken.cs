@@ -16,7 +16,7 @@ namespace AlreNor.Services.Security
             var dataJson = new JSONObject();
             dataJson["data"] = data;
             dataJson["action_id"] = actionId;
-            dataJson["date"] = DateTime.Now.ToString();
+            dataJson["date"] = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             dataJson["action_token"] = Guid.NewGuid().ToString();
             Init(dataJson);
         }

@@ -49,7 +49,10 @@ namespace AlreNor.Services.MetaGame.CrossPromotion
       {
         CrossPromotionModel promotion = new CrossPromotionModel(isVideo, adsType);
         JSONObject json = response.Data["application"].AsObject;
-        promotion.Init(json);
+        if (!promotion.InitWithCheck(json))
+        {
+          throw new AlreNorError(Services.DevTools.Request.ERROR_STATUS.UNKNOWN_ERROR, "Promotion of " + adsType + " is incomplete.");
+        }
 
         if (promotions.ContainsKey(adsType))
         {

@@ -93,7 +93,7 @@ namespace AlreNor.Services.MetaGame.DailyReward
 						.Then<int>(dailyRewardProducts => {
 							int currentDayIndex = (selfUser.LastCheckin.Date - selfUser.DailyRewardStrikeStart.Date).Days;
 							int daysBtwStartAndNow = (DateTime.Now.Date - selfUser.DailyRewardStrikeStart.Date).Days;
-							return Promise<int>.Resolved(Mathf.Min(daysBtwStartAndNow, currentDayIndex + 1));
+							return Promise<int>.Resolved(Mathf.Min(daysBtwStartAndNow, currentDayIndex + 1) % dailyRewardProducts.Count);
 						});
 				});
 		}
@@ -229,8 +229,11 @@ namespace AlreNor.Services.MetaGame.DailyReward
 				"products"
 			)
 			.Then<List<ShopProduct>>(claimAllResponse => {
-				GetCheckinResponse().SetShouldClaim(false);
-				DataCache.CacheOne<DailyRewardCheckinResponse>(CHECK_IN_CACHE_KEY, GetCheckinResponse(), -1, TIME_UNIT.Milliseconds);
+				if (GetCheckinResponse() != null)
+				{
+					GetCheckinResponse().SetShouldClaim(false);
+					DataCache.CacheOne<DailyRewardCheckinResponse>(CHECK_IN_CACHE_KEY, GetCheckinResponse(), -1, TIME_UNIT.Milliseconds);
+				}
 				return Account.GetProfile(false, false)
 					.Then<List<ShopProduct>>(selfUser => {
 						int daysBtwStartAndNow = (DateTime.Now.Date - selfUser.DailyRewardStrikeStart.Date).Days;

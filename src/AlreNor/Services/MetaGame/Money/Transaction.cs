@@ -58,9 +58,9 @@ namespace AlreNor.Services.MetaGame.Money
 
             JSONObject transaction = json["coins_transaction"].AsObject;
 
-            Amount = transaction["amout"].AsInt;
+            Amount = transaction["amount"].AsInt;
             TransactionSource = (TransactionSource)transaction["source"].AsInt;
-            Date = new DateTime(transaction["date"].AsInt);
+            Date = new DateTime(1970, 1, 1).AddSeconds(transaction["date"].AsInt);
         }
 
         public override JSONObject ToJSON()

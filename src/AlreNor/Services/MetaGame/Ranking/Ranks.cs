@@ -1,9 +1,10 @@
 /*
  * Submits scores and fetches three kinds of leaderboard (mixed, global and friends) for a named
- * board. Every read goes through DataLoader.GetOne under a cache key that GetCacheKey builds from
- * the board id and kind. Before posting, Send deletes all three of those keys for its board, so a
- * read after a submission cannot be served from an entry cached earlier. The public getters differ
- * only in route and kind, and all of them go through SubGetRanks.
+ * board. Every read goes through DataLoader.GetOne, a first page under a cache key that GetCacheKey
+ * builds from the board id and kind (a later page is not cached). Before posting, Send deletes all
+ * three of those keys for its board, so a read after a submission cannot be served from an entry
+ * cached earlier. The public getters differ only in route and kind, and all of them go through
+ * SubGetRanks.
  */
 using AlreNor.Libs.JSON;
 using AlreNor.Services.DevTools;
@@ -39,8 +40,8 @@ namespace AlreNor.Services.MetaGame.Ranking {
 
         /// <summary>
         /// Builds the key from rankId and kind alone: rankId "default" with GLOBAL gives
-        /// "RANKS_default_global". startIndex plays no part, so every page of one board and kind
-        /// shares a single key.
+        /// "RANKS_default_global". It holds the first page only: a request with a startIndex is
+        /// not cached.
         /// </summary>
         private static string GetCacheKey(string rankId, RANKS_TYPE type) {
             string cacheKey = $"RANKS_{rankId}_";
@@ -93,11 +94,11 @@ namespace AlreNor.Services.MetaGame.Ranking {
             }
 
             // The cache key passed here is the same one Send clears, which is what ties a score
-            // submission to fresh reads.
+            // submission to fresh reads; a later page gets none.
             return DataLoader.GetOne<RankResponse>(route,
                                                     null,
                                                     filters,
-                                                    GetCacheKey(rankId, type),
+                                                    startIndex == null ? GetCacheKey(rankId, type) : null,
                                                     true,
                                                     null,
                                                     false,

@@ -91,7 +91,7 @@ namespace AlreNor.Services.MetaGame.Shop
         public bool Update(JSONBasedClass other, bool keepUserData)
         {
             ShopCatalogue otherCatalogue = other as ShopCatalogue;
-            if (otherCatalogue == null) return (JSONNode)this;
+            if (otherCatalogue == null) return false;
 
             foreach (string key in otherCatalogue.Catalogue.Keys)
             {
@@ -468,7 +468,7 @@ namespace AlreNor.Services.MetaGame.Shop
                 if (prop == null) continue;
                 object currentValue = prop.GetValue(this, null);
                 object otherValue = prop.GetValue(otherCategory, null);
-                if (otherValue == null || otherValue == currentValue) continue;
+                if (otherValue == null || Equals(otherValue, currentValue)) continue;
 
                 isUpdateApplied = true;
                 prop.SetValue(this, otherValue, null);

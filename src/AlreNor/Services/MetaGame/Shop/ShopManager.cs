@@ -31,7 +31,7 @@ namespace AlreNor.Services.MetaGame.Shop
                         InitProduct(product.Value);
                     }
                 }
-            });
+            }).Done();
         }
 
         void InitProduct(ShopProduct product)

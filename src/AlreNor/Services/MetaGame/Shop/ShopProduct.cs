@@ -88,6 +88,7 @@ namespace AlreNor.Services.MetaGame.Shop
             : base()
         {
             Prices = new ShopProductPrices();
+            Assets = new Dictionary<string, ShopProductAsset>();
             AchievementIds = new List<string>();
             Released = true;
             Tags = new List<string>();
@@ -516,7 +517,7 @@ namespace AlreNor.Services.MetaGame.Shop
                 object autoUpdatedValue = autoUpdatedPropertyInfo.GetValue(product, null);
                 object localValue = autoUpdatedPropertyInfo.GetValue(this, null);
                 if (autoUpdatedValue == null ||
-                    autoUpdatedValue == localValue)
+                    Equals(autoUpdatedValue, localValue))
                 {
                     continue;
                 }

@@ -121,7 +121,7 @@ namespace AlreNor.Services.MetaGame.Shop
 				{
 					if (category == null)
 					{
-						return null;
+						return Promise<ShopCategory>.Resolved(null);
 					}
 					return GetCatalogue(isAdmin).Then(shopCatalogue =>
 					{
@@ -152,7 +152,7 @@ namespace AlreNor.Services.MetaGame.Shop
 				{
 					if (category == null)
 					{
-						return null;
+						return Promise<Dictionary<string, ShopProduct>>.Resolved(null);
 					}
 					return GetCatalogue(isAdmin).Then(shopCatalogue =>
 					{

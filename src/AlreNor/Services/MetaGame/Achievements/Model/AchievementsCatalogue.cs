@@ -18,6 +18,7 @@ namespace AlreNor.Services.MetaGame.Achievements.Model
         public readonly Dictionary<string, Achievement> Achievements;
         
         private static AchievementsCatalogue Instance;
+        private static bool InstanceIsAdmin;
         
         public AchievementsCatalogue()
         {
@@ -41,7 +42,7 @@ namespace AlreNor.Services.MetaGame.Achievements.Model
 
         public static IPromise<AchievementsCatalogue> Get(bool isAdmin, bool forceReset = false, bool isInit = false)
         {
-            if (Instance != null && !forceReset) return Promise<AchievementsCatalogue>.Resolved(Instance);
+            if (Instance != null && InstanceIsAdmin == isAdmin && !forceReset) return Promise<AchievementsCatalogue>.Resolved(Instance);
 
             AchievementsCatalogue catalogue = new AchievementsCatalogue();
             
@@ -125,6 +126,7 @@ namespace AlreNor.Services.MetaGame.Achievements.Model
                     .Then(internetCatalogue =>
                     {
                         Instance = internetCatalogue;
+                        InstanceIsAdmin = isAdmin;
                         Instance.Save(isAdmin);
 
                         return Promise<AchievementsCatalogue>.Resolved(Instance);
@@ -134,6 +136,7 @@ namespace AlreNor.Services.MetaGame.Achievements.Model
             if(!catalogue.IsEmpty)
             {
                 Instance = catalogue;
+                InstanceIsAdmin = isAdmin;
                 
                 // Do not wait internet on init
                 if(!isInit) return Promise<AchievementsCatalogue>.Resolved(Instance);
@@ -153,6 +156,7 @@ namespace AlreNor.Services.MetaGame.Achievements.Model
                     catalogue.Init(achievementCatalogueJSON, true, isInit);
                     
                     Instance = catalogue;
+                    InstanceIsAdmin = isAdmin;
                     Instance.Save(isAdmin);
                     
                     return Promise<AchievementsCatalogue>.Resolved(Instance);

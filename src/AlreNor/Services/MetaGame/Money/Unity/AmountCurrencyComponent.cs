@@ -29,25 +29,26 @@ namespace AlreNor.Services.MetaGame.Money.Unity
 
         public void Init()
         {
-            if (ShowName)
+            if (ShowName && CurrencyName != null)
             {
                 CurrencyName.gameObject.SetActive(true);
             }
-            else
+            else if (CurrencyName != null)
             {
                 CurrencyName.gameObject.SetActive(false);
             }
 
             CurrencySetting script = GetCurrencySetting(Currency);
 
-            CurrencyLogo.sprite = script.Logo;
+            if (CurrencyLogo != null && script != null)
+                CurrencyLogo.sprite = script.Logo;
 
 
             if (CurrencyAmount != null)
             {
                 if(AmountUseCustomColor)
                     CurrencyAmount.color = CustomColor;
-                else
+                else if (script != null)
                     CurrencyAmount.color = script.BaseColor;
             }
 
@@ -55,7 +56,7 @@ namespace AlreNor.Services.MetaGame.Money.Unity
             {
                 if(NameUseCustomColor)
                     CurrencyName.color = CustomColor;
-                else
+                else if (script != null)
                     CurrencyName.color = script.BaseColor;
             }
 
@@ -63,7 +64,7 @@ namespace AlreNor.Services.MetaGame.Money.Unity
             {
                 if(LogoUseCustomColor)
                     CurrencyLogo.color = CustomColor;
-                else
+                else if (script != null)
                     CurrencyLogo.color = script.BaseColor;
             }
         }
