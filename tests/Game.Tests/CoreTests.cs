@@ -276,8 +276,11 @@ namespace Game.Tests
             var go = new GameObject("listener");
             var all = new List<string>();
             var big = new List<int>();
+            var once = new List<int>();
             EventListenerCenter.Subscribe<int>("W6_score", go, (n, old) => all.Add(old + ">" + n));
             EventListenerCenter.Subscribe<int>("W6_score", go, big.Add, n => n > 5);
+            EventListenerCenter.Subscribe<int>("W6_score", go, once.Add);
+            EventListenerCenter.Subscribe<int>("W6_score", go, once.Add); // the same handler again: still called once
             EventListenerCenter.TriggerEvent("W6_score", 3);
             EventListenerCenter.TriggerEvent("W6_score", 8);
             UnityEngine.Object.Destroy(go);
@@ -285,6 +288,7 @@ namespace Game.Tests
             EventListenerCenter.TriggerEvent("W6_score", 9);
             Assert.Equal(new[] { "0>3", "3>8" }, all);
             Assert.Equal(new[] { 8 }, big);
+            Assert.Equal(new[] { 3, 8 }, once);
             Assert.Throws<Exception>(() => EventListenerCenter.TriggerEvent("W6_score", "text"));
         }
 
@@ -296,6 +300,7 @@ namespace Game.Tests
             var got = new List<string>();
             int id = EventDispatcher.Listen<int>(wallet, "W6_wallet", v => got.Add("a" + v), v => v >= 0);
             EventDispatcher.Listen<int>(other, "W6_wallet", v => got.Add("b" + v));
+            other.OnDisposeMethod = () => got.Add("gone");
             EventDispatcher.Trigger("W6_wallet", -1);
             UnityEngine.Object.Destroy(other.gameObject);
             EngineLoop.Step();
@@ -303,7 +308,11 @@ namespace Game.Tests
             Assert.Equal(1, EventDispatcher.Unlisten("W6_wallet", id));
             Assert.Equal(-1, EventDispatcher.Unlisten("W6_wallet", id));
             EventDispatcher.Trigger("W6_wallet", 6);
-            Assert.Equal(new[] { "b-1", "a5" }, got);
+            int first = 0; // a listener that unlistens itself when called: the next one is still called
+            first = EventDispatcher.Listen<int>(wallet, "W6_once", v => { got.Add("once" + v); EventDispatcher.Unlisten("W6_once", first); });
+            EventDispatcher.Listen<int>(wallet, "W6_once", v => got.Add("then" + v));
+            EventDispatcher.Trigger("W6_once", 7);
+            Assert.Equal(new[] { "b-1", "gone", "a5", "once7", "then7" }, got);
         }
         #endregion
 

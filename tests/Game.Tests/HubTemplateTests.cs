@@ -56,7 +56,9 @@ namespace Game.Tests
             LocalizedTranslate.Init();
             Text level = LocalizedText("LEVEL", TEXTCASE_TYPE.UPPER_CASE, true);
             Text rate = LocalizedText("RATE_US", TEXTCASE_TYPE.DEFAULT, false);
+            level.GetComponent<LocalizedTextBehaviour>().SetValue(2); // before its Start
             EngineLoop.Step();
+            Assert.Equal("NIVEAU 2", level.text);
             level.GetComponent<LocalizedTextBehaviour>().SetValue(3);
             Assert.Equal("NIVEAU 3", level.text);
             Assert.Equal("Rate us!", rate.text);

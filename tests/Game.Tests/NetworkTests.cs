@@ -72,11 +72,15 @@ namespace Game.Tests
 
             // A/B test configurations come from the live-ops store that the member fills: the member's request waits in
             // the requests pool, which the next SDK start sends.
-            JSONObject speed(int v) => new JSONObject { { "speed", new JSONObject { { "v", v } } } };
+            JSONObject speed(int v) => new JSONObject { { "speed", new JSONObject { { "v", v } } }, { "level", v } };
             JSONObject ab = new JSONObject { { "GROUP", 1 }, { "CONFIGS", new JSONArray { speed(2), speed(3) } } };
             new RequestsPool().AddRequest(new APIRequest("/admin/liveops/set", new JSONObject { { "key", "ab_speed" }, { "config", ab } }));
+            new RequestsPool().AddRequest(new APIRequest("/custom_user_data/send", new JSONObject { { "custom_user_data", new JSONObject { { "w1_pooled", 5 } } } }));
             Assert.True(Await(SDK.Init(true, false)));
+            Assert.Equal(5, Await(RequestHandler.Post("/custom_user_data/get", new JSONObject())).Data["custom_user_data"]["w1_pooled"].AsInt);
             Assert.Equal(3, Await(ABTesting.GetMyConfig("ab_speed"))["speed"]["v"].AsInt);
+            RunUntil(() => Log.Any(l => l.StartsWith("[Facebook] ABTEST_ab_speed")));
+            Assert.Contains(Log, l => l.StartsWith("[Facebook] ABTEST_ab_speed") && l.Contains("level=3"));
             Assert.Equal("No data for ab none", ErrorOf(ABTesting.GetMyConfig("none")));
 
             WorkspaceSettings settings = Await(WorkspaceSettings.Get());

@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using AlreNor.Services.ExternalServices.Ads;
 using AlreNor.Services.ExternalServices.Analytics;
 using AlreNor.Services.ExternalServices.IAP;
@@ -32,14 +33,22 @@ namespace Game.Tests
         }
 
         #region Ads (S11)
-        /// <summary>The scene's MoPubProvider with both Android platforms active, as the designer sets them.</summary>
+        /// <summary>The scene's MoPubProvider with both Android platforms active and their interstitial ids, as the designer sets them.</summary>
         static AdsCenter InitAds(float minDelay, float maxDelay, int nbGames, bool adOnFirstGame)
         {
             var provider = new GameObject("Ads").AddComponent<MoPubProvider>();
-            foreach (string platform in new[] { "androidPhone", "androidTablet" }) Scene.Set(provider, platform + ".isActive", true);
+            foreach (string platform in new[] { "androidPhone", "androidTablet" })
+            {
+                Scene.Set(provider, platform + ".isActive", true);
+                Scene.Set(provider, platform + ".interstitialIds", new[] { "inter-" + platform });
+            }
             AdsCenter.Init(minDelay, maxDelay, nbGames, adOnFirstGame);
             return AdsCenter.Instance;
         }
+
+        /// <summary>Calls back as the ad network does for the callbacks that its stand-in never makes.</summary>
+        static void Raise(string mopubEvent, params object[] args) =>
+            ((Delegate)typeof(MoPubManager).GetField(mopubEvent, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).DynamicInvoke(args);
 
         [Fact]
         public void AdsInitPaceInterstitialsAndRewardWithAToken()
@@ -51,12 +60,18 @@ namespace Game.Tests
 
             Assert.True(ads.ShouldPlayInterstitial());
             Assert.True(Await(ads.DisplayInterstitial()));
+            Assert.Contains(Log, l => l.StartsWith("[MoPub] showing interstitial inter-android"));
             RunUntil(() => ads.IsInterstitialReady);
             Assert.False(ads.ShouldPlayInterstitial());
             EngineLoop.Run(70);
             Assert.True(ads.ShouldPlayInterstitial());
+            Raise("OnInterstitialExpiredEvent", "inter-androidPhone"); // the loaded ad expires: a new one is requested
+            ads.LoadInterstitial();
+            RunUntil(() => ads.IsInterstitialReady);
 
-            Assert.Equal("DISPLAY_REWARDED", Await(ads.DisplayRewarded()).action_id);
+            var rewarded = ads.DisplayRewarded();
+            Raise("OnRewardedVideoLeavingApplicationEvent", "REWARDED_ID"); // the player taps the ad, leaves and comes back
+            Assert.Equal("DISPLAY_REWARDED", Await(rewarded).action_id);
         }
 
         [Fact]
@@ -70,6 +85,11 @@ namespace Game.Tests
             Assert.False(ads.ShouldPlayInterstitial());
             Assert.False(Await(ads.DisplayEndGameInterstitial()));
             Assert.True(Await(ads.DisplayEndGameInterstitial()));
+
+            var provider = UnityEngine.Object.FindObjectOfType<MoPubProvider>();
+            foreach (string platform in new[] { "androidPhone", "androidTablet" }) Scene.Set(provider, platform + ".isActive", false);
+            provider.Init(null, null);
+            Assert.IsType<InactivePlatformException>(Assert.Throws<AggregateException>(() => Await(ads.LoadInterstitial())).InnerException);
         }
 
         [Fact]
@@ -115,6 +135,8 @@ namespace Game.Tests
 
             GameEvents.EndGame(GAME_TYPE.STAGE, COMPLETION_STATUS.FAIL, 3f, false, "Yourself", 12, 40, "race");
             RunUntil(() => Log.Contains("[GameAnalytics] progression Fail race level12  score=3"));
+            AnalyticsCenter.SendTransaction("no_ads", "USD", 1, 1, "GPA.1", "receipt", null);
+            Assert.Contains(Log, l => l.StartsWith("[Tenjin] transaction no_ads") && l.EndsWith(" id=GPA.1"));
         }
 
         [Fact]
@@ -243,6 +265,9 @@ namespace Game.Tests
                 Assert.Equal(new Vector3(10, 0, 0), manager.SpawnedPatterns[1].transform.position);
                 Assert.Equal(new Vector3(20, 0, 0), manager.GetOldEndPosition());
             }
+            Assert.Equal("A(Clone)", Await(manager.SpawnPattern(new Dictionary<string, object> { ["level"] = -1, ["pattern"] = 0 })).name);
+            selections.Add(New(t, t.Namespace + ".PatternSelection", "Difficulty", 9, "IsRandomIndex", true)); // no such difficulty
+            Assert.Throws<AggregateException>(() => Await(manager.SpawnPattern(new Dictionary<string, object> { ["level"] = 0, ["pattern"] = 2 })));
         }
         #endregion
     }

@@ -24,6 +24,6 @@ public class BaseTenjin
 
     public void Transaction(string productId, string currencyCode, int quantity, double unitPrice, string transactionId, string receipt, string signature)
     {
-        Debug.Log("[Tenjin] transaction " + productId + " " + quantity + " x " + unitPrice + " " + currencyCode);
+        Debug.Log("[Tenjin] transaction " + productId + " " + quantity + " x " + unitPrice + " " + currencyCode + (transactionId == null ? "" : " id=" + transactionId));
     }
 }

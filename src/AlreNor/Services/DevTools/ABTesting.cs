@@ -50,7 +50,7 @@ namespace AlreNor.Services.DevTools {
                 Dictionary<string, object> param = new Dictionary<string, object>();
 
                 foreach (var k in result.Keys) {
-                    param.Add(k, result[k].AsObject);
+                    param.Add(k, result[k].Stringified);
                 }
 
                 var groups = new JSONObject();

@@ -100,6 +100,7 @@ namespace AlreNor.Services.DevTools.Cache
 
             var ret = FromCache ? Data.AsArray[0].AsObject.ConvertInto<T>(id) : Data.AsArray[0] as T;
             Data.AsArray[0] = ret;
+            FromCache = false;
             return ret;
         }
         #endregion

@@ -13,12 +13,14 @@ namespace AlreNor.Services.DevTools.Event {
 
 		#region IListenerRef implementation
 		public void Dispose() {
+			if (!IsDisposed()) OnDispose();
 			_listenerRef.Dispose();
 		}
 		public bool IsDisposed() {
 			return _listenerRef.IsDisposed();
 		}
 		public void Dispose(bool disposing) {
+			if (disposing && !IsDisposed()) OnDispose();
 			_listenerRef.Dispose(disposing);
 		}
 		public void OnDispose() {
@@ -91,18 +93,21 @@ namespace AlreNor.Services.DevTools.Event {
 				return;
 			}
 
-			for (int i = 0; i < _listener[eventName].Count; ++i) {
-				var handler = (Handler<T>)_listener[eventName][i];
+			var handlers = _listener[eventName];
+			for (int i = 0; i < handlers.Count; ++i) {
+				var handler = (Handler<T>)handlers[i];
 
 				//Dipose if the listener is disposed
 				if (handler.Listener.IsDisposed()) {
 					i--;
-					_listener[eventName].Remove(handler);
+					handlers.Remove(handler);
 					continue;
 				}
 
 				T getEventValue = GetValue(eventValue);
 				handler.HandlerAction(getEventValue);
+				//The handler may have unlistened itself or an earlier handler: the next one then sits at i
+				if (i >= handlers.Count || handlers[i] != handler) i--;
 			}
 		}
 

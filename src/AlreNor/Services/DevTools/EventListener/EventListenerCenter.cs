@@ -22,11 +22,7 @@ namespace AlreNor.Services.DevTools.EventListener
 
         public static void Subscribe<T>(string key, UnityEngine.GameObject target, Action<T> action, Func<T, bool> filter = null)
         {
-            Func<T, T, bool> filterInDoubleParam = null;
-            if (filter != null)
-                filterInDoubleParam = (newValue, oldValue) => filter(newValue);
-
-            Subscribe(key, target, (newValue, oldValue) => action(newValue), filterInDoubleParam);
+            Default.SubscribeUntilDestroy(key, target, action, filter);
         }
 
         public static void TriggerEvent<T>(string key, T value)

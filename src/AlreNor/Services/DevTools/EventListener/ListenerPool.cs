@@ -60,11 +60,9 @@ namespace AlreNor.Services.DevTools.EventListener
         /// <param name="filter">If there is a filter and if it's returning TRUE then the action will be called, not called otherwise</param>
         public void SubscribeUntilDestroy<T>(string key, GameObject target, Action<T> action, Func<T, bool> filter = null)
         {
-            Func<T, T, bool> filterWithDoubleParam = null;
-            if (filter != null)
-                filterWithDoubleParam = (newValue, oldValue) => filter(newValue);
-
-            this.SubscribeUntilDestroy<T>(key, target, (newValue, oldValue) => action(newValue), filterWithDoubleParam);
+            var notification = GetNotification<T>(key);
+            var subscriber = notification.Subscribe(action, filter);
+            subscriber.TakeUntilDestroy(target);
         }
 
         public void SetValueAndForceNotify<T>(string key, T value)

@@ -22,13 +22,20 @@ namespace AlreNor.Services.DevTools.EventListener
                 }
             };
             Filter = filter;
+            Handler = action;
         }
 
         internal ActionDef(Action<T> action, Func<T, bool> filter = null) : this((newValue, oldValue) => action(newValue), filter != null ? (newValue, oldValue) => filter(newValue) : (Func<T, T, bool>)null)
         {
+            Handler = action;
         }
 
         internal Action<T, T> Action { get; private set; }
+
+        /// <summary>
+        /// The handler as it was subscribed, to find it again.
+        /// </summary>
+        internal Delegate Handler { get; private set; }
 
         internal UnityEngine.Object Target { get; private set; }
 
@@ -69,11 +76,14 @@ namespace AlreNor.Services.DevTools.EventListener
         /// you to make that the subscription is cleanly deleting when the GameObject it is attached to is destroyed.</returns>
         public ActionDef<T> Subscribe(Action<T> action, Func<T, bool> filter = null)
         {
-            Func<T, T, bool> filterWithDoubleParam = null;
-            if (filter != null)
-                filterWithDoubleParam = (v, oldV) => filter(v);
+            var actionDef = Contains(action);
+            if (actionDef == null)
+            {
+                actionDef = new ActionDef<T>(action, filter);
+                _actions.Add(actionDef);
+            }
 
-            return Subscribe((v, oldV) => action(v), filterWithDoubleParam);
+            return actionDef;
         }
 
         /// <summary>
@@ -104,7 +114,7 @@ namespace AlreNor.Services.DevTools.EventListener
             NotifyAll();
         }
 
-        private ActionDef<T> Contains(Action<T, T> action)
+        private ActionDef<T> Contains(Delegate action)
         {
             if (_actions == null)
             {
@@ -113,7 +123,7 @@ namespace AlreNor.Services.DevTools.EventListener
 
             foreach (var actionDef in _actions)
             {
-                if (actionDef.Action.Equals(action))
+                if (actionDef.Handler.Equals(action))
                 {
                     return actionDef;
                 }

@@ -72,7 +72,7 @@ namespace AlreNor.Services.DevTools.Language
             supportedLanguageLocal[SystemLanguage.Afrikaans] = "af";
             supportedLanguageLocal[SystemLanguage.Arabic] = "ar";
             supportedLanguageLocal[SystemLanguage.Basque] = "eu";
-            supportedLanguageLocal[SystemLanguage.Belarusian] = "by";
+            supportedLanguageLocal[SystemLanguage.Belarusian] = "be";
             supportedLanguageLocal[SystemLanguage.Bulgarian] = "bg";
             supportedLanguageLocal[SystemLanguage.Catalan] = "ca";
             supportedLanguageLocal[SystemLanguage.Chinese] = "zh";

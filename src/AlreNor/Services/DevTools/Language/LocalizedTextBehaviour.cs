@@ -57,12 +57,12 @@ namespace AlreNor.Services.DevTools.Language
                 }
             }
 
-            EndedValue = DefaultValue;
+            EndedValue = _endedValue == string.Empty ? DefaultValue : _endedValue;
         }
 
         public void UpdateText()
         {
-            if (!LocalizedTranslate.IsInitialized())
+            if (!LocalizedTranslate.IsInitialized() || (text == null && textMesh == null))
                 return;
 
             string result = LocalizedTranslate.GetLocalized(LocalizedKey, null);

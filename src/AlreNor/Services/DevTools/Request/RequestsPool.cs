@@ -27,7 +27,7 @@ namespace AlreNor.Services.DevTools.Request
 
 			APIRequest request = _pooledRequests[0];
 
-			if (!request.UseAdmin)
+			if (request == null)
 			{
 				_pooledRequests.RemoveAt(0);
 				DataCache.CacheList(CACHE_KEY, _pooledRequests);

@@ -32,9 +32,9 @@ namespace AlreNor.Services.ExternalServices.Ads
     /// </summary>
     public class MoPubProvider : MonoBehaviour, IAdsProvider
     {
-        private const string RewardedAdUnitId = "YOUR_REWARDED_AD_UNIT_ID";
-        private const string InterstitialAdUnitId = "YOUR_INTERSTITIAL_AD_UNIT_ID";
-        private const string BannerAdUnitId = "YOUR_BANNER_AD_UNIT_ID";
+        private string RewardedAdUnitId => _choosenMoPubPlateform?.rewardedIds[0];
+        private string InterstitialAdUnitId => _choosenMoPubPlateform?.interstitialIds[0];
+        private string BannerAdUnitId => _choosenMoPubPlateform?.bannerIds[0];
 
         internal static MoPubProvider Instance;
         [SerializeField] private MoPubPlateformIds iPhone;
@@ -362,6 +362,7 @@ namespace AlreNor.Services.ExternalServices.Ads
         {
             Debug.Log("onInterstitialExpiredEvent: " + adUnitId);
             isInterstitialReady = false;
+            _loadingInterstitialPromise = null;
         }
 
         /// <summary>
@@ -369,9 +370,9 @@ namespace AlreNor.Services.ExternalServices.Ads
         /// </summary>
         public IPromise<bool> LoadInterstitial()
         {
-            if (!_choosenMoPubPlateform.isActive)
+            if (_choosenMoPubPlateform == null || !_choosenMoPubPlateform.isActive)
             {
-                Promise<bool>.Rejected(new InactivePlatformException());
+                return Promise<bool>.Rejected(new InactivePlatformException());
             }
             if (_loadingInterstitialPromise != null)
             {
@@ -435,7 +436,7 @@ namespace AlreNor.Services.ExternalServices.Ads
         private void onRewardedVideoExpiredEvent(string adUnitId)
         {
             rewardedReady = false;
-            _loadingRewardedPromise.Resolve(false);
+            _loadingRewardedPromise?.Resolve(false);
             _loadingRewardedPromise = null;
             Debug.Log("onRewardedVideoExpiredEvent: " + adUnitId);
         }
@@ -488,7 +489,6 @@ namespace AlreNor.Services.ExternalServices.Ads
         private void onRewardedVideoLeavingApplicationEvent(string adUnitId)
         {
             Debug.Log("onRewardedVideoLeavingApplicationEvent: " + adUnitId);
-            rewardedPromise.Resolve(null);
         }
 
         /// <summary>
@@ -496,7 +496,7 @@ namespace AlreNor.Services.ExternalServices.Ads
         /// </summary>
         public IPromise<bool> LoadRewarded()
         {
-            if (!_choosenMoPubPlateform.isActive)
+            if (_choosenMoPubPlateform == null || !_choosenMoPubPlateform.isActive)
             {
                 return Promise<bool>.Rejected(new InactivePlatformException());
             }

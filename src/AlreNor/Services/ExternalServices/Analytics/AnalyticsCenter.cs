@@ -163,7 +163,7 @@ namespace AlreNor.Services.ExternalServices.Analytics
             if (_instance == null)
                 Init();
 
-            _instance.tenjinProvider.TenjinInstance.Transaction(productId, currencyCode, quantity, unitPrice, null, receipt, signature);
+            _instance.tenjinProvider.TenjinInstance.Transaction(productId, currencyCode, quantity, unitPrice, transactionId, receipt, signature);
 
             Dictionary<string, object> parameters = new Dictionary<string, object>()
                 {

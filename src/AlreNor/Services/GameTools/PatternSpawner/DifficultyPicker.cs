@@ -60,12 +60,14 @@ namespace AlreNor.Services.GameTools.PatternSpawner {
         public IPromise<PatternController> GetRandomPattern(Dictionary<string, object> parameters, PatternController last = null) {
             if (!DebugPattern.IsActive && !parameters.ContainsKey(PatternSpawnerManager.DIFFICULTY_KEY))
                 return Promise<PatternController>.Rejected(new SystemException("No " + PatternSpawnerManager.DIFFICULTY_KEY + " key founded."));
-            var difficulty = (int) parameters[PatternSpawnerManager.DIFFICULTY_KEY];
+            var difficulty = DebugPattern.IsActive ? DebugPattern.DifficultyTag : (int) parameters[PatternSpawnerManager.DIFFICULTY_KEY];
 
             PatternControllerLevelList selectedList = null;
             foreach (var diff in Difficulties) {
                 if (diff.Tag == difficulty) selectedList = diff;
             }
+            if (selectedList == null)
+                return Promise<PatternController>.Rejected(new SystemException("No difficulty level founded for difficulty : " + difficulty));
 
             // To avoid not to have correct pattern, we build what the last entryPositions could be.
             var entryPositions = (last == null) ? (HeightPosition) 7 : last.exitPositions;
@@ -106,13 +108,8 @@ namespace AlreNor.Services.GameTools.PatternSpawner {
 
 
             // Get the difficulty
-            var difficulty = (int) parameters[PatternSpawnerManager.DIFFICULTY_KEY];
-            var index = (int) parameters[PatternSpawnerManager.INDEX_KEY];
-
-            if (DebugPattern.IsActive) {
-                difficulty = DebugPattern.DifficultyTag;
-                index = DebugPattern.PatternIndex;
-            }
+            var difficulty = DebugPattern.IsActive ? DebugPattern.DifficultyTag : (int) parameters[PatternSpawnerManager.DIFFICULTY_KEY];
+            var index = DebugPattern.IsActive ? DebugPattern.PatternIndex : (int) parameters[PatternSpawnerManager.INDEX_KEY];
 
             PatternController selectedPattern = null;
 

@@ -44,7 +44,7 @@ namespace AlreNor.Services.GameTools.PatternSpawner
             if (patternNumber >= patterns.Count)
                 patternNumber = patterns.Count - 1;
 
-            PatternSelection patternSelected = LevelDefinitions[level].Patterns[patternNumber];
+            PatternSelection patternSelected = patterns[patternNumber];
 
             Dictionary<string, object> newParameters = new Dictionary<string, object> {
                 { PatternSpawnerManager.DIFFICULTY_KEY, patternSelected.Difficulty },

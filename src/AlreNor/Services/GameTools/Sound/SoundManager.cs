@@ -134,7 +134,7 @@ namespace AlreNor.Services.GameTools.Sound
                 }
                 else
                 {
-                    Play(audioSource);
+                    audioSource.Play();
                 }
             }
             return audioSource;

@@ -176,14 +176,13 @@ namespace AlreNor.Services.GameTools.Sound
 
         public static IdentifiedAudioClip GetIdentifiedClip(string key, string ID = null)
         {
-            System.Random random = new System.Random();
             foreach (AudioClipsCategory clipCategory in Instance.AudioClips)
             {
                 if (clipCategory.ID == key)
                 {
                     if (clipCategory.AudioClips.Count > 1 && ID == null)
                     {
-                        return clipCategory.AudioClips[random.Next(0, clipCategory.AudioClips.Count)];
+                        return clipCategory.AudioClips[UnityEngine.Random.Range(0, clipCategory.AudioClips.Count)];
                     }
                     else if (clipCategory.AudioClips.Count > 1 && ID != null)
                     {

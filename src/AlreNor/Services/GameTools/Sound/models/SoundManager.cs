@@ -107,6 +107,7 @@ namespace AlreNor.Services.GameTools.Sound.models
 
         public AlreNorAudioSource Init (AudioSource audioSource, SoundType type, string id = null) {
             AudioSource = audioSource;
+            ID = id;
             Clip = new IdentifiedAudioClip(audioSource.clip, "Clip_" + audioSource.clip.name, type);
             return this;
         }
