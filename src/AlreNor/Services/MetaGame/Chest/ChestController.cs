@@ -73,12 +73,13 @@ namespace AlreNor.Services.MetaGame.Chest
 			data.Add("product_id", chest.ProductId);
 			data.Add("currency", currency.ToString().ToLower());
 			data.Add("quantity", quantity);
-			if (Account.GetMyLocalProfile().GetWallet(currency).Amount < chest.GetPrice(currency) * quantity)
+			int cost = chest.GetPrice(currency) * quantity;
+			if (Account.GetMyLocalProfile().GetWallet(currency).Amount < cost)
 			{
 				return Promise<List<UserChest>>.Rejected(new System.Exception("You don't have enough " + currency));
 			}
 			return DataLoader.GetList<UserChest>("/chest/buy", "chests", data, CACHE_KEY, false)
-				.Then(chests => { MoneyController.Pay(currency, chest.GetPrice(currency) * quantity, TransactionSource.NONE); return chests; });
+				.Then(chests => { MoneyController.Pay(currency, cost, TransactionSource.NONE); return chests; });
     }
   }
 }
