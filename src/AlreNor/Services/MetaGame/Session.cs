@@ -103,8 +103,7 @@ namespace AlreNor.Services.MetaGame
 
     public override string ToString()
     {
-      string s = string.Format("[Session: DeviceId={0}, Id={1}, Token={2}, Now={3}, IsAnonymous={4}, IsOpen={5}]", DeviceId, Id, Token, Now, IsAnonymous, IsOpen);
-      return s;
+      return string.Format("[Session: DeviceId={0}, Id={1}, Token={2}, Now={3}, IsAnonymous={4}, IsOpen={5}]", DeviceId, Id, Token, Now, IsAnonymous, IsOpen);
     }
   }
 }

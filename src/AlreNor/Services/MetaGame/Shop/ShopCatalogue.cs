@@ -408,7 +408,7 @@ namespace AlreNor.Services.MetaGame.Shop
                 products.Add(product.ToJSON());
             }
 
-            JSONObject json = new JSONObject {
+            return new JSONObject {
                 { "category_id", CategoryId },
                 { "icon_url", IconURL },
                 { "name_locale", NameLocale },
@@ -426,7 +426,6 @@ namespace AlreNor.Services.MetaGame.Shop
                 { "inChest", InChest },
                 { "fields", Fields.ConvertIntoJSONArray() }
             };
-            return json;
         }
 
         /** Implements the key for the unique ID that stores its data from other instances */

@@ -249,8 +249,7 @@ namespace AlreNor.Services.MetaGame.Shop
         {
             if (IconURL == null)
             {
-                IPromise<Sprite> rejectedPromise = Promise<Sprite>.Rejected(new AlreNorError(ERROR_STATUS.NETWORK_ERROR, "No icon url was found."));
-                return rejectedPromise;
+                return Promise<Sprite>.Rejected(new AlreNorError(ERROR_STATUS.NETWORK_ERROR, "No icon url was found."));
             }
             return Media.GetSprite(IconURL);
         }

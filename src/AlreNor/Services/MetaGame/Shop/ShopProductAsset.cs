@@ -93,11 +93,9 @@ namespace AlreNor.Services.MetaGame.Shop
         {
             if (!HasJSON)
             {
-                IPromise<JSONObject> rejectedPromise = Promise<JSONObject>.Rejected(new Exception("This asset has not a json."));
-                return rejectedPromise;
+                return Promise<JSONObject>.Rejected(new Exception("This asset has not a json."));
             }
-            IPromise<JSONObject> promise = Promise<JSONObject>.Resolved(new JSONObject());
-            return promise;
+            return Promise<JSONObject>.Resolved(new JSONObject());
         }
 
         /// <summary>

@@ -33,12 +33,11 @@ namespace AlreNor.Services.MetaGame.Shop
 
         public override JSONObject ToJSON()
         {
-            JSONObject json = new JSONObject() {
+            return new JSONObject() {
                 {"category_id", CategoryId},
                 {"product_id", ProductId},
                 {"quantity", Quantity}
             };
-            return json;
         }
         #endregion
 
