@@ -530,38 +530,38 @@ namespace AlreNor.Services.MetaGame.Shop
         /** Returns all activated products */
         public List<ShopProduct> GetActiveProdcuts()
         {
-            List<ShopProduct> orderedProducts = new List<ShopProduct>();
+            List<ShopProduct> activeProducts = new List<ShopProduct>();
             foreach(ShopProduct product in Products.Values)
             {
-                if (product.Activated) orderedProducts.Add(product);
+                if (product.Activated) activeProducts.Add(product);
             }
-            return orderedProducts;
+            return activeProducts;
         }
 
         /** Return the products of the category for a specific level **/
         public Dictionary<string, ShopProduct> ExtractLevel(ShopProduct.LEVELS level)
         {
-            Dictionary<string, ShopProduct> l = new Dictionary<string, ShopProduct>();
+            Dictionary<string, ShopProduct> levelProducts = new Dictionary<string, ShopProduct>();
 
-            foreach (ShopProduct p in this.Products.Values)
+            foreach (ShopProduct product in this.Products.Values)
             {
-                if (p.Level == level) l[p.ProductId] = p;
+                if (product.Level == level) levelProducts[product.ProductId] = product;
             }
 
-            return l;
+            return levelProducts;
         }
 
         /** Return the products of the category for a specific tag key **/
         public Dictionary<string, ShopProduct> ExtractTag(string tag)
         {
-            Dictionary<string, ShopProduct> l = new Dictionary<string, ShopProduct>();
+            Dictionary<string, ShopProduct> taggedProducts = new Dictionary<string, ShopProduct>();
 
-            foreach (ShopProduct p in this.Products.Values)
+            foreach (ShopProduct product in this.Products.Values)
             {
-                if (p.Tags.Contains(tag)) l[p.ProductId] = p;
+                if (product.Tags.Contains(tag)) taggedProducts[product.ProductId] = product;
             }
 
-            return l;
+            return taggedProducts;
         }
 
         /** Sort all the products by their tags */
