@@ -38,43 +38,43 @@ namespace AlreNor.Services.MetaGame.Money.Unity
                 CurrencyName.gameObject.SetActive(false);
             }
 
-            CurrencySetting script = GetCurrencySetting(Currency);
+            CurrencySetting setting = GetCurrencySetting(Currency);
 
-            if (CurrencyLogo != null && script != null)
-                CurrencyLogo.sprite = script.Logo;
+            if (CurrencyLogo != null && setting != null)
+                CurrencyLogo.sprite = setting.Logo;
 
 
             if (CurrencyAmount != null)
             {
                 if(AmountUseCustomColor)
                     CurrencyAmount.color = CustomColor;
-                else if (script != null)
-                    CurrencyAmount.color = script.BaseColor;
+                else if (setting != null)
+                    CurrencyAmount.color = setting.BaseColor;
             }
 
             if (CurrencyName != null)
             {
                 if(NameUseCustomColor)
                     CurrencyName.color = CustomColor;
-                else if (script != null)
-                    CurrencyName.color = script.BaseColor;
+                else if (setting != null)
+                    CurrencyName.color = setting.BaseColor;
             }
 
             if (CurrencyLogo != null)
             {
                 if(LogoUseCustomColor)
                     CurrencyLogo.color = CustomColor;
-                else if (script != null)
-                    CurrencyLogo.color = script.BaseColor;
+                else if (setting != null)
+                    CurrencyLogo.color = setting.BaseColor;
             }
         }
 
         private CurrencySetting GetCurrencySetting(CURRENCY currency)
         {
-            foreach (CurrencySetting script in CurrencySettings)
+            foreach (CurrencySetting setting in CurrencySettings)
             {
-                if (script.Currency == currency)
-                    return script;
+                if (setting.Currency == currency)
+                    return setting;
             }
 
             return null;
@@ -82,10 +82,10 @@ namespace AlreNor.Services.MetaGame.Money.Unity
 
         public CurrencySetting GetActiveSettings()
         {
-            foreach (CurrencySetting script in CurrencySettings)
+            foreach (CurrencySetting setting in CurrencySettings)
             {
-                if (script.Currency == Currency)
-                    return script;
+                if (setting.Currency == Currency)
+                    return setting;
             }
 
             return null;
