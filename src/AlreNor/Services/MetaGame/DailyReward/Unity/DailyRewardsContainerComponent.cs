@@ -41,9 +41,9 @@ namespace AlreNor.Services.MetaGame.DailyReward.Unity
 
 		protected virtual void InitProduct(DailyRewardProduct dailyRewardProduct, int index)
 		{
-			GameObject dailyRewardProductPrefab = Instantiate(DailyRewardPrefab, DailyRewardsContainer.transform);
+			GameObject dailyRewardGameObject = Instantiate(DailyRewardPrefab, DailyRewardsContainer.transform);
 
-			DailyRewardComponent dailyRewardComponent = dailyRewardProductPrefab.GetComponent<DailyRewardComponent>();
+			DailyRewardComponent dailyRewardComponent = dailyRewardGameObject.GetComponent<DailyRewardComponent>();
 
 			if (dailyRewardComponent == null)
 			{
