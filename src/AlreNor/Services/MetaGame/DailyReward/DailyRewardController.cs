@@ -46,8 +46,7 @@ namespace AlreNor.Services.MetaGame.DailyReward
 				needSDKInitialized
 			)
 			.Then<List<DailyRewardProduct>>(dailyRewardProducts => {
-				bool shouldNotFreeze = !needSDKInitialized;
-				return Account.GetProfile(forceReset, shouldNotFreeze)
+				return Account.GetProfile(forceReset, !needSDKInitialized)
 					.Then<List<DailyRewardProduct>>(selfUser => {
 						int currentDayIndex = (selfUser.LastCheckin.Date - selfUser.DailyRewardStrikeStart.Date).Days % dailyRewardProducts.Count;
 						int missedDay = (DateTime.Now.Date - selfUser.LastCheckin.Date).Days;
@@ -80,8 +79,7 @@ namespace AlreNor.Services.MetaGame.DailyReward
 		{
 			return Account.GetProfile(false, false)
 				.Then<int>(selfUser => {
-					int daysBtwStartAndNow = (selfUser.LastCheckin.Date - selfUser.DailyRewardStrikeStart.Date).Days;
-					return Promise<int>.Resolved(daysBtwStartAndNow);
+					return Promise<int>.Resolved((selfUser.LastCheckin.Date - selfUser.DailyRewardStrikeStart.Date).Days);
 				});
 		}
 
