@@ -81,7 +81,7 @@ namespace AlreNor.Services.MetaGame
 
             string path = forceAdd ? "/friendship/add/facebook/friends" : "/friendship/add/facebook";
 
-            return RequestHandler.Post(path, (new JSONObject().Accumulate("facebook_ids", facebookIds.ToString())) as JSONObject);
+            return RequestHandler.Post(path, new JSONObject().Accumulate("facebook_ids", facebookIds.ToString()));
         }
 
         public static IPromise<APIResponse> AddFacebookFriend(string facebookId, bool forceAdd)
