@@ -66,7 +66,7 @@ namespace AlreNor.Services.GamingCloud
 			.Catch(catchNone)
 			.Then((JSONObject json) =>
       {
-					settings = new WorkspaceSettings(json != null ? json.AsObject : (JSONObject) null);
+					settings = new WorkspaceSettings(json != null ? json.AsObject : null);
           if (json != null) settings.Save();
 				return Promise<WorkspaceSettings>.Resolved(settings);
 			});
