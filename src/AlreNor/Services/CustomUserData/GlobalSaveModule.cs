@@ -6,7 +6,7 @@ namespace AlreNor.Services.CustomUserData
 {
     public class GlobalSaveModule : DataSaveModule
     {
-        internal JSONObject obj;
+        internal JSONObject values;
 
         public GlobalSaveModule() : base(-1, TIME_UNIT.Milliseconds, false)
         {
@@ -16,38 +16,38 @@ namespace AlreNor.Services.CustomUserData
         {
             if (value == null)
                 return;
-            obj.Add(key, value);
+            values.Add(key, value);
         }
 
         internal JSONNode Get(string key, JSONNode defaultValue)
         {
-            return obj.Has(key) ? obj[key] : defaultValue;
+            return values.Has(key) ? values[key] : defaultValue;
         }
 
         internal bool HasKey(string key)
         {
-            return obj.Has(key);
+            return values.Has(key);
         }
 
         internal void DeleteKey(string key)
         {
             if (key == null) return;
-            obj.Remove(key);
+            values.Remove(key);
         }
 
         public override void Reset()
         {
-            obj = new JSONObject();
+            values = new JSONObject();
         }
 
         public override void Init(JSONObject json)
         {
-            obj = json;
+            values = json;
         }
 
         public override JSONObject ToJSON()
         {
-            return obj;
+            return values;
         }
     }
 }
