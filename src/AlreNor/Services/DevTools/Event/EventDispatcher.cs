@@ -61,8 +61,8 @@ namespace AlreNor.Services.DevTools.Event {
 		public static int Listen<T>(IListenerRef listener, string eventName, Action<T> action, Func<T, bool> filter = null) {
 			var handlerAction = action;
 			if (filter != null) {
-				handlerAction = (var) => {
-										if (filter(var)) { action(var); }
+				handlerAction = (value) => {
+										if (filter(value)) { action(value); }
 									};
 			}
 
@@ -104,8 +104,7 @@ namespace AlreNor.Services.DevTools.Event {
 					continue;
 				}
 
-				T getEventValue = GetValue(eventValue);
-				handler.HandlerAction(getEventValue);
+				handler.HandlerAction(GetValue(eventValue));
 				//The handler may have unlistened itself or an earlier handler: the next one then sits at i
 				if (i >= handlers.Count || handlers[i] != handler) i--;
 			}
