@@ -386,9 +386,9 @@ namespace AlreNor.Services.ExternalServices.Ads
         }
 
         // Events for banner ads
-        private void onAdLoadedEvent(string s, float f)
+        private void onAdLoadedEvent(string adUnitId, float height)
         {
-            Debug.Log("onAdLoadedEvent. height: " + f);
+            Debug.Log("onAdLoadedEvent. height: " + height);
         }
 
         private void onAdFailedEvent(string errorMsg, string s)
@@ -463,9 +463,9 @@ namespace AlreNor.Services.ExternalServices.Ads
             EventListenerCenter.Default.SetValueAndForceNotify(AdsCenter.Notif_Rewarded_Error, true);
         }
 
-        private void onRewardedVideoReceivedRewardEvent(string s, string s1, float arg3)
+        private void onRewardedVideoReceivedRewardEvent(string adUnitId, string label, float amount)
         {
-            Debug.Log("onRewardedVideoReceivedRewardEvent: " + s + " -> " + s1 + " -> " + arg3);
+            Debug.Log("onRewardedVideoReceivedRewardEvent: " + adUnitId + " -> " + label + " -> " + amount);
             videoRewarded = Guid.NewGuid().ToString();
             rewardedReady = false;
             EventListenerCenter.Default.SetValueAndForceNotify(AdsCenter.Notif_Rewarded_Reward, true);
@@ -593,8 +593,7 @@ namespace AlreNor.Services.ExternalServices.Ads
         {
             bool isApplicable = MoPubAndroid.IsGdprApplicable ?? true;
             bool isConsentRequired = MoPubAndroid.ShouldShowConsentDialog;
-            var result = isApplicable && isConsentRequired;
-            return result;
+            return isApplicable && isConsentRequired;
         }
     }
 }
