@@ -12,13 +12,12 @@ public static class GDPREvents {
 
   public static void SendGDPRPopupShowEvent(bool isCustom) {
     // With isCustom true the name is "GDPR custom popup:show", otherwise "GDPR popup:show".
-    string str = "GDPR " + (!isCustom ? string.Empty : "custom ") + "popup:show";
-    AnalyticsCenter.SendEvent(str, null, AnalyticsCenter.PROVIDERS.UNITY | AnalyticsCenter.PROVIDERS.FACEBOOK | AnalyticsCenter.PROVIDERS.WEB_GL | AnalyticsCenter.PROVIDERS.ANSWERS | AnalyticsCenter.PROVIDERS.GAME_ANALYTICS);
+    AnalyticsCenter.SendEvent("GDPR " + (!isCustom ? string.Empty : "custom ") + "popup:show", null, AnalyticsCenter.PROVIDERS.UNITY | AnalyticsCenter.PROVIDERS.FACEBOOK | AnalyticsCenter.PROVIDERS.WEB_GL | AnalyticsCenter.PROVIDERS.ANSWERS | AnalyticsCenter.PROVIDERS.GAME_ANALYTICS);
   }
 
   public static void SendGDPRStatusChangedEvent(CONSENT_TYPE type) {
     // The enum name follows the colon, e.g. DENIED gives "GDPR popup:DENIED".
-    AnalyticsCenter.SendEvent("GDPR popup:" + (object) type, null, AnalyticsCenter.PROVIDERS.UNITY | AnalyticsCenter.PROVIDERS.FACEBOOK | AnalyticsCenter.PROVIDERS.WEB_GL | AnalyticsCenter.PROVIDERS.ANSWERS | AnalyticsCenter.PROVIDERS.GAME_ANALYTICS);
+    AnalyticsCenter.SendEvent("GDPR popup:" + type, null, AnalyticsCenter.PROVIDERS.UNITY | AnalyticsCenter.PROVIDERS.FACEBOOK | AnalyticsCenter.PROVIDERS.WEB_GL | AnalyticsCenter.PROVIDERS.ANSWERS | AnalyticsCenter.PROVIDERS.GAME_ANALYTICS);
   }
 }
 }
