@@ -54,15 +54,14 @@ namespace AlreNor.Services.GameTools {
 
             appParameters = param;
             
-            string url = "/public/user/get/usernames";
             return DataLoader.GetJSONArray(
-                uri:url, dataKey:"usernames", parameters:param, 
+                uri:"/public/user/get/usernames", dataKey:"usernames", parameters:param, 
                 
                 cache_key:CACHE_KEY, returnAsync:true
                 ,file_path:FILE_PATH, 
                 forceReset : forceReset,
-                nbCacheTime:(int)param["nbCacheTime"].AsInt, 
-                timeUnit: (TIME_UNIT)(long)param["timeUnit"].AsInt)
+                nbCacheTime:param["nbCacheTime"].AsInt, 
+                timeUnit: (TIME_UNIT)param["timeUnit"].AsInt)
             .Then(namesArray => {
                 availableNames.Clear();
                 usedNames.Clear();
