@@ -150,8 +150,7 @@ namespace AlreNor.Services.DevTools
 
         private static void RunRepeat(IEnumerator enumerator, int numberOfRepeat, float initialDelay = 0f, float repeateRate = 0f)
         {
-            Func<IEnumerator> enumaratorFunction = () => enumerator;
-            new Sequence(enumaratorFunction, initialDelay, repeateRate, numberOfRepeat);
+            new Sequence(() => enumerator, initialDelay, repeateRate, numberOfRepeat);
         }
 
         public static void RunRepeat(Func<IEnumerator> enumerator, int numberOfRepeat, float initialDelay = 0f, float repeateRate = 0f)
