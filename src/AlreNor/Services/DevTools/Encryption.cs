@@ -67,8 +67,7 @@ namespace AlreNor.Services.DevTools {
         }
 
         public static double GetTimeStamp() {
-            double timestamp = DataCache.GetTimeStamp();
-            return timestamp;
+            return DataCache.GetTimeStamp();
         }
 
         private static string GetCharFromInt(int i) {
