@@ -101,23 +101,23 @@ namespace AlreNor.Services.GameTools.Pooling {
             var typeKey = Object.GetType().ToString() + key;
 
             if (!forceNew && _queues.TryGetValue(typeKey, out queue) && queue.Count > 0) {
-                var Object1 = (T) null;
+                var pooledObject = (T) null;
                 
                 lock (queue) {
-                    while (queue.Count > 0 && (Object1 == null || (Object1.IsSpawned))) {
-                        Object1 = queue.Dequeue() as T;
+                    while (queue.Count > 0 && (pooledObject == null || (pooledObject.IsSpawned))) {
+                        pooledObject = queue.Dequeue() as T;
                     }
                 }
                 
-                if (Object1 != null) {
-                    Object1.transform.SetParent(null);
-                    Object1.transform.position = position;
-                    Object1.transform.rotation = rotation;
-                    Object1.transform.SetParent(parent);
+                if (pooledObject != null) {
+                    pooledObject.transform.SetParent(null);
+                    pooledObject.transform.position = position;
+                    pooledObject.transform.rotation = rotation;
+                    pooledObject.transform.SetParent(parent);
 
-                    Object1.IsSpawned = true;
-                    Object1.AfterSpawn();
-                    return Object1;
+                    pooledObject.IsSpawned = true;
+                    pooledObject.AfterSpawn();
+                    return pooledObject;
                 }
             }
 
