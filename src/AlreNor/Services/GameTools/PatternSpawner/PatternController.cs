@@ -24,15 +24,15 @@ namespace AlreNor.Services.GameTools.PatternSpawner
                 Clones = new List<PatternController>();
             }
 
-            PatternController c = null;
+            PatternController clone = null;
 
 
-            c = Instantiate(this);
+            clone = Instantiate(this);
 
-            c.IsClone = true;
-            Clones.Add(c);
+            clone.IsClone = true;
+            Clones.Add(clone);
 
-            return c;
+            return clone;
         }
 
         private void Awake() {
