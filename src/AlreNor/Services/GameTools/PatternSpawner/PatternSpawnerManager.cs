@@ -72,8 +72,8 @@ namespace AlreNor.Services.GameTools.PatternSpawner
             int i = 0;
             Promise<bool> prm = new Promise<bool>();
 
-            System.Action tmpAction = null;
-            tmpAction = () => {
+            System.Action spawnNextPattern = null;
+            spawnNextPattern = () => {
                 if (i >= nbPatterns) {
                     prm.Resolve(true);
                     return;
@@ -85,12 +85,12 @@ namespace AlreNor.Services.GameTools.PatternSpawner
                 _ = SpawnPattern(parameters)
                 .ThenInMainThread((PatternController p) => {
                     i++;
-                    tmpAction();
+                    spawnNextPattern();
                 }).Catch(err => {
                     prm.Reject(err);
                 });
             };
-            tmpAction();
+            spawnNextPattern();
 
             return prm;
         }
