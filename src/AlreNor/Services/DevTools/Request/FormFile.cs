@@ -32,8 +32,8 @@ namespace AlreNor.Services.DevTools.Request
 		{
 			if (mimeType == null)
 			{
-				string[] tmp = name.Split('.');
-				string extension = tmp[tmp.Length - 1];
+				string[] parts = name.Split('.');
+				string extension = parts[parts.Length - 1];
 				switch (extension)
 				{
 					case "png":
