@@ -40,7 +40,7 @@ namespace AlreNor.Services.DevTools.Request
 
 			return requestPromise.Catch(error =>
 			{
-				AlreNorError mError = error as AlreNorError;
+				AlreNorError alreNorError = error as AlreNorError;
 				List<ERROR_STATUS> shouldBeIgnoredErrors = new List<ERROR_STATUS>
 				{
 					ERROR_STATUS.ALREADY_OPERATED,
@@ -50,7 +50,7 @@ namespace AlreNor.Services.DevTools.Request
 					ERROR_STATUS.NOT_LOGGED_IN
 				};
 				
-				if (mError != null && shouldBeIgnoredErrors.Contains(mError.Code))
+				if (alreNorError != null && shouldBeIgnoredErrors.Contains(alreNorError.Code))
 				{
 					return Promise<APIResponse>.Resolved(null);
 				}
