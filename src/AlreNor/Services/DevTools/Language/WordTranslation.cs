@@ -10,8 +10,8 @@ namespace AlreNor.Services.DevTools.Language {
         }
 
         public string TryGetTranslation(string key) {
-            if (translations.TryGetValue(key, out var s)) {
-                return s;
+            if (translations.TryGetValue(key, out var translation)) {
+                return translation;
             }
             return translations["en"];
         }
