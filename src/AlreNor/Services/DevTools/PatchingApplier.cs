@@ -61,13 +61,13 @@ namespace AlreNor.Services.DevTools
 			}
 		}
 
-		private static IEnumerable<string> GetNeededVersionsPatch(string[] registeredVersions, string actualVersion)
+		private static IEnumerable<string> GetNeededVersionsPatch(string[] registeredVersions, string savedVersion)
 		{
 			List<string> versions = registeredVersions.ToList();
 			versions.Sort((a, b) => CompareVersionString(a, b));
 			foreach (string v in versions)
 			{
-				if (CompareVersionString(v, actualVersion) > 0)
+				if (CompareVersionString(v, savedVersion) > 0)
 				{
 					yield return v;
 				}
