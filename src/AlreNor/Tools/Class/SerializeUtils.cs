@@ -14,15 +14,14 @@ namespace AlreNor.Tools.Class
         {
             if (obj == null) throw new ArgumentNullException("obj");
 
-            var xsSubmit = new XmlSerializer(typeof(T));
-            var sww = new StringWriter();
+            var serializer = new XmlSerializer(typeof(T));
+            var stringWriter = new StringWriter();
             // The text is read inside the using block, before the writer is disposed, so the
             // returned string is complete.
-            using (var writer = sww)
+            using (var writer = stringWriter)
             {
-                xsSubmit.Serialize(writer, obj);
-                var xml = sww.ToString();
-                return xml;
+                serializer.Serialize(writer, obj);
+                return stringWriter.ToString();
             }
         }
 
