@@ -31,8 +31,7 @@ namespace AlreNor.Tools.Facebook
                     return;
                 }
 
-                JSONObject jsonObject = JSONNode.Parse(result.RawResult).AsObject;
-                this.resultPromise.Resolve(jsonObject);
+                this.resultPromise.Resolve(JSONNode.Parse(result.RawResult).AsObject);
             };
         }
 

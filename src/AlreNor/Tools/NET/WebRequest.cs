@@ -33,8 +33,7 @@ namespace AlreNor.Tools.NET
 				{
 					Debug.LogWarning("GetRequest url: " + url);
 					Debug.LogWarning("GetRequest: " + ev.Result);
-					JSONNode result = JSON.Parse(ev.Result);
-					promise.Resolve(result);
+					promise.Resolve(JSON.Parse(ev.Result));
 				}
 				else promise.Reject(ev.Error);
 
@@ -92,8 +91,7 @@ namespace AlreNor.Tools.NET
 				{
 					Debug.LogWarning("PostRequestCoroutine url: " + url);
 					Debug.LogWarning("PostRequestCoroutine: " + www.downloadHandler.text);
-					JSONNode result = JSON.Parse(www.downloadHandler.text);
-					promise.Resolve(result);
+					promise.Resolve(JSON.Parse(www.downloadHandler.text));
 				}
 			}
 		}
@@ -116,8 +114,7 @@ namespace AlreNor.Tools.NET
 				{
 					Debug.LogWarning("PostRequestCoroutineEditor url: " + url);
 					Debug.LogWarning("PostRequestCoroutineEditor: " + www.text);
-					JSONNode result = JSON.Parse(www.text);
-					promise.Resolve(result);
+					promise.Resolve(JSON.Parse(www.text));
 				}
 			}
 		}
