@@ -32,10 +32,9 @@ namespace AlreNor.Template
 		public override void InitScene()
 		{
 			Destroy(SceneCamera.gameObject);
-			Camera camera = Camera.main;
 			// The loader video is pointed at Camera.main because SceneCamera is destroyed just
 			// above.
-			loaderPlayer.targetCamera = camera;
+			loaderPlayer.targetCamera = Camera.main;
 			
 			hubPageContoller.enabled = true;
 			Open();

@@ -11,10 +11,9 @@ namespace AlreNor.Tools.Extensions {
                 asset = null;
                 return false;
             }
-            var type = typeof(T);
             // The as cast means a true result can still carry a null asset when the stored object
             // is not a T.
-            asset = bundle.LoadAsset(name, type) as T;
+            asset = bundle.LoadAsset(name, typeof(T)) as T;
             return true;
         }
 
