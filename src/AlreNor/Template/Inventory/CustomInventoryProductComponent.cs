@@ -48,9 +48,8 @@ namespace AlreNor.Template.Inventory
             {
                 ProductPlaceHolder.gameObject.SetActive(false);
                 ProductImage.gameObject.SetActive(true);
-                var spriteToSet = sprite;
-                ProductImage.sprite = spriteToSet;
-                return spriteToSet;
+                ProductImage.sprite = sprite;
+                return sprite;
             });
         }
 
@@ -85,7 +84,7 @@ namespace AlreNor.Template.Inventory
             // category, which would otherwise include this one.
             Master.Refresh(Product.Category);
             SetSelected();
-            ShopController.ActivateProduct(Product).Then((ShopProduct catalog) =>
+            ShopController.ActivateProduct(Product).Then((ShopProduct product) =>
             {
                 _clicked = false;
             }).Catch(err =>
