@@ -58,15 +58,15 @@ namespace AlreNor.Template.Shop
                     {
                         continue;
                     }
-                    var purchaseAction = Instantiate(PurchaseButtonPrefab, PurchaseButtonsContainer.transform);
-                    var customShopProductComponent = purchaseAction.GetComponent<CustomPurchaseButtonComponent>();
-                    if (customShopProductComponent == null)
+                    var purchaseButton = Instantiate(PurchaseButtonPrefab, PurchaseButtonsContainer.transform);
+                    var purchaseButtonComponent = purchaseButton.GetComponent<CustomPurchaseButtonComponent>();
+                    if (purchaseButtonComponent == null)
                     {
                         throw new Exception("The ShopProduct Prefab does not have a ShopProductComponent script attached");
                     }
                     // This tile's own GameObject is passed as the parent, which is where the
                     // button looks up the ShopProductComponent.
-                    customShopProductComponent.Init(gameObject, shopProductPrice.Currency);
+                    purchaseButtonComponent.Init(gameObject, shopProductPrice.Currency);
                 }
             }
         }
