@@ -73,23 +73,23 @@ namespace AlreNor.Template.Inventory
             }
 
             var shelf = Instantiate(DefaultInventoryShelfPrefab, ShelvesContainer.transform);
-            var customShopShelfComponent = shelf.GetComponent<CustomInventoryShelfComponent>();
-            if (customShopShelfComponent == null)
+            var inventoryShelfComponent = shelf.GetComponent<CustomInventoryShelfComponent>();
+            if (inventoryShelfComponent == null)
             {
                 throw new Exception("The ShopSelf Prefab does not have a CustomShopShelfComponent script attached");
             }
-            customShopShelfComponent.Init(shopCategory.CategoryId);
+            inventoryShelfComponent.Init(shopCategory.CategoryId);
 
             // Every shelf is walked again, not only the new one, so tiles that appeared on earlier
             // shelves since their own pass also receive Master.
             foreach (var c_shelf in ShelvesContainer.GetChildren())
             {
-                CustomInventoryShelfComponent c_testComponent = c_shelf.GetComponent<CustomInventoryShelfComponent>();
-                if (c_testComponent == null)
+                CustomInventoryShelfComponent shelfComponent = c_shelf.GetComponent<CustomInventoryShelfComponent>();
+                if (shelfComponent == null)
                 {
                     continue;
                 }
-                foreach (var child in c_testComponent.ProductsContainer.GetChildren())
+                foreach (var child in shelfComponent.ProductsContainer.GetChildren())
                 {
                     CustomInventoryProductComponent c_inventory_product = child.GetComponent<CustomInventoryProductComponent>();
                     if (c_inventory_product == null)
@@ -108,14 +108,14 @@ namespace AlreNor.Template.Inventory
         {
             foreach (var shopShelf in ShelvesContainer.GetChildren())
             {
-                CustomInventoryShelfComponent testComponent = shopShelf.GetComponent<CustomInventoryShelfComponent>();
+                CustomInventoryShelfComponent shelfComponent = shopShelf.GetComponent<CustomInventoryShelfComponent>();
                 // Only shelves of the clicked product's category are touched; selections in other
                 // categories stay as they are.
-                if (testComponent == null || testComponent.CategoryId != productCategory.CategoryId)
+                if (shelfComponent == null || shelfComponent.CategoryId != productCategory.CategoryId)
                 {
                     continue;
                 }
-                foreach (var child in testComponent.ProductsContainer.GetChildren())
+                foreach (var child in shelfComponent.ProductsContainer.GetChildren())
                 {
                     CustomInventoryProductComponent c_inventory_product = child.GetComponent<CustomInventoryProductComponent>();
                     if (c_inventory_product == null || !c_inventory_product.Selected)
