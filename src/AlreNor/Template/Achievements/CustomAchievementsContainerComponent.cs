@@ -26,8 +26,8 @@ namespace AlreNor.Template.Achievements
 
         protected override void InitProduct(Achievement achievement)
         {
-            var achievementPrefab = Instantiate(AchievementPrefab, AchievementsContainer.transform);
-            var achievementComponent = achievementPrefab.GetComponent<CustomAchievementComponent>();
+            var achievementObject = Instantiate(AchievementPrefab, AchievementsContainer.transform);
+            var achievementComponent = achievementObject.GetComponent<CustomAchievementComponent>();
             if (achievementComponent == null)
                 throw new Exception("The Achievement Prefab does not have a AchievementComponent script attached");
             

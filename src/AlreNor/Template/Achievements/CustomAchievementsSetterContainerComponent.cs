@@ -41,9 +41,9 @@ namespace AlreNor.Template.Achievements
 
         private void InitProduct(Achievement achievement)
         {
-            var achievementSetterPrefab = Instantiate(AchievementSetterPrefab, AchievementSettersContainer.transform);
+            var achievementSetterObject = Instantiate(AchievementSetterPrefab, AchievementSettersContainer.transform);
     
-            var achievementsSetterComponent = achievementSetterPrefab.GetComponent<CustomAchievementSetterComponent>();
+            var achievementsSetterComponent = achievementSetterObject.GetComponent<CustomAchievementSetterComponent>();
             if (achievementsSetterComponent == null)
                 throw new Exception("The Achivement Setter Prefab does not have a CustomAchievementSetterComponent script attached");
             
