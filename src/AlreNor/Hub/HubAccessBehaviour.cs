@@ -21,10 +21,10 @@ namespace AlreNor.Hub
         public void ClickOnButton()
         {
             // SceneField converts implicitly to its stored scene name.
-            string Value = Portrait;
+            string sceneName = Portrait;
             if (_choosenHub == HUB_CHOOSED.LANDSCAPE)
-                Value = Landscape;
-            ASceneController.LoadSceneAsync(Value);
+                sceneName = Landscape;
+            ASceneController.LoadSceneAsync(sceneName);
         }
     }
 }

@@ -91,10 +91,10 @@ namespace AlreNor.Hub
 		IEnumerator CheckSlugCoroutine()
 		{
 			coroutineLoading = true;
-			var endOfFram = new WaitForSeconds(0.1f);
+			var wait = new WaitForSeconds(0.1f);
 			while(delayToWait > 0)
 			{
-				yield return endOfFram;
+				yield return wait;
 				delayToWait -= 0.1f;
 			}
 			// Check Slug; an answer for a slug that was edited since is dropped
