@@ -20,8 +20,8 @@ namespace AlreNor.Tools.Unity {
             // time.
             Scene actualScene = SceneManager.GetActiveScene();
             SceneManager.LoadSceneAsync(sceneName, LoadSceneMode.Additive).completed += (response) => {
-                Scene tmpScene = SceneManager.GetSceneByName(sceneName);
-                GameObject[] rootObjects = tmpScene.GetRootGameObjects();
+                Scene loadedScene = SceneManager.GetSceneByName(sceneName);
+                GameObject[] rootObjects = loadedScene.GetRootGameObjects();
                 // An empty scene resolves with null. It is not merged, so it stays loaded as its
                 // own scene.
                 if (rootObjects.Length == 0) {
@@ -35,7 +35,7 @@ namespace AlreNor.Tools.Unity {
                 trans.position = position;
                 // After merging, the loaded scene's objects belong to actualScene and the loaded
                 // scene itself is unloaded.
-                SceneManager.MergeScenes(tmpScene, actualScene);
+                SceneManager.MergeScenes(loadedScene, actualScene);
                 var controller = go.GetComponent<ASceneController>();
                 if (controller != null) {
                     // Runs after positioning and merging, so InitScene sees the object at its

@@ -17,12 +17,12 @@ namespace AlreNor.Tools.Unity {
         private float Coefficient = 1.0f;
 
         void Awake() {
-            float ratio1 = Ratio.x / Ratio.y;
-            float ratio2 = (float)Screen.width / (float)Screen.height;
+            float designRatio = Ratio.x / Ratio.y;
+            float screenRatio = (float)Screen.width / (float)Screen.height;
 
             // With a 9:16 design (0.5625) on a 9:19.5 screen (about 0.4615), this gives about
             // 1.22, so the size grows. On a 3:4 screen it is 0.75, and nothing changes.
-            var calculatedCoeff = ratio1 / ratio2;
+            var calculatedCoeff = designRatio / screenRatio;
             calculatedCoeff *= Coefficient;
             if (calculatedCoeff > 1) cam.orthographicSize *= calculatedCoeff;
         }
