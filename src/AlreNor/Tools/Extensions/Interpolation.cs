@@ -173,8 +173,8 @@ namespace AlreNor.Tools.Extensions
             if (t == 1) return 1;
             t += BouncesWidths[0] / 2;
             float width = 0, height = 0;
-            int n, curYIndex;
-            for (n = 0, curYIndex = BouncesWidths.Length; n < curYIndex; n++)
+            int n, count;
+            for (n = 0, count = BouncesWidths.Length; n < count; n++)
             {
                 width = BouncesWidths[n];
                 if (t <= width)

@@ -57,13 +57,13 @@ namespace AlreNor.Tools.Extensions
 
 		public static T PingPongElement<T>(this List<T> list, int index) where T : class
 		{
-			int num = index % list.Count;
-			int num2 = index / list.Count;
-			if (num2 % 2 != 0)
+			int position = index % list.Count;
+			int lap = index / list.Count;
+			if (lap % 2 != 0)
 			{
-				num = list.Count - num - 1;
+				position = list.Count - position - 1;
 			}
-			return list[num];
+			return list[position];
 		}
 
 		public static bool Empty<T>(this List<T> list) where T : class

@@ -155,10 +155,10 @@ namespace AlreNor.Tools.Extensions {
 
         public static byte[] ToByteArray(this string str) {
             // Expects hex pairs separated by hyphens: "0A-FF" gives {10, 255}.
-            string[] ss = str.Split('-');
-            byte[] bytes = new byte[ss.Length];
-            for (int i = 0; i < ss.Length; i++) {
-                bytes[i] = Convert.ToByte(ss[i], 16);
+            string[] hexPairs = str.Split('-');
+            byte[] bytes = new byte[hexPairs.Length];
+            for (int i = 0; i < hexPairs.Length; i++) {
+                bytes[i] = Convert.ToByte(hexPairs[i], 16);
             }
             return bytes;
         }
