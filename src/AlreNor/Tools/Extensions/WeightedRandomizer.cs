@@ -56,11 +56,11 @@ namespace AlreNor.Tools.Extensions {
             // 1 and 3 (sum 4), a draw of 2.5 is not below 1, leaves 1.5 after subtracting, and then
             // falls under 3, so the second item is chosen.
             double rnd = UnityEngine.Random.Range(0, int.MaxValue) / (double) int.MaxValue * GetWeightsSum();
-            foreach (var i in pool) {
-                if (rnd < i.Weight) {
-                    return i.Item;
+            foreach (var entry in pool) {
+                if (rnd < entry.Weight) {
+                    return entry.Item;
                 }
-                rnd -= i.Weight;
+                rnd -= entry.Weight;
             }
             throw new Exception("This code is unreachable");
         }
@@ -70,15 +70,15 @@ namespace AlreNor.Tools.Extensions {
         /// </summary>
         public void Normalize() {
             var t = GetWeightsSum();
-            foreach (var i in pool) {
-                i.Weight /= t;
+            foreach (var entry in pool) {
+                entry.Weight /= t;
             }
         }
 
         double GetWeightsSum() {
             double t = 0;
-            foreach (var i in pool) {
-                t += i.Weight;
+            foreach (var entry in pool) {
+                t += entry.Weight;
             }
             return t;
         }

@@ -20,8 +20,8 @@ namespace AlreNor.Tools.Unity {
             perform(showOnAndroid);
         }
 
-        private void perform(bool b) {
-            if (!b) {
+        private void perform(bool show) {
+            if (!show) {
                 Destroy(gameObject);
             }
         }
