@@ -176,14 +176,13 @@ public class GameManager : MonoBehaviour
         cameraSize.y = camera.orthographicSize * 2;
         cameraSize.x = cameraSize.y * camera.aspect;
 
-        // cLimitsTop holds the child named CameraLimitsBottom and is placed as Bot, and no top
-        // border is placed; each child must exist under the camera, or the .gameObject access
-        // throws.
-        Transform cLimitsTop = camera.transform.Find("CameraLimitsBottom");
+        // No top border is placed; each child must exist under the camera, or the .gameObject
+        // access throws.
+        Transform cLimitsBottom = camera.transform.Find("CameraLimitsBottom");
         Transform cLimitsLeft = camera.transform.Find("CameraLimitsLeft");
 		Transform cLimitsRight = camera.transform.Find("CameraLimitsRight");
 
-		PlaceGO(cLimitsTop.gameObject, BorderPosition.Bot);
+		PlaceGO(cLimitsBottom.gameObject, BorderPosition.Bot);
 		PlaceGO(cLimitsLeft.gameObject, BorderPosition.Left);
 		PlaceGO(cLimitsRight.gameObject, BorderPosition.Right);
     }
