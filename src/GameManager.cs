@@ -198,27 +198,27 @@ public class GameManager : MonoBehaviour
 
         // Shifts each collider outward, away from the screen, by this amount in the sprite's local
         // space.
-        float col = 0.6f;
+        float colliderOffset = 0.6f;
 
         var boxCol = go.GetComponent<BoxCollider2D>();
-        Vector3 pos2 = Vector3.zero;
+        Vector3 edge = Vector3.zero;
         switch (pos)
         {
             case BorderPosition.Top:
-                pos2.y = cameraSize.y / 2;
-                boxCol.offset = new Vector2(0, col);
+                edge.y = cameraSize.y / 2;
+                boxCol.offset = new Vector2(0, colliderOffset);
                 break;
             case BorderPosition.Bot:
-                pos2.y = -cameraSize.y / 2;
-                boxCol.offset = new Vector2(0, -col);
+                edge.y = -cameraSize.y / 2;
+                boxCol.offset = new Vector2(0, -colliderOffset);
                 break;
             case BorderPosition.Right:
-                pos2.x = cameraSize.x / 2;
-                boxCol.offset = new Vector2(col, 0);
+                edge.x = cameraSize.x / 2;
+                boxCol.offset = new Vector2(colliderOffset, 0);
                 break;
             case BorderPosition.Left:
-                pos2.x = -cameraSize.x / 2;
-                boxCol.offset = new Vector2(-col, 0);
+                edge.x = -cameraSize.x / 2;
+                boxCol.offset = new Vector2(-colliderOffset, 0);
                 break;
             default:
                 break;
@@ -226,8 +226,7 @@ public class GameManager : MonoBehaviour
         // Each border is pushed beyond the screen edge by the margin and keeps the camera's z;
         // margin 0.05 on a 5-wide camera puts the right border 2.5 × 1.05 = 2.625 right of the
         // camera center.
-        Vector3 pos3 = camera.transform.position + pos2 * (1 + percentageBorderMargin);
-        go.transform.position = pos3;
+        go.transform.position = camera.transform.position + edge * (1 + percentageBorderMargin);
     }
     #endregion
 
