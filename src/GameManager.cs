@@ -244,11 +244,11 @@ public class GameManager : MonoBehaviour
             Debug.LogWarning("No version to test = no post on slack :D"); return;
         }
 
-        string vs = Application.version;
-        string pn = Application.productName;
+        string version = Application.version;
+        string productName = Application.productName;
         // The <!channel> prefix makes Slack notify everyone in the channel.
         string mainText = pingChannel ? "<!channel> " : "";
-		mainText += "Nouvelle version de " + pn + " (v" + vs + ") disponible sur:\n\n";
+		mainText += "Nouvelle version de " + productName + " (v" + version + ") disponible sur:\n\n";
         if (apk) { mainText += "> - Android: APK disponible sur <#CHANNEL_ID|apk> !\n"; }
         if (testflight) { mainText += "> - iOS: Testflight disponible !\n"; }
         mainText += "\nChoses à tester:\n> " + toTest;
