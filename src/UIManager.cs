@@ -609,12 +609,12 @@ public class UIManager : MonoBehaviour
 
         playerTransform = PlayerController.player.transform;
         // The finish marker is found by object name, with "ForceFinish" as the fallback.
-        var fl = GameObject.Find("Finish") as GameObject;
-        if (fl == null)
+        var finish = GameObject.Find("Finish");
+        if (finish == null)
         {
-            fl = GameObject.Find("ForceFinish") as GameObject;
+            finish = GameObject.Find("ForceFinish");
         }
-        finishTransform = fl.transform; ;                                  // Has to be reset for each level cause the level have move while the progress is being updating
+        finishTransform = finish.transform;                                    // Has to be reset for each level cause the level have move while the progress is being updating
         finishRendSizeX = finishTransform.GetComponent<SpriteRenderer>().size.x / 2;       // The finish position is the one of the pivot (middle of the square) so using size
                                                                                            // allows us to get the real end of the level (like a 200% progress bar doesnt make sens)
         spawnPos = playerTransform.GetComponent<PlayerController>().startingPos;         // Has to be reset for each level cause the level have move while the progress is bein updated
