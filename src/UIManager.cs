@@ -110,9 +110,9 @@ public class ModeEnabler
     /// </summary>
     public void IncrementCurrentLevel()
     {
-        var val = GetCurrentLevel();
-        DataCache.CacheValue(currentLevelKey, val+1, -1, TIME_UNIT.Milliseconds);
-        currentLevel = val + 1;
+        var level = GetCurrentLevel();
+        DataCache.CacheValue(currentLevelKey, level+1, -1, TIME_UNIT.Milliseconds);
+        currentLevel = level + 1;
     }
 
     /// <summary>
@@ -137,12 +137,12 @@ public class ModeEnabler
     /// </summary>
     public bool isUnlocked()
     {
-        var val = GameManager.Instance.modeManager.unlockModes[inMode];
-        if(val == null)
+        var gatingMode = GameManager.Instance.modeManager.unlockModes[inMode];
+        if(gatingMode == null)
         {
             return false;
         }
-        return val.GetCurrentLevel() - 1 >= levelToUnlock;
+        return gatingMode.GetCurrentLevel() - 1 >= levelToUnlock;
     }
 
     /// <summary>
@@ -840,8 +840,8 @@ public class UIManager : MonoBehaviour
         // The count comes from LevelsManager's challenge pattern manager, not from the
         // ModeEnabler.patternSpawner that isFinished reads. Example: 30 definitions show "30 /
         // 30".
-        var secondLaw = GameManager.Instance.levelManager.patternManagers[LevelsManager.GameMode.Challenge].secondLaw.LevelDefinitions;
-        var levelNumber = secondLaw.Count;
+        var levelDefinitions = GameManager.Instance.levelManager.patternManagers[LevelsManager.GameMode.Challenge].secondLaw.LevelDefinitions;
+        var levelNumber = levelDefinitions.Count;
         ChallengeFinishedLevelText.text = "" + levelNumber + " / " + levelNumber;
     }
 
