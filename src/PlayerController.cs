@@ -365,36 +365,36 @@ public class PlayerController : MonoBehaviour
     private void UpdateClosestTarget()
     {
         var closestDistance = -1f;
-        Target tmp = null;
+        Target nearest = null;
         foreach (var target in targets)
         {
             var distance = Vector2.Distance(_t.position, target.transform.position);
 
-            if (tmp == null || distance < closestDistance)
+            if (nearest == null || distance < closestDistance)
             {
-                tmp = target;
+                nearest = target;
                 closestDistance = distance;
             }
         }
 
-        if (hookedTarget != null && tmp != closestTarget && closestTarget != hookedTarget)
+        if (hookedTarget != null && nearest != closestTarget && closestTarget != hookedTarget)
         {
             closestTarget.MarkNormal(false);
         }
 
-        if (tmp == hookedTarget)
+        if (nearest == hookedTarget)
         {
-            closestTarget = tmp;
+            closestTarget = nearest;
             return;
         }
 
 
-        if (closestTarget != null && closestTarget != hookedTarget && closestTarget != tmp)
+        if (closestTarget != null && closestTarget != hookedTarget && closestTarget != nearest)
         {
             closestTarget.MarkNormal(false);
         }
 
-        closestTarget = tmp;
+        closestTarget = nearest;
         if (closestTarget != null)
         {
             closestTarget.MarkAsClosest();
