@@ -225,7 +225,7 @@ public class PlayerController : MonoBehaviour
             .Run();
     }
 
-    private void setupLR()
+    private void SetupRope()
     {
         if (ropeSprite.gameObject.activeSelf)
         {
@@ -280,7 +280,7 @@ public class PlayerController : MonoBehaviour
             {
                 if (EventSystem.current.IsTouchOverUIObject())
                 {
-                    setupLR();
+                    SetupRope();
                     return;
                 }
 
@@ -290,18 +290,18 @@ public class PlayerController : MonoBehaviour
             {
                 if (EventSystem.current.IsTouchOverUIObject() || !_joint.enabled)
                 {
-                    setupLR();
+                    SetupRope();
                     return;
                 }
 
                 Ungrab();
             }
 
-            setupLR();
+            SetupRope();
         }
         else
         {
-            setupLR();
+            SetupRope();
         }
     }
 
@@ -325,7 +325,7 @@ public class PlayerController : MonoBehaviour
 
             FeedbackHapticHandler.Trigger(FeedbackHapticType.ImpactMedium);
 
-            setupLR();
+            SetupRope();
         }
 
         animationController.SetState(PlayerState.Hook, false);
