@@ -141,30 +141,30 @@ public class LevelsManager : SerializedMonoBehaviour
             {
                 cameraBoundariesSetter.SetCameraBoundaries();
 
-                var t = SetupSpawnPoints(spawnIndex);
+                var countText = SetupSpawnPoints(spawnIndex);
                 currentSpawnName = "Spawn" + (mode == GameMode.Race && spawnIndex != 0 ? spawnIndex.ToString() : string.Empty);
-                var tmpPos = GameManager.Instance.playerPrefab.GetComponent<PlayerController>().startingPos;
-                var tmpSpawn = GameObject.Find(currentSpawnName);
+                var spawnPos = GameManager.Instance.playerPrefab.GetComponent<PlayerController>().startingPos;
+                var spawn = GameObject.Find(currentSpawnName);
 
-                if (tmpSpawn != null)
+                if (spawn != null)
                 {
-                    tmpPos = (Vector2)tmpSpawn.transform.position;
+                    spawnPos = (Vector2)spawn.transform.position;
                 }
                 else
                 {
                     // no spawn point in the level: one at the player's starting position, held by the level
                     // so it goes with it
-                    tmpSpawn = new GameObject(currentSpawnName);
-                    tmpSpawn.transform.SetParent(patternManager.SpawnedPatterns[0].transform);
-                    tmpSpawn.transform.position = tmpPos;
+                    spawn = new GameObject(currentSpawnName);
+                    spawn.transform.SetParent(patternManager.SpawnedPatterns[0].transform);
+                    spawn.transform.position = spawnPos;
                 }
                 ProCamera2D.Instance.MoveCameraInstantlyToPosition(Vector2.zero);
                 ProCamera2D.Instance.RemoveAllCameraTargets();
-                ProCamera2D.Instance.AddCameraTarget(tmpSpawn.transform, 1f, 1, 0);                
+                ProCamera2D.Instance.AddCameraTarget(spawn.transform, 1f, 1, 0);                
 
                 if (mode == GameMode.Race) //cinematic
                 {
-                    RaceGhostsManager.Instance.SetupStartingUI((Vector2)tmpSpawn.transform.position, t);
+                    RaceGhostsManager.Instance.SetupStartingUI((Vector2)spawn.transform.position, countText);
                 }
 
                 Sequence.Create()
@@ -173,9 +173,9 @@ public class LevelsManager : SerializedMonoBehaviour
                     {
                     System.Action todo = () =>
                     {
-                        if (tmpSpawn.IsDestroyed()) return;
-                        ProCamera2D.Instance.RemoveCameraTarget(tmpSpawn.transform);
-                        SpawnPlayer(tmpSpawn.transform);
+                        if (spawn.IsDestroyed()) return;
+                        ProCamera2D.Instance.RemoveCameraTarget(spawn.transform);
+                        SpawnPlayer(spawn.transform);
                         GameManager.Instance.uiManager.ResetProgressBar(true);
                         GameManager.Instance.uiManager.updateProgressBar = true;
                     };
