@@ -197,7 +197,6 @@ public partial class RaceGhostsManager: SerializedSingleton<RaceGhostsManager>
 
     public Dictionary<GhostDifficulty, int> GetWeightFromMedals()
     {
-        IPromise<Dictionary<GhostDifficulty, int>> out_promise = new Promise<Dictionary<GhostDifficulty, int>>();
         int medals = GameManager.Instance.achievementManager.GetNbMedalsNoPromise();
 
         return difficultiesWeightList[Mathf.Max(0, Mathf.Min(difficultiesWeightList.Count - 1, medals / difficultiesWeightThreshold))];
@@ -249,9 +248,9 @@ public partial class RaceGhostsManager: SerializedSingleton<RaceGhostsManager>
                                 {
                                     animationDone = true;
                                     RectTransform button = GameManager.Instance.uiManager.x2MedalsButton.GetComponent<RectTransform>();
-                                    1f.CountTo(0f, 1f, _ =>
+                                    1f.CountTo(0f, 1f, scale =>
                                     {
-                                        button.localScale = new Vector3(_, _, _);
+                                        button.localScale = new Vector3(scale, scale, scale);
                                     }, () =>
                                     {
                                         button.gameObject.SetActive(false);
@@ -340,12 +339,12 @@ public partial class RaceGhostsManager: SerializedSingleton<RaceGhostsManager>
         if (!racing)
             return;
 
-        GhostSave find = GetSaveFromId(id);
-        if (find == null)
+        GhostSave save = GetSaveFromId(id);
+        if (save == null)
             return;
 
         var textMesh = GameManager.Instance.uiManager.RacePlayerFinishedText;
-        textMesh.text = textMesh.text + find.skin.name + ": " + ++finished + "\n";
+        textMesh.text = textMesh.text + save.skin.name + ": " + ++finished + "\n";
 
         if (finished == nbOpponents)
         {
