@@ -37,13 +37,13 @@ public class AnalyticsManager : MonoBehaviour
 		string suffix = GetModeSuffix ();
 
 		// Nothing is sent before any pattern has spawned.
-		var ps = GameManager.Instance.levelManager.GetPatternSpawner ().SpawnedPatterns;
-		if (ps.Count == 0)
+		var spawned = GameManager.Instance.levelManager.GetPatternSpawner ().SpawnedPatterns;
+		if (spawned.Count == 0)
 			return;
 
 		// Outside challenge mode the failure is named after the second spawned pattern, or the
 		// first when only one exists.
-		string challengeName = suffix == "challenge" ? "Challenge" + level : ps [ps.Count == 1 ? 0 : 1].gameObject.name;
+		string challengeName = suffix == "challenge" ? "Challenge" + level : spawned [spawned.Count == 1 ? 0 : 1].gameObject.name;
 
 		// Truncates the bar's fill to a whole percent: 0.756 gives 75.
 		int progress = (int)(GameManager.Instance.uiManager.progressBar.fillAmount * 100f);
@@ -115,8 +115,7 @@ public class AnalyticsManager : MonoBehaviour
 	private string GetModeSuffix () {
 		var mode = GameManager.Instance.levelManager.gameMode;
 		// Any mode other than Normal or Challenge maps to race.
-		string suffix = mode == LevelsManager.GameMode.Normal ? "stage" : 
+		return mode == LevelsManager.GameMode.Normal ? "stage" : 
 		(mode == LevelsManager.GameMode.Challenge ? "challenge" : "race");
-		return suffix;
 	}
 }
