@@ -18,7 +18,7 @@ public class AdsTest : MonoBehaviour {
     public GDPRPopup customPopUp;
     public Transform canvasPopUp;
 
-	private bool sw = false;
+	private bool bannerHidden = false;
 	
 	// Use this for initialization
 	void Start () {
@@ -63,14 +63,13 @@ public class AdsTest : MonoBehaviour {
 	}
 
 	public void DisplayBanner() {
-		// sw starts false, so the first call hides the banner and flips sw to true, and the next
-		// call shows it; temp is always true, so ^= simply toggles.
-		bool temp = true;
-		if (sw)
+		// bannerHidden starts false, so the first call hides the banner and flips it to true, and
+		// the next call shows it; ^= true simply toggles.
+		if (bannerHidden)
 			AdsCenter.Instance.DisplayBanner ();
 		else 
 			AdsCenter.Instance.HideBanner();
-		sw ^= temp;
+		bannerHidden ^= true;
 	}
 
     public void DisplayGDPRPopUp()
