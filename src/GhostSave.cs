@@ -61,8 +61,7 @@ public class GhostSave
 
             var data = JSON[name].AsString;
             
-            var bytes = Convert.FromBase64String(data);
-            prm.Resolve(bytes);
+            prm.Resolve(Convert.FromBase64String(data));
         }).Catch(e =>
         {
             prm.Resolve(null);
@@ -77,10 +76,10 @@ public class GhostSave
         {
             GetData().Then(d2 =>
             {
-                var b = true;
+                var same = true;
                 if(d1 == null || d2 == null || d1.Length != d2.Length)
                 {
-                    b = false;
+                    same = false;
                 }
                 else
                 {
@@ -88,12 +87,12 @@ public class GhostSave
                     {
                         if(d1[i] != d2[i])
                         {
-                            b = false;
+                            same = false;
                             break;
                         }
                     }
                 }
-                Debug.LogWarning(b);
+                Debug.LogWarning(same);
             });
         });
     }
