@@ -36,8 +36,7 @@ public class RandomNamesTest : MonoBehaviour
 
     public void getRandomName()
     {
-        string name = RandomNames.GetRandomName();
-        currentNameText.text = name;
+        currentNameText.text = RandomNames.GetRandomName();
     }
 
     private void UpdateTexts()
