@@ -52,10 +52,10 @@ public class RewardedSkinPopupManager : Singleton<RewardedSkinPopupManager>
         if (s.GetType() != SkinType.Rewarded || s.product.IsOwned)
             return;
 
-        int nb = (int)DataCache.GetValue(NbOfGamesToShowKey, 0) + 1;
-        if (nb < NbOfGamesToShow)
+        int nbOfGames = (int)DataCache.GetValue(NbOfGamesToShowKey, 0) + 1;
+        if (nbOfGames < NbOfGamesToShow)
         {
-            DataCache.CacheValue(NbOfGamesToShowKey, nb);
+            DataCache.CacheValue(NbOfGamesToShowKey, nbOfGames);
             return;
         }
 
