@@ -43,9 +43,9 @@ public class CollectedMoneyAnimator : MonoBehaviour
 		Vector3 pos = startingPos.position;
 		pos.z = 0;
 		for (int i = 0; i < count; i++) {
-			GameObject a = Instantiate (prefab.gameObject, pos, Quaternion.identity, transform);
+			GameObject coin = Instantiate (prefab.gameObject, pos, Quaternion.identity, transform);
 
-			EasingTransition easing = a.GetComponent<EasingTransition> ();
+			EasingTransition easing = coin.GetComponent<EasingTransition> ();
 
 			// Spreads starts evenly before totalDuration: count 5 over 1 second gives delays 0,
 			// 0.2, 0.4, 0.6 and 0.8.
