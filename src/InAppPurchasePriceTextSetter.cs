@@ -24,14 +24,14 @@ public class InAppPurchasePriceTextSetter : MonoBehaviour
 
     public void SetText(string str)
     {
-        var textGO = GetComponent<Text>();
-        if (textGO != null)
-            textGO.text = str;
+        var text = GetComponent<Text>();
+        if (text != null)
+            text.text = str;
         else
         {
-            var txt2 = GetComponent<TMPro.TextMeshProUGUI>();
-            if (txt2 != null)
-                txt2.text = str;
+            var textMesh = GetComponent<TMPro.TextMeshProUGUI>();
+            if (textMesh != null)
+                textMesh.text = str;
         }
     }
 }
