@@ -176,14 +176,13 @@ public class GameManager : MonoBehaviour
         cameraSize.y = camera.orthographicSize * 2;
         cameraSize.x = cameraSize.y * camera.aspect;
 
-        // cLimitsTop holds the child named CameraLimitsBottom and is placed as Bot, and no top
-        // border is placed; each child must exist under the camera, or the .gameObject access
-        // throws.
-        Transform cLimitsTop = camera.transform.Find("CameraLimitsBottom");
+        // No top border is placed; each child must exist under the camera, or the .gameObject
+        // access throws.
+        Transform cLimitsBottom = camera.transform.Find("CameraLimitsBottom");
         Transform cLimitsLeft = camera.transform.Find("CameraLimitsLeft");
 		Transform cLimitsRight = camera.transform.Find("CameraLimitsRight");
 
-		PlaceGO(cLimitsTop.gameObject, BorderPosition.Bot);
+		PlaceGO(cLimitsBottom.gameObject, BorderPosition.Bot);
 		PlaceGO(cLimitsLeft.gameObject, BorderPosition.Left);
 		PlaceGO(cLimitsRight.gameObject, BorderPosition.Right);
     }
@@ -199,27 +198,27 @@ public class GameManager : MonoBehaviour
 
         // Shifts each collider outward, away from the screen, by this amount in the sprite's local
         // space.
-        float col = 0.6f;
+        float colliderOffset = 0.6f;
 
         var boxCol = go.GetComponent<BoxCollider2D>();
-        Vector3 pos2 = Vector3.zero;
+        Vector3 edge = Vector3.zero;
         switch (pos)
         {
             case BorderPosition.Top:
-                pos2.y = cameraSize.y / 2;
-                boxCol.offset = new Vector2(0, col);
+                edge.y = cameraSize.y / 2;
+                boxCol.offset = new Vector2(0, colliderOffset);
                 break;
             case BorderPosition.Bot:
-                pos2.y = -cameraSize.y / 2;
-                boxCol.offset = new Vector2(0, -col);
+                edge.y = -cameraSize.y / 2;
+                boxCol.offset = new Vector2(0, -colliderOffset);
                 break;
             case BorderPosition.Right:
-                pos2.x = cameraSize.x / 2;
-                boxCol.offset = new Vector2(col, 0);
+                edge.x = cameraSize.x / 2;
+                boxCol.offset = new Vector2(colliderOffset, 0);
                 break;
             case BorderPosition.Left:
-                pos2.x = -cameraSize.x / 2;
-                boxCol.offset = new Vector2(-col, 0);
+                edge.x = -cameraSize.x / 2;
+                boxCol.offset = new Vector2(-colliderOffset, 0);
                 break;
             default:
                 break;
@@ -227,8 +226,7 @@ public class GameManager : MonoBehaviour
         // Each border is pushed beyond the screen edge by the margin and keeps the camera's z;
         // margin 0.05 on a 5-wide camera puts the right border 2.5 × 1.05 = 2.625 right of the
         // camera center.
-        Vector3 pos3 = camera.transform.position + pos2 * (1 + percentageBorderMargin);
-        go.transform.position = pos3;
+        go.transform.position = camera.transform.position + edge * (1 + percentageBorderMargin);
     }
     #endregion
 
@@ -246,11 +244,11 @@ public class GameManager : MonoBehaviour
             Debug.LogWarning("No version to test = no post on slack :D"); return;
         }
 
-        string vs = Application.version;
-        string pn = Application.productName;
+        string version = Application.version;
+        string productName = Application.productName;
         // The <!channel> prefix makes Slack notify everyone in the channel.
         string mainText = pingChannel ? "<!channel> " : "";
-		mainText += "Nouvelle version de " + pn + " (v" + vs + ") disponible sur:\n\n";
+		mainText += "Nouvelle version de " + productName + " (v" + version + ") disponible sur:\n\n";
         if (apk) { mainText += "> - Android: APK disponible sur <#CHANNEL_ID|apk> !\n"; }
         if (testflight) { mainText += "> - iOS: Testflight disponible !\n"; }
         mainText += "\nChoses à tester:\n> " + toTest;

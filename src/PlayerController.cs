@@ -225,7 +225,7 @@ public class PlayerController : MonoBehaviour
             .Run();
     }
 
-    private void setupLR()
+    private void SetupRope()
     {
         if (ropeSprite.gameObject.activeSelf)
         {
@@ -280,7 +280,7 @@ public class PlayerController : MonoBehaviour
             {
                 if (EventSystem.current.IsTouchOverUIObject())
                 {
-                    setupLR();
+                    SetupRope();
                     return;
                 }
 
@@ -290,18 +290,18 @@ public class PlayerController : MonoBehaviour
             {
                 if (EventSystem.current.IsTouchOverUIObject() || !_joint.enabled)
                 {
-                    setupLR();
+                    SetupRope();
                     return;
                 }
 
                 Ungrab();
             }
 
-            setupLR();
+            SetupRope();
         }
         else
         {
-            setupLR();
+            SetupRope();
         }
     }
 
@@ -325,7 +325,7 @@ public class PlayerController : MonoBehaviour
 
             FeedbackHapticHandler.Trigger(FeedbackHapticType.ImpactMedium);
 
-            setupLR();
+            SetupRope();
         }
 
         animationController.SetState(PlayerState.Hook, false);
@@ -365,36 +365,36 @@ public class PlayerController : MonoBehaviour
     private void UpdateClosestTarget()
     {
         var closestDistance = -1f;
-        Target tmp = null;
+        Target nearest = null;
         foreach (var target in targets)
         {
             var distance = Vector2.Distance(_t.position, target.transform.position);
 
-            if (tmp == null || distance < closestDistance)
+            if (nearest == null || distance < closestDistance)
             {
-                tmp = target;
+                nearest = target;
                 closestDistance = distance;
             }
         }
 
-        if (hookedTarget != null && tmp != closestTarget && closestTarget != hookedTarget)
+        if (hookedTarget != null && nearest != closestTarget && closestTarget != hookedTarget)
         {
             closestTarget.MarkNormal(false);
         }
 
-        if (tmp == hookedTarget)
+        if (nearest == hookedTarget)
         {
-            closestTarget = tmp;
+            closestTarget = nearest;
             return;
         }
 
 
-        if (closestTarget != null && closestTarget != hookedTarget && closestTarget != tmp)
+        if (closestTarget != null && closestTarget != hookedTarget && closestTarget != nearest)
         {
             closestTarget.MarkNormal(false);
         }
 
-        closestTarget = tmp;
+        closestTarget = nearest;
         if (closestTarget != null)
         {
             closestTarget.MarkAsClosest();

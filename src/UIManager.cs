@@ -110,9 +110,9 @@ public class ModeEnabler
     /// </summary>
     public void IncrementCurrentLevel()
     {
-        var val = GetCurrentLevel();
-        DataCache.CacheValue(currentLevelKey, val+1, -1, TIME_UNIT.Milliseconds);
-        currentLevel = val + 1;
+        var level = GetCurrentLevel();
+        DataCache.CacheValue(currentLevelKey, level+1, -1, TIME_UNIT.Milliseconds);
+        currentLevel = level + 1;
     }
 
     /// <summary>
@@ -137,12 +137,12 @@ public class ModeEnabler
     /// </summary>
     public bool isUnlocked()
     {
-        var val = GameManager.Instance.modeManager.unlockModes[inMode];
-        if(val == null)
+        var gatingMode = GameManager.Instance.modeManager.unlockModes[inMode];
+        if(gatingMode == null)
         {
             return false;
         }
-        return val.GetCurrentLevel() - 1 >= levelToUnlock;
+        return gatingMode.GetCurrentLevel() - 1 >= levelToUnlock;
     }
 
     /// <summary>
@@ -609,12 +609,12 @@ public class UIManager : MonoBehaviour
 
         playerTransform = PlayerController.player.transform;
         // The finish marker is found by object name, with "ForceFinish" as the fallback.
-        var fl = GameObject.Find("Finish") as GameObject;
-        if (fl == null)
+        var finish = GameObject.Find("Finish");
+        if (finish == null)
         {
-            fl = GameObject.Find("ForceFinish") as GameObject;
+            finish = GameObject.Find("ForceFinish");
         }
-        finishTransform = fl.transform; ;                                  // Has to be reset for each level cause the level have move while the progress is being updating
+        finishTransform = finish.transform;                                    // Has to be reset for each level cause the level have move while the progress is being updating
         finishRendSizeX = finishTransform.GetComponent<SpriteRenderer>().size.x / 2;       // The finish position is the one of the pivot (middle of the square) so using size
                                                                                            // allows us to get the real end of the level (like a 200% progress bar doesnt make sens)
         spawnPos = playerTransform.GetComponent<PlayerController>().startingPos;         // Has to be reset for each level cause the level have move while the progress is bein updated
@@ -840,8 +840,8 @@ public class UIManager : MonoBehaviour
         // The count comes from LevelsManager's challenge pattern manager, not from the
         // ModeEnabler.patternSpawner that isFinished reads. Example: 30 definitions show "30 /
         // 30".
-        var secondLaw = GameManager.Instance.levelManager.patternManagers[LevelsManager.GameMode.Challenge].secondLaw.LevelDefinitions;
-        var levelNumber = secondLaw.Count;
+        var levelDefinitions = GameManager.Instance.levelManager.patternManagers[LevelsManager.GameMode.Challenge].secondLaw.LevelDefinitions;
+        var levelNumber = levelDefinitions.Count;
         ChallengeFinishedLevelText.text = "" + levelNumber + " / " + levelNumber;
     }
 
