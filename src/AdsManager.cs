@@ -378,7 +378,7 @@ public class AdsManager : MonoBehaviour
         ShopManager shop = GameManager.Instance.shopManager;
 		// buyNoAds jumps to shop page 4. JumpOnPage is set before GoToShop, and the page change is
 		// applied again after 0.5 seconds.
-		int page = 4;
+		int page = (int)SkinType.Premium;
         shop.JumpOnPage = page;
         GameManager.Instance.uiManager.GoToShop();
         Sequence.Create().AddDelay(0.5f).AddAction(() => { shop.shopScrollView.ChangePage(page); }).Run();
