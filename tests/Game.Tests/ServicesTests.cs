@@ -270,6 +270,22 @@ namespace Game.Tests
             Assert.Equal("A(Clone)", Await(manager.SpawnPattern(new Dictionary<string, object> { ["level"] = -1, ["pattern"] = 0 })).name);
             selections.Add(New(t, t.Namespace + ".PatternSelection", "Difficulty", 9, "IsRandomIndex", true)); // no such difficulty
             Assert.Throws<AggregateException>(() => Await(manager.SpawnPattern(new Dictionary<string, object> { ["level"] = 0, ["pattern"] = 2 })));
+
+            // A definition covers a range of stages: stages 0, 1-2 and 3-5.
+            levels.Clear();
+            foreach (var (from, to, indices) in new[] { (0, 0, new[] { 1, 1, 1 }), (1, 2, new[] { 0, 2 }), (3, 5, new[] { 2, 1, 1, 0 }) })
+            {
+                var picks = (System.Collections.IList)Activator.CreateInstance(selections.GetType());
+                foreach (int index in indices) picks.Add(New(t, t.Namespace + ".PatternSelection", "Difficulty", 0, "Index", index));
+                levels.Add(New(t, t.Namespace + ".LevelDefinition", "FromStage", from, "ToStage", to, "Patterns", picks));
+            }
+            Assert.Equal(2, manager.GetLengthOfStage(2));
+            manager.Reset();
+            Assert.True(Await(manager.SpawnLevel(2)));
+            Assert.Equal(new[] { "A(Clone)", "C(Clone)" }, manager.SpawnedPatterns.Select(p => p.name));
+            manager.Reset();
+            Assert.True(Await(manager.SpawnLevel(4)));
+            Assert.Equal(new[] { "C(Clone)", "B(Clone)", "B(Clone)", "A(Clone)" }, manager.SpawnedPatterns.Select(p => p.name));
         }
         #endregion
     }

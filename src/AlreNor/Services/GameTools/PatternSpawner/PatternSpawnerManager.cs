@@ -67,8 +67,7 @@ namespace AlreNor.Services.GameTools.PatternSpawner
         }
 
         public IPromise<bool> SpawnLevel(int level, Vector2 position = default) {
-            int levelClamped = Mathf.Min(secondLaw.LevelDefinitions.Count - 1, level);
-            int nbPatterns = secondLaw.LevelDefinitions[levelClamped].Patterns.Count;
+            int nbPatterns = secondLaw.GetLengthOfLevel(level);
             int i = 0;
             Promise<bool> prm = new Promise<bool>();
 

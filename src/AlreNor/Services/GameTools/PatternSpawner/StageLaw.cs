@@ -36,10 +36,6 @@ namespace AlreNor.Services.GameTools.PatternSpawner
                 level = DebugLevel.LevelIndex;
             }
 
-            if (level >= LevelDefinitions.Count) {
-                level = LevelDefinitions.Count - 1;
-            }
-
             List<PatternSelection> patterns = GetCurrentLevelDefinition(level).Patterns;
             if (patternNumber >= patterns.Count)
                 patternNumber = patterns.Count - 1;
@@ -61,8 +57,7 @@ namespace AlreNor.Services.GameTools.PatternSpawner
         public int GetLengthOfLevel(int level) {
             if (DebugLevel.IsActive)
                 level = DebugLevel.LevelIndex;
-            level = level >= 0 ? (level < LevelDefinitions.Count ? level : LevelDefinitions.Count - 1) : 0;
-            return LevelDefinitions[level].Patterns.Count;
+            return GetCurrentLevelDefinition(level).Patterns.Count;
         }
 
         internal LevelDefinition GetCurrentLevelDefinition(int levelIndex) {
