@@ -32,10 +32,6 @@ namespace AlreNor.Services.GameTools.PatternSpawner
             int level = (int)parameters[PatternSpawnerManager.LEVEL_KEY];
             int patternNumber = (int)parameters[PatternSpawnerManager.PATTERN_KEY];
 
-            if (DebugLevel.IsActive) {
-                level = DebugLevel.LevelIndex;
-            }
-
             List<PatternSelection> patterns = GetCurrentLevelDefinition(level).Patterns;
             if (patternNumber >= patterns.Count)
                 patternNumber = patterns.Count - 1;
@@ -55,8 +51,6 @@ namespace AlreNor.Services.GameTools.PatternSpawner
 
         // Used to cycle the patterns in application.
         public int GetLengthOfLevel(int level) {
-            if (DebugLevel.IsActive)
-                level = DebugLevel.LevelIndex;
             return GetCurrentLevelDefinition(level).Patterns.Count;
         }
 
